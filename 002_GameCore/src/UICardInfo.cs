@@ -1,0 +1,136 @@
+using System;
+using UObject = UnityEngine.Object;
+using Object = UnityEngine.Object; // 解决二义性
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace GameCore
+{
+    /// <summary>
+    /// Each getter looks its child up by path the first time and caches it in the matching m_
+    /// field.
+    /// </summary>
+    public class UICardInfo : MonoBehaviour
+    {
+        #region 组件实现
+        ComponentCache<RectTransform> m_front;
+        ComponentCache<RectTransform> m_back;
+        ComponentCache<Image> m_bg;
+        ComponentCache<Text> m_title;
+        ComponentCache<Text> m_description;
+        ComponentCache<RectTransform> m_range;
+        ComponentCache<Image> m_rangeFill;
+        ComponentCache<RectTransform> m_spreadRadius;
+        ComponentCache<Image> m_spreadRadiusFill;
+        ComponentCache<Image> m_art;
+        ComponentCache<Text> m_energyReq;
+        ComponentCache<Image> m_glow;
+        ComponentCache<RectTransform> m_descriptionExtendRect;
+        /// <summary>
+        /// The new keyword hides inherited members of the same name, so these only apply when
+        /// accessed through a UICardInfo reference.
+        /// </summary>
+        public new RectTransform front
+        {
+            get
+            {
+                return this.FindChildCached("Front", ref m_front);
+            }
+        }
+        public new RectTransform back
+        {
+            get
+            {
+                return this.FindChildCached("Back", ref m_back);
+            }
+        }
+        public new Image bg
+        {
+            get
+            {
+                // Everything except Front and Back is looked up under Front, so those paths are
+                // relative to the front face.
+                Image _ = front.FindChildCached("BG", ref m_bg);
+                return _;
+            }
+        }
+        public new Text title
+        {
+            get
+            {
+                return front.FindChildCached("Title", ref m_title);
+            }
+        }
+        public new Text description
+        {
+            get
+            {
+                // The description text is one level deeper, inside the Description child.
+                return front.FindChildCached("Description/Text", ref m_description);
+            }
+        }
+        public new RectTransform range
+        {
+            get
+            {
+                return front.FindChildCached("Range", ref m_range);
+            }
+        }
+        public new Image rangeFill
+        {
+            get
+            {
+                // The fill images sit inside their Range and SpreadRadius parents, each cached on
+                // its own apart from the parent rect.
+                Image _ = front.FindChildCached("Range/Fill", ref m_rangeFill);
+                return _;
+            }
+        }
+        public new RectTransform spreadRadius
+        {
+            get
+            {
+                return front.FindChildCached("SpreadRadius", ref m_spreadRadius);
+            }
+        }
+        public new Image spreadRadiusFill
+        {
+            get
+            {
+                Image _ = front.FindChildCached("SpreadRadius/Fill", ref m_spreadRadiusFill);
+                return _;
+            }
+        }
+        public new Image art
+        {
+            get
+            {
+                Image _ = front.FindChildCached("Art", ref m_art);
+                return _;
+            }
+        }
+        public new Text energyReq
+        {
+            get
+            {
+                return front.FindChildCached("EnergyReq", ref m_energyReq);
+            }
+        }
+        public new Image glow
+        {
+            get
+            {
+                Image _ = front.FindChildCached("Glow", ref m_glow);
+                return _;
+            }
+        }
+        public new RectTransform descriptionExtendRect
+        {
+            get
+            {
+                return front.FindChildCached("DescriptionExtendRect", ref m_descriptionExtendRect);
+            }
+        }
+        #endregion
+    }
+}
