@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using System.Reflection;
 using System.Diagnostics;
-using Landador;
 using System.CodeDom.Compiler;
 using System.IO;
 using Microsoft.CSharp;

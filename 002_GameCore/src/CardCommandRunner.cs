@@ -171,7 +171,7 @@ namespace GameCore
     /// <summary>
     /// Looks up arg0 as a card id without warning. A non-card or null arg0 simply yields false.
     /// </summary>
-    public bool ArgCardHasTag(string cardTypeTag) => Res.Cards.Get(arg0?.ToString(), raiseWarning: false)?.HasTag(cardTypeTag) == true;
+    public bool ArgCardHasTag(string cardTypeTag) => Res.Cards.Get(arg0?.ToString(), logError: false)?.HasTag(cardTypeTag) == true;
     public bool ArgIsCard(string cardId) => arg0?.ToString() == cardId; // Command: ==
     public bool ApplierIsTeammate() => target?.IsTeammateOf(applier) == true; // Means the buff application is from teammate.
     public bool IfArgIsCard(string cardId) => ArgIsCard(cardId);

@@ -1035,7 +1035,7 @@ namespace GameCore
             var targetTypes = card.perferredTargetTypes;
             if (targetTypes != null)
             {
-                foreach (var command in targetTypes)
+                foreach (var command in targetTypes.GetAll())
                 {
                     Character target = SearchCharacter(filterCodePrefix + "|" + command.ToString());
                     yield return target;

@@ -5,9 +5,7 @@ namespace GameCore
 {
     using GameCore.LevelEditors;
     using System.Linq;
-    using UGameTools;
     using UnityEngine.EventSystems;
-    using static GameRes;
 
     public partial class CharacterSelectScene : GameScene
     {

@@ -3,7 +3,6 @@ using UnityEngine;
 
 using static GameCore.Util;
 using Newtonsoft.Json.Linq;
-using MyBox;
 
 namespace GameCore
 {

@@ -1,5 +1,4 @@
 using System;
-using UI;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -14,7 +13,7 @@ namespace GameCore
         public virtual Transform prefab => Res.GetPrefab(resPath, p =>
         {
             p.SetChildrenSorting(GetSortingLayerName());
-        }, logErrorIfNotPrefab: logErrorIfNotPrefab);
+        }, logError: logErrorIfNotPrefab);
         public Action onLoad;
         internal Action<EntityInfo> initer;
         public bool allowPooling;

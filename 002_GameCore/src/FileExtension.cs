@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 namespace GameCore {
 	public static class FileExtension {
-		public static int GetFilePostfixNumber(string filePath) {
+		public static int GetFilePostfixNumber(this string filePath) {
 			var fileName = Path.GetFileNameWithoutExtension(filePath);
 			// Captures the trailing digits of the name without extension, so "level12.json" gives
 			// 12; no trailing digits gives an empty capture, TryParse fails and 0 is returned.

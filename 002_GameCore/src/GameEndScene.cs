@@ -1,18 +1,13 @@
 using System;
-using UGameTools;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace GameCore
 {
-    using static GameCore.GameApp;
     using static GameCore.GameArchive;
-    using static GameRes;
     using static UIUtility;
     using static GameJsonUtility;
-    using static GaldeniaScreenShader;
-    using GameCore.Compositions;
     using GameCore.LevelEditors;
 
     public class GameEndScene : GameScene

@@ -1,4 +1,3 @@
-using MyBox;
 using static GameCore.Util;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -61,7 +60,7 @@ namespace GameCore
             // player can neither move nor open info by clicking.
             RectTransform screenBlocker = stageScene?.backScreenPointerChecker;
 
-            SetUpdater(this, "UpdateMouseLastState", () => {
+            Util.SetUpdater(this, "UpdateMouseLastState", () => {
                 if (Input.GetMouseButtonDown(0))
                 {
                     lastMouseDownTime = Time.time;
@@ -131,7 +130,7 @@ namespace GameCore
 
             // A character the player cannot control is followed by its visual position every
             // frame, so the camera keeps up with it during other turns.
-            SetUpdater(lookPoint, "UpdateLookPoint", () =>
+            Util.SetUpdater(lookPoint, "UpdateLookPoint", () =>
             {
                 if (!character) return;
                 if (!character.isPlayerControllable)
@@ -189,7 +188,7 @@ namespace GameCore
 
         void InitUI()
         {
-            SetUpdater(this, "UpdateHUD", () => {
+            Util.SetUpdater(this, "UpdateHUD", () => {
                 // The HUD is hidden whenever no character has the turn, and UpdateUI relies on
                 // this because it dereferences curTurnCha.
                 uiHud.SetActive(curTurnCha != null);
@@ -279,7 +278,7 @@ namespace GameCore
             btn.SetActive(show && curTurnCha.isPlayerControllable);
             // The click action is bound only while the button is visible.
             if (show)
-                Bind(btn, label, action, "ButtonClick");
+                Util.Bind(btn, label, action, "ButtonClick");
         }
 
 

@@ -1,6 +1,5 @@
 using RectTransform = UnityEngine.RectTransform;
 using UnityEngine;
-using MyBox;
 using static GameCore.Util;
 using UnityEngine.UI;
 

@@ -1,9 +1,7 @@
-using MiniJSON;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ZalsaRex;
 
 namespace GameCore
 {

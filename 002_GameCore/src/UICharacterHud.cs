@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Prequel;
 using System.Linq;
 
 namespace GameCore
@@ -218,7 +217,7 @@ namespace GameCore
             {
                 // A clone, so the description and name changes below stay off the character's own
                 // card.
-                var card = cha.handCards.GetElement(i)?.Clone();
+                var card = cha.handCards.GetElement(i)?.Clone<CardInfo>();
                 if (card == null) return;
 
                 card.description = $"{cha.displayName.AddRichTagYellow()}即将使用{card.displayName.AddRichTagYellow()}\n{card.description}";

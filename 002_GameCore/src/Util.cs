@@ -9,8 +9,6 @@ using System.Threading.Tasks;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
 
-using CodeStage.AntiCheat.ObscuredTypes;
-using Command = BattleScene.ComputedSkillInfo.Command;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Utilities;
 

@@ -13,16 +13,16 @@ namespace GameCore.Experiments
         public bool isCommand
         {
             get => type == CommandNodeType.Command;
-            set => type = value ? CommandNodeType.Command : CommandNodeType.Default;
+            set => type = value ? CommandNodeType.Command : CommandNodeType.None;
         }
         /// <summary>
         /// 文本
         /// </summary>
-        public bool isPureText { get => type == CommandNodeType.Text; set => type = value ? CommandNodeType.Text : CommandNodeType.Default; }
+        public bool isPureText { get => type == CommandNodeType.Text; set => type = value ? CommandNodeType.Text : CommandNodeType.None; }
         /// <summary>
         /// 分组
         /// </summary>
-        public bool isGroup { get => type == CommandNodeType.Group; set => type = value ? CommandNodeType.Group : CommandNodeType.Default; }
+        public bool isGroup { get => type == CommandNodeType.Group; set => type = value ? CommandNodeType.Group : CommandNodeType.None; }
         public CommandNodeType type { get; set; }
         public virtual bool hasChild => childCount > 0;
         public virtual int childCount => m_children?.Count ?? 0;

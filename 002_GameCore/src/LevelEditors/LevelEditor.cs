@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UGameTools;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -9,7 +8,6 @@ using Toggle = UnityEngine.UI.Toggle;
 
 namespace GameCore.LevelEditors
 {
-    using static GameRes;
     using static UIUtility;
 
     public partial class LevelEditor : MonoBehaviour

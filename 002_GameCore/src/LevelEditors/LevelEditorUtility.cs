@@ -1,10 +1,8 @@
 using GameCore;
-using UGameTools;
 using UnityEngine;
 
 namespace GameCore.LevelEditors
 {
-    using static GameRes;
     using static GameJsonUtility;
     using static UIUtility;
 

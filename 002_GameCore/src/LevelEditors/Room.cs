@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UGameTools;
 using UnityEngine;
 
 namespace GameCore.LevelEditors

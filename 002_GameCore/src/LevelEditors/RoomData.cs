@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UGameTools;
 using UnityEngine;
 
 namespace GameCore.LevelEditors
 {
-    using static GameRes;
 
     [Serializable]
     public class RoomData
