@@ -47,9 +47,10 @@ namespace GameCore
 
             public void Load()
             {
-                // Matches on the file name of CodeBase without its extension; stays null when no
-                // loaded assembly matches, and Invoke then does nothing.
-                this.assembly = System.AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(x => System.IO.Path.GetFileNameWithoutExtension(x.CodeBase) == assemblyName);
+                // Matches on the assembly's file name without its extension; stays null when no
+                // loaded assembly matches, and Invoke then does nothing. Location is read instead of
+                // CodeBase, which throws for dynamic assemblies on .NET; those have no file.
+                this.assembly = System.AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(x => !x.IsDynamic && System.IO.Path.GetFileNameWithoutExtension(x.Location) == assemblyName);
             }
 
             /// <summary>

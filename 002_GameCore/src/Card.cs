@@ -296,7 +296,7 @@ namespace GameCore
 
                 // When the CSV text exists this returns without the spread prefix and comma
                 // cleanup applied below.
-                return command?.setting?.GetDecoratedDescription(des);
+                return new CardCommandInfo().GetDecoratedDescription(des);
             }
             var list = command?.children
                             ?.Select(x => x.description)
@@ -364,6 +364,17 @@ namespace GameCore
                 }
             }
             return r2;
+        }
+
+        /// <summary>
+        /// The cards whose display name appears in the text as the yellow-tagged name that {cn:N}
+        /// writes; an empty list if none.
+        /// </summary>
+        public static List<CardInfo> FindDisplayCardsInString(string str)
+        {
+            return Res.Cards.GetAll()
+                .Where(x => !StringExtension.IsNullOrEmpty(x?.displayName) && str.Contains(x.displayName.AddRichTagYellow()))
+                .ToList();
         }
 
         public override string ToString()

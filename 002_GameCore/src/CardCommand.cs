@@ -232,7 +232,7 @@ namespace GameCore
 		{
 			// Quoted cards from children and from the description are merged with duplicates by id
 			// dropped, keeping the first seen.
-			return _LoadQuotedCards().SelectMany(x => x).GroupBy(x => x.id).Select(x => x.First()).ToList();
+			return _LoadQuotedCards().SelectMany(x => x).Where(x => x != null).GroupBy(x => x.id).Select(x => x.First()).ToList();
 		}
 
 		private IEnumerable<List<CardInfo>> _LoadQuotedCards()

@@ -268,13 +268,16 @@ namespace GameCore
     public bool GreaterThanOrEqualTo(float a, float b) => a >= b; // >=
     public bool LessThanOrEqualTo(float a, float b) => a <= b; // <=
     /// <summary>
-    /// A CardCommand operand is compared by its valueString. Other objects use object.Equals, so a
-    /// boxed int 1 does not equal a float 1.
+    /// A CardCommand operand is compared by its valueString. Two operands that both read as numbers
+    /// are compared as floats, so $hp==3 works; text against any other value compares the text,
+    /// ignoring case. Other objects use object.Equals.
     /// </summary>
     public bool EqualTo(object a, object b)
     {
       if (a is CardCommand) a = (a as CardCommand).valueString;
       if (b is CardCommand) b = (b as CardCommand).valueString;
+      if (float.TryParse(a?.ToString(), out float fa) && float.TryParse(b?.ToString(), out float fb)) return fa == fb;
+      if (a is string || b is string) return string.Equals(a?.ToString(), b?.ToString(), StringComparison.OrdinalIgnoreCase);
       return object.Equals(a, b);
     }
     public bool NotEqualTo(object a, object b) => !EqualTo(a, b);
@@ -325,17 +328,18 @@ namespace GameCore
     public void Sprd(float radius, CardCommand action) => SpreadRun(radius, action);
     /// <summary>
     /// Clones the action for each visible character found around the target. The clone acts on that
-    /// character, and the original user stays its user. card must be non-null here, because its
-    /// isAimThroughWall is read directly.
+    /// character, and the original user and card stay its user and card. Without a card the spread
+    /// is blocked by walls.
     /// </summary>
     public void SpreadRun(float radius, CardCommand action)
     {
-      target?.GetVisibleTargets(radius, card.isAimThroughWall).Foreach(x =>
+      target?.GetVisibleTargets(radius, card?.isAimThroughWall == true).Foreach(x =>
       {
         CardCommand c = action.Clone();
         c.target = x;
         // To make the target know what the sender is.
         c.user = user;
+        c.card = card;
         // Here to run it to illustrate that the target is spread by the character.
         c.Run();
       });
@@ -643,14 +647,10 @@ namespace GameCore
       target.SetNextEventSender(user);
       return target.CanCardRunsForPosition(card, selfPos, radius, pos);
     }
-    /// <summary>
-    /// This parameter named target shadows the target property. The null check and both calls below
-    /// use the argument, not command.remappedTarget.
-    /// </summary>
-    public bool CanCardRunsForCharacter(CardInfo card, Character target) {
+    public bool CanCardRunsForCharacter(CardInfo card, Character cha) {
       if (target == null) return false;
       target.SetNextEventSender(user);
-      return target.CanCardRunsForCharacter(card, target);
+      return target.CanCardRunsForCharacter(card, cha);
     }
     public string GetTargetTeamId(CardInfo card) {
       if (target == null) return null;
@@ -900,19 +900,15 @@ namespace GameCore
       target.SetNextEventSender(user);
       target.Revive();
     }
-    /// <summary>
-    /// The parameter shadows target, so this calls ApplyDamage on the passed character against
-    /// itself. The same shadowing applies in ApplyHeal and IsVisible(Character).
-    /// </summary>
-    public void ApplyDamage(float value, Character target) {
+    public void ApplyDamage(float value, Character taker) {
       if (target == null) return;
       target.SetNextEventSender(user);
-      target.ApplyDamage(value, target);
+      target.ApplyDamage(value, taker);
     }
-    public void ApplyHeal(float value, Character target) {
+    public void ApplyHeal(float value, Character taker) {
       if (target == null) return;
       target.SetNextEventSender(user);
-      target.ApplyHeal(value, target);
+      target.ApplyHeal(value, taker);
     }
     public void Heal(float value) {
       if (target == null) return;
@@ -1002,10 +998,10 @@ namespace GameCore
       target.SetNextEventSender(user);
       return target.GetVisibleTargets(detectorRadius, throughWall);
     }
-    public bool IsVisible(Character target, float detectorRadius) {
+    public bool IsVisible(Character cha, float detectorRadius) {
       if (target == null) return false;
       target.SetNextEventSender(user);
-      return target.IsVisible(target, detectorRadius);
+      return target.IsVisible(cha, detectorRadius);
     }
     public bool IsVisible(Vector3 pos, float detectorRadius) {
       if (target == null) return false;

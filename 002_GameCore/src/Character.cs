@@ -550,7 +550,7 @@ namespace GameCore
         public void RunCard(string cardId)
         {
             var card = Res.Cards.Get(cardId);
-            RunCard(card);
+            RunCard(card, this);
         }
 
         /// <summary>
@@ -680,7 +680,14 @@ namespace GameCore
                 // hand. The buff and card events fire after energy is paid.
                 DiscardHandCard(cardInHand);
                 AddSelfLogFormat("使用{0}", cardInHand?.displayName);
-                RunCard(cardInHand);
+                // The card acts on the unit(s) at the selected point: those within spreadRadius for
+                // a spread card, else the one standing there. With none it runs once untargeted.
+                var targets = selectedPosition == null ? new List<Character>()
+                    : cardInHand.spreadRadius > 0 ? CharacterDetector.GetTargets(selectedPosition.Value, cardInHand.spreadRadius, GetTargetTeamId(cardInHand), cardInHand.isAimThroughWall)
+                    : new List<Character> { Util.GetCharacterAtPosition(selectedPosition.Value) }.Where(x => x != null).ToList();
+                if (targets.Count == 0)
+                    targets.Add(null);
+                targets.Foreach(x => RunCard(cardInHand, x, selectedPosition, selectedPosition));
 
                 MuteNextSelfLog();
                 // Energy is spent through the creaser, so PreDecreaseEnergy buffs can still change
@@ -1094,7 +1101,7 @@ namespace GameCore
             }
             else if (setting != null)
             {
-                maxHp.value = hp.value = setting.hp;
+                hp.value = maxHp.value = setting.hp;
                 ResetDeckCards(setting.GetCardIds());
             }
 
@@ -1106,6 +1113,16 @@ namespace GameCore
                 maxHp.onChanged.AddListener(() => { archive.maxHp = maxHp; });
             }
         }
+
+        /// <summary>
+        /// hp stays within 0..maxHp.
+        /// </summary>
+        private float PreChangeHp(float v) => Mathf.Clamp(v, 0, maxHp);
+
+        /// <summary>
+        /// Energy is only kept from going below 0; it may stay above the maximum.
+        /// </summary>
+        private float PreChangeEnergy(float v) => Mathf.Clamp(v, 0, float.MaxValue);
 
         public void Die()
         {
@@ -1227,6 +1244,48 @@ namespace GameCore
         private void HealImpl(float v) => IncreaseHp(v);
 
         private void TakeDamageImpl(float v) => DecreaseHp(v);
+
+        private void IncreaseHpImpl(float v)
+        {
+            AddSelfLogFormat("增加{0}hp", v);
+            Util.ShowEffectHpChange(center, v, true);
+            hp.value += v;
+        }
+
+        private void DecreaseHpImpl(float v)
+        {
+            AddSelfLogFormat("减少{0}hp", v);
+            Util.ShowEffectHpChange(center, v, false);
+            hp.value -= v;
+        }
+
+        private void IncreaseEnergyImpl(float v)
+        {
+            AddSelfLogFormat("增加{0}能量", v);
+            Util.ShowEffectEnergyChange(center, v);
+            energy.value += v;
+        }
+
+        private void DecreaseEnergyImpl(float v)
+        {
+            AddSelfLogFormat("减少{0}能量", v);
+            Util.ShowEffectEnergyChange(center, -v);
+            energy.value -= v;
+        }
+
+        private void IncreaseStaminaImpl(float v)
+        {
+            AddSelfLogFormat("增加{0}体力", v);
+            Util.ShowEffectStaminaChange(center, v);
+            stamina.value += v;
+        }
+
+        private void DecreaseStaminaImpl(float v)
+        {
+            AddSelfLogFormat("减少{0}体力", v);
+            Util.ShowEffectStaminaChange(center, -v);
+            stamina.value -= v;
+        }
 
         private void IncreaseMaxStaminaImpl(float v = 1f)
         {
@@ -1446,6 +1505,35 @@ namespace GameCore
                 // Actor does not move through the path, but move to the destPos handly, a force correction
                 this.visualPosition = destPos;
             });
+        }
+
+        /// <summary>
+        /// Turns on the yaw only, so the body stays upright.
+        /// </summary>
+        public void TurnBodyTo(Vector3 destPos)
+        {
+            transform.LookAt(new Vector3(destPos.x, transform.position.y, destPos.z));
+        }
+
+        /// <summary>
+        /// Knock-back: moves about |force| cells along the force on the ground plane, stopping
+        /// before the first cell that is not walkable or is taken.
+        /// </summary>
+        public void TakeImpulse(Vector3 force)
+        {
+            var dir = new Vector3(force.x, 0, force.z).normalized;
+            var dest = position.value;
+            for (var i = 1; i <= Mathf.RoundToInt(force.magnitude); i++)
+            {
+                var p = position.value + dir * i;
+                p = new Vector3(Mathf.Round(p.x), p.y, Mathf.Round(p.z));
+                if (!Util.sceneEnv.IsWalkable(p) || !Util.CheckWalkable(p, co))
+                    break;
+                dest = p;
+            }
+
+            if (dest != position.value)
+                SetPosition(dest);
         }
 
         /// <summary>

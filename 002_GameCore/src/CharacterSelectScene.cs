@@ -49,6 +49,21 @@ namespace GameCore
             Refresh();
         }
 
+        ComponentCache<RectTransform> m_uiChaGroup;
+        ComponentCache<RectTransform> m_uiChaPrefab;
+
+        RectTransform uiChaGroup => canvas.FindChildCached<RectTransform>("CharacterGroup", ref m_uiChaGroup);
+        RectTransform uiChaPrefab => uiChaGroup.FindChildCached<RectTransform>("Character", ref m_uiChaPrefab);
+
+        /// <summary>
+        /// Lays out one element per selectable character from the group's template and redraws
+        /// each one, so a click that changes the selection repaints every element.
+        /// </summary>
+        void Refresh()
+        {
+            UIUtility.RefreshElements(uiChaPrefab, characters.Length, uiChaGroup, OnToggleChaIndex);
+        }
+
         void OnToggleChaIndex(RectTransform e, int i)
         {
             var cha = characters.Elem(i);

@@ -12,6 +12,17 @@ namespace GameCore
 
     public class DemoEndScene : GameEndScene
     {
+        /// <summary>
+        /// The game end's layout and button, with this scene's own stat and completion.
+        /// </summary>
+        protected override void Awake()
+        {
+            base.Awake();
+
+            EndSceneStat(sceneInfo.canvas.FindChild<RectTransform>("Stat"));
+            sceneInfo.loadNextScene = Complete;
+        }
+
         static void EndSceneStat(RectTransform x)
         {
             x.FindChild<Text>("Label").text = "总游戏时间";

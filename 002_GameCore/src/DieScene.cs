@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -12,6 +13,25 @@ namespace GameCore
 
     public class DieScene : GameScene
     {
+        /// <summary>
+        /// Reaching this scene counts as a lost run for tracking. Each party member gets one line
+        /// saying who killed it, and the button resets the run and returns to the title.
+        /// </summary>
+        protected override void Awake()
+        {
+            base.Awake();
+
+            AnalyTrack.Die();
+
+            sceneInfo.canvas.FindChild<Text>("Text").text = string.Join("\n", Util.gameArchive.player.characters.Where(Predicate).Select(GetCharacterKilledDescription));
+
+            var button = sceneInfo.canvas.FindChild<Button>("Continue");
+            if (button != null)
+                Util.Bind(button, "回到标题", sceneInfo.Exit, "ButtonClick");
+
+            sceneInfo.loadNextScene = Complete;
+        }
+
         /// <summary>
         /// Skips archive entries that have no character assigned.
         /// </summary>

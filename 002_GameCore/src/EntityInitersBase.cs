@@ -27,7 +27,8 @@ namespace GameCore {
 
 		//later called by implementation classes
 		public static IniterDict GetIniters(string category) {
-			return EntityInitersBase.initers.TryGetValue(category);
+			// A category with no initers gives an empty dictionary, so callers can iterate it.
+			return EntityInitersBase.initers.TryGetValue(category) ?? new IniterDict();
 		}
 
 		protected static void Set(string id, Action<Transform> init) => Set<Transform>(id, init);

@@ -12,6 +12,22 @@ namespace GameCore
 
     public class GameEndScene : GameScene
     {
+        /// <summary>
+        /// Shows the total play time; the button resets the run and returns to the title.
+        /// </summary>
+        protected override void Awake()
+        {
+            base.Awake();
+
+            EndSceneStat(sceneInfo.canvas.FindChild<RectTransform>("Stat"));
+
+            var button = sceneInfo.canvas.FindChild<Button>("Continue");
+            if (button != null)
+                Util.Bind(button, "回到标题", sceneInfo.Exit, "ButtonClick");
+
+            sceneInfo.loadNextScene = Complete;
+        }
+
         static void EndSceneStat(RectTransform x)
         {
             x.FindChild<Text>("Label").text = "总游戏时间";

@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using RectTransform = UnityEngine.RectTransform;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Linq;
 
 namespace GameCore
 {
@@ -299,6 +300,129 @@ namespace GameCore
         float nextNewHandCardEnableTime;
         float lastUseCardTime;
 
+        /// <summary>
+        /// Shows the pile's size on its button; a click lists the pile's cards, read-only.
+        /// </summary>
+        void UpdateCardList(Button btn, Text countText, CardList cards, string title)
+        {
+            // Redrawn only when the pile changed or a refresh is forced, as on a character switch.
+            if (!cards.CheckToUpdateUI(btn, forceUpdateUI))
+                return;
+
+            countText.text = cards.Count.ToString();
+            Util.Bind(btn, title, () => Util.ShowUIWindow<UICardSelector>(w =>
+            {
+                w.title = title;
+                w.cards = cards.ToList();
+            }), "ButtonClick");
+        }
+
+        /// <summary>
+        /// Lays the current character's hand out in a row, one element per card, glowing when the
+        /// character can pay for it. A card pressed in the use-card phase follows the pointer and
+        /// is used on the grid cell where it is released, if the card can run there; otherwise it
+        /// goes back to the hand.
+        /// </summary>
+        void UpdateHandCards(bool forceUpdate)
+        {
+            Character cha = curTurnCha;
+            CardList cards = cha.handCards;
+
+            // The glow depends on energy, so a change of energy redraws the faces too.
+            if (cha.energy.CheckToUpdateUI(uiHandCardGroup, forceUpdate))
+                forceUpdate = true;
+
+            if (cards.CheckToUpdateUI(uiHandCardGroup, forceUpdate))
+            {
+                float width = uiCardPrefab.rect.width;
+                UIUtility.RefreshElements(uiCardPrefab, cards.Count, uiHandCardGroup, (e, i) =>
+                {
+                    var card = cards.GetElement(i);
+                    card.RefreshUICardInfo(e, cha);
+
+                    // The layout state stays with the card while it is in hand. A card new to the
+                    // hand comes out of the deck button, one every 0.1 seconds.
+                    var h = card.uiObj as UIHandCard;
+                    if (h == null)
+                    {
+                        nextNewHandCardEnableTime = Mathf.Max(nextNewHandCardEnableTime, Time.time) + 0.1f;
+                        card.uiObj = h = new UIHandCard
+                        {
+                            curPos = uiHandCardGroup.InverseTransformPoint(uiDeckCard.position),
+                            curRot = Quaternion.identity,
+                            curScale = Vector3.zero,
+                            enableTime = nextNewHandCardEnableTime,
+                        };
+                    }
+                    h.card = card;
+                    // Spread evenly around the group's centre and fanned a little.
+                    float offset = i - (cards.Count - 1) / 2f;
+                    h.destPos = new Vector3(offset * width, 0, 0);
+                    h.destRot = Quaternion.Euler(0, 0, -offset * 3);
+                    h.destScale = Vector3.one;
+
+                    e.GetOrAddComponent<UIPointerDownListener>().SetListener("SelectHandCard", (PointerEventData pe) =>
+                    {
+                        if (cha.isPlayerControllable && cha.IsPhase(Character.Phase.UseCard))
+                            selectedHandCard = h;
+                    });
+                    Util.SetUpdater(e, "UpdateHandCard", () => UpdateHandCard(e, h));
+                });
+            }
+
+            if (selectedHandCard != null)
+                UpdateSelectedHandCard(cha);
+        }
+
+        /// <summary>
+        /// Moves the element a step toward its place in the hand, or toward the pointer while it is
+        /// dragged. It stays hidden in the deck until its enable time.
+        /// </summary>
+        void UpdateHandCard(RectTransform e, UIHandCard h)
+        {
+            if (Time.time >= h.enableTime)
+            {
+                bool dragged = h == selectedHandCard;
+                float t = Time.deltaTime * 12;
+                h.curPos = Vector3.Lerp(h.curPos, dragged ? uiHandCardGroup.InverseTransformPoint(GetMouseUIPosition()) : h.destPos, t);
+                h.curRot = Quaternion.Lerp(h.curRot, dragged ? Quaternion.identity : h.destRot, t);
+                h.curScale = Vector3.Lerp(h.curScale, h.destScale, t);
+            }
+            e.localPosition = h.curPos;
+            e.localRotation = h.curRot;
+            e.localScale = h.curScale;
+        }
+
+        /// <summary>
+        /// While held, shows the card's range and highlights the units it would reach at the
+        /// pointed cell; on release uses it there. Over the hand itself the card is not aimed.
+        /// </summary>
+        void UpdateSelectedHandCard(Character cha)
+        {
+            var card = selectedHandCard.card;
+            Vector3 p = GetMouseWorldPositionPlaneXZ();
+            var point = new Vector3(Mathf.Round(p.x), 0, Mathf.Round(p.z));
+            bool canUse = !uiHandCardGroup.ContainsScreenPosition(Input.mousePosition)
+                && cha.CanCardRunsForPosition(card, cha.position, card.range, point);
+
+            if (Input.GetMouseButton(0))
+            {
+                uiUseCardArea.SetActive(true);
+                cha.DrawFov(card.range);
+                if (canUse)
+                    CharacterDetector.GetTargets(point, card.spreadRadius, cha.GetTargetTeamId(card), card.isAimThroughWall).Foreach(x => x.UpdateUIHighlight());
+                return;
+            }
+
+            uiUseCardArea.SetActive(false);
+            selectedHandCard = null;
+            if (!canUse)
+                return;
+
+            cha.selectedPosition = point;
+            lastUseCardTime = Time.time;
+            cha.UseCardByIndex(cha.handCards.FindIndex(x => x == card));
+        }
     }
 
 

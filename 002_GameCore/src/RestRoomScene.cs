@@ -112,6 +112,27 @@ namespace GameCore
         }
         StageInfo stage { get => Util.game.currentStage; }
 
+        /// <summary>
+        /// Binds the menu buttons under the canvas and the money text. Play and Save both lead to
+        /// the next level; Play goes there through the scene's fade.
+        /// </summary>
+        protected override void Awake()
+        {
+            base.Awake();
+
+            sceneInfo.loadNextScene = OnMenu_Save;
+
+            Util.Bind(canvas.FindChild<Text>("Money/Text"), GetMoneyText);
+            Util.Bind(canvas.FindChild<Button>("Play"), "出发", OnMenu_Play, "ButtonClick");
+            OnMenu_BoxDrone(canvas.FindChild<Button>("BoxDrone"));
+            OnMenu_SupplyDrone(canvas.FindChild<Button>("SupplyDrone"));
+            OnMenu_RewardAd(canvas.FindChild<Button>("RewardAd"));
+            OnMenu_Shop(canvas.FindChild<Button>("Shop"));
+            Util.Bind(canvas.FindChild<Button>("Deck"), "牌组", OnMenu_Deck, "ButtonClick");
+            Util.Bind(canvas.FindChild<Button>("Setting"), "设置", OnMenu_Setting, "ButtonClick");
+            Util.Bind(canvas.FindChild<Button>("Save"), "保存", OnMenu_Save, "ButtonClick");
+        }
+
         #region 菜单按钮点击事件
         List<CardInfo> shopCards; // 商品卡片
         int refreshBuyPrice; // 刷新价格
@@ -356,6 +377,18 @@ namespace GameCore
                 };
                 chaSel.onCancel = () => { };
             });
+        }
+
+        /// <summary>
+        /// Lists the deck of the character picked in chaSel. The list is read-only: without
+        /// onConfirm the window offers only its close button.
+        /// </summary>
+        void ShowCharacterDeck(UIArchiveCharacterSelector chaSel, UICardSelector cardSel)
+        {
+            var chaId = chaSel.characterIds.Elem(chaSel.selectedIndex);
+            cardSel.title = Res.Characters.Get(chaId)?.displayName + "的牌组";
+            cardSel.cards = Util.gameArchive.player.characters.Find(x => x.characterId == chaId)?.deckCardIds
+                .Select(x => Res.Cards.Get(x, true)).ToList();
         }
 
         void OnMenu_Setting()

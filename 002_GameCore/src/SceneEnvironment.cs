@@ -117,6 +117,14 @@ namespace GameCore
             border.localScale = size;
         }
 
+        /// <summary>
+        /// The backdrop under every map: entity "BG", placed at the environment's origin.
+        /// </summary>
+        void LoadBG()
+        {
+            Util.CreateChildEntity<Transform>(this, "BG");
+        }
+
         private Func<Vector3, Transform> CreateLoader(string prefabId, Transform parent)
         {
             var loaderCmd = Command.Parse(prefabId);

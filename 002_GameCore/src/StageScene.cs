@@ -196,6 +196,15 @@ namespace GameCore
 
             return ended;
         }
+        /// <summary>
+        /// The HUD's Menu button opens the pause menu (resume, settings, back to title).
+        /// </summary>
+        void InitUI()
+        {
+            var btnMenu = uiHud.FindChild<Button>("Menu");
+            if (btnMenu != null)
+                Util.Bind(btnMenu, "菜单", () => Util.ShowUIWindow<UIPauseMenu>(), "ButtonClick");
+        }
         void InitCharacters()
         {
             //Player
@@ -234,6 +243,31 @@ namespace GameCore
         Character CreateCharacterInactive(string teamId, string enemyTeamId, CharacterInfo chaSetting, CharacterArchive archiveData, int index, bool useAI = false)
         {
             return CreateCharacterInactive(null, teamId, enemyTeamId, chaSetting, archiveData, index, useAI);
+        }
+        /// <summary>
+        /// Returns the character inactive, so the caller can finish setting it up before its Awake
+        /// runs. Without a position it stands on the index-th spawn point of its team, moved to
+        /// the nearest walkable cell. Map characters are made while the map builds, before seed is
+        /// set; they shuffle their deck with a random seed then.
+        /// </summary>
+        Character CreateCharacterInactive(Vector3? pos, string teamId, string enemyTeamId, CharacterInfo chaSetting, CharacterArchive archiveData, int index, bool useAI)
+        {
+            if (chaSetting == null) return null;
+
+            var cha = Util.CreateChildEntityInactive<Character>(env);
+            cha.id = chaSetting.id;
+            cha.setting = chaSetting;
+            cha.teamId = teamId;
+            cha.enemyTeamId = enemyTeamId;
+            cha.archive = archiveData;
+            cha.useAI = useAI;
+            cha.seed = seed?.SnapshotBranch();
+            // Team and index, e.g. "Player0", the name InitCharacters looks up.
+            cha.name = teamId + index;
+            var spawnPoint = SpawnPoint.all.Where(x => x.type == teamId).ElementAtOrDefault(index);
+            cha.position.value = FindWalkablePosition(pos ?? spawnPoint?.transform.position ?? Vector3.zero);
+            CreateWorldHud(cha);
+            return cha;
         }
         public Character CreateNeutralCharacter(string chaId, Vector3? pos)
         {

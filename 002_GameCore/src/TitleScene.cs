@@ -4,6 +4,15 @@ namespace GameCore
 {
     public class TitleScene : GameScene
     {
+        protected override void Awake()
+        {
+            base.Awake();
+
+            Util.Bind(canvas.FindChild<Button>("NewGame"), "新游戏", ClickNewGame, "ButtonClick");
+            Util.Bind(canvas.FindChild<Button>("LoadGame"), "继续游戏", ClickLoadGame, "ButtonClick");
+            Util.Bind(canvas.FindChild<Button>("Setting"), "设置", ClickSetting, "ButtonClick");
+        }
+
         void ClickNewGame()
         {
             // A warning about deleting the save is shown only after the intro has been played; on

@@ -132,5 +132,33 @@ namespace GameCore
             }
         }
         #endregion
+
+        /// <summary>
+        /// The fills show range and spread radius as a part of this many tiles.
+        /// </summary>
+        const float maxFillTiles = 10;
+
+        /// <summary>
+        /// Draws the card's face, or only its back when showBack; the glow shows when showGlow.
+        /// Range and spread radius are hidden when the card has none.
+        /// </summary>
+        public void Refresh(CardInfo card, bool showBack, bool showGlow)
+        {
+            front.SetActive(!showBack);
+            back.SetActive(showBack);
+            if (showBack) return;
+
+            bg.SetSprite(card.uiUseSmallBackground ? card.uiCardSmallBackgroundSprite : card.uiCardBackgroundSprite);
+            title.text = card.displayName;
+            description.text = card.description;
+            art.SetSprite(card.uiArtSprite);
+            energyReq.text = card.energyReq.ToString();
+            range.SetActive(card.range > 0);
+            if (rangeFill) rangeFill.fillAmount = card.range / maxFillTiles;
+            spreadRadius.SetActive(card.spreadRadius > 0);
+            if (spreadRadiusFill) spreadRadiusFill.fillAmount = card.spreadRadius / maxFillTiles;
+            glow.SetSprite(card.uiCardGlowSprite);
+            glow.SetActive(showGlow);
+        }
     }
 }

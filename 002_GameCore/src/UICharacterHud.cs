@@ -29,6 +29,11 @@ namespace GameCore
         private ComponentCache<Text> m_staminaText;
         public Text staminaText => this.staminaBar?.FindChildCached("Stamina", ref m_staminaText);
 
+        protected virtual void Awake()
+        {
+
+        }
+
         protected virtual void Start()
         {
 
@@ -56,6 +61,24 @@ namespace GameCore
             UpdateProp(forceUpdate, cha.hp, cha.maxHp, hpText, hpBar, true);
             UpdateProp(forceUpdate, cha.energy, cha.maxEnergy, energyText, energyBar, false);
             UpdateProp(forceUpdate, cha.stamina, cha.maxStamina, staminaText, staminaBar, false);
+        }
+
+        /// <summary>
+        /// Redraws the bar (out of max) and the "cur/max" text, both rounded up, when either value
+        /// changed since this hud drew them, or when forced; the text turns red at 0 when
+        /// redWhenEmpty.
+        /// </summary>
+        private void UpdateProp(bool forceUpdate, TELVIRIXValue<float> cur, TELVIRIXValue<float> max, Text text, Slider bar, bool redWhenEmpty)
+        {
+            // Both checks run, so each value is marked drawn for this hud.
+            if (!(cur.CheckToUpdateUI(this, forceUpdate) | max.CheckToUpdateUI(this, forceUpdate))) return;
+
+            if (bar)
+            {
+                bar.maxValue = max;
+                bar.value = cur;
+            }
+            if (text) text.text = DecoratePropText($"{Mathf.CeilToInt(cur)}/{Mathf.CeilToInt(max)}", redWhenEmpty && ShouldRed(cur));
         }
 
         private string DecoratePropText(string t, bool isRed)

@@ -23,6 +23,11 @@ namespace GameCore
         {
             get { return Util.TryParseVersion(versionCode); }
         }
+
+        /// <summary>
+        /// The text of this entry's row in the log window.
+        /// </summary>
+        public override string ToString() => description;
     }
 
     public class UIDevlog : UIWindow

@@ -139,7 +139,7 @@ namespace GameCore
 				{
 					Util.BindCardElement(this.elementGroup, this.elementPrefab, i, (e, i) =>
 					{
-						e.onRefreshValue = () =>
+						e.GetOrAddComponent<UIRecycledElement>().onRefreshValue = () =>
 						{
 							OnRefreshElement(e, i);
 							onRefreshElement?.Invoke(e, i);
@@ -151,7 +151,7 @@ namespace GameCore
 				{
 					Util.BindCardElement(this.hudGroup, this.hudElementPrefab, i, (e, i) =>
 					{
-						e.onRefreshValue = () =>
+						e.GetOrAddComponent<UIRecycledElement>().onRefreshValue = () =>
 						{
 							OnRefreshHudElement(e, i);
 							onRefreshHudElement?.Invoke(e, i);
@@ -164,7 +164,7 @@ namespace GameCore
 				{
 					Util.BindCardButton(this.customButtonGroup, this.customButtonPrefab, i, (e, i) =>
 					{
-						e.onRefreshValue = () =>
+						e.GetOrAddComponent<UIRecycledElement>().onRefreshValue = () =>
 						{
 							onRefreshCustomButton?.Invoke(e, i);
 						};
@@ -175,7 +175,7 @@ namespace GameCore
 
 				// Removes every button except the prefab so the three standard buttons below are
 				// rebuilt fresh on each refresh.
-				this.buttonGroup.ForEachChild<Button>(e => e.gameObject.DestroyGameObject(),
+				this.buttonGroup.ForEachChild<Button>(e => e.DestroyImmediateGameObject(),
 				e => e == this.buttonPrefab);
 
 				// With mustSelectCount 0 or less the confirm button stays hidden even when
@@ -190,7 +190,7 @@ namespace GameCore
 							// Slots 0, 1 and 2 hold confirm, cancel and close; close is visible
 							// only when the other two are not.
 							e.gameObject.SetActive(allowSelect && allowConfirm);
-							e.onRefreshValue = e.BindAndRefresh(ResSpriteIcons.Confirm, "确认", () => this.Conform());
+							e.GetOrAddComponent<UIRecycledElement>().onRefreshValue = e.BindAndRefresh(ResSpriteIcons.Confirm, "确认", () => this.Conform());
 						});
 					},
 					() =>
@@ -198,7 +198,7 @@ namespace GameCore
 						Util.BindCardButton(this.buttonGroup, this.buttonPrefab, 1, (e, i) =>
 						{
 							e.gameObject.SetActive(allowSelect && allowCancel);
-							e.onRefreshValue = e.BindAndRefresh(ResSpriteIcons.Cancel, "取消", () =>
+							e.GetOrAddComponent<UIRecycledElement>().onRefreshValue = e.BindAndRefresh(ResSpriteIcons.Cancel, "取消", () =>
 							{
 								// Cancel closes first, then invokes onCancel.
 								Close();
@@ -211,7 +211,7 @@ namespace GameCore
 						Util.BindCardButton(this.buttonGroup, this.buttonPrefab, 2, (e, i) =>
 						{
 							e.gameObject.SetActive(!allowSelect);
-							e.onRefreshValue = e.BindAndRefresh("关闭", () =>
+							e.GetOrAddComponent<UIRecycledElement>().onRefreshValue = e.BindAndRefresh("关闭", () =>
 							{
 								Close();
 							});

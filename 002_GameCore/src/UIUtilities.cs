@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace GameCore
@@ -37,6 +40,80 @@ namespace GameCore
 
             e.FindChild<Slider>("HpBar").value = chaArchive.hp / chaArchive.maxHp;
             e.FindChild<Text>("HpBar/HP").text = $"{chaArchive.hp}/{chaArchive.maxHp}";
+        }
+    }
+    /// <summary>
+    /// Marks a copy of a template made by UIUtility; the window that binds it (UIWindow.Refresh)
+    /// runs its onRefreshValue on each refresh.
+    /// </summary>
+    public class UIRecycledElement : MonoBehaviour
+    {
+        public Component template;
+        public bool isNew;
+        public bool isBound;
+        public Action onRefreshValue;
+    }
+
+    public static class UIUtility
+    {
+        /// <summary>
+        /// Shows count copies of template under parent, made on first need and kept for reuse:
+        /// the template and the copies beyond count are hidden.
+        /// </summary>
+        public static void RefreshElements<T>(this T template, int count, RectTransform parent, Action<T, int> onElement) where T : Component
+        {
+            for (int i = 0; i < count; i++)
+            {
+                var e = template.GetOrCloneElement(parent, i);
+                onElement(e, i);
+                e.GetComponent<UIRecycledElement>().isNew = false;
+            }
+            GetElements(template, parent).Skip(count).Foreach(x => x.SetActive(false));
+        }
+
+        /// <summary>
+        /// Runs action only while the element is being set up for the first time, i.e. inside the
+        /// RefreshElements call that created it.
+        /// </summary>
+        public static void OnCreateRecycled(GameObject go, Action action)
+        {
+            if (go.GetComponent<UIRecycledElement>()?.isNew == true) action();
+        }
+
+        static readonly ConditionalWeakTable<UnityEventBase, Dictionary<string, UnityAction<bool>>> eventListeners = new ConditionalWeakTable<UnityEventBase, Dictionary<string, UnityAction<bool>>>();
+
+        /// <summary>
+        /// Adds action to evt in place of the one added before under the same id.
+        /// </summary>
+        public static void SetListener(UnityEvent<bool> evt, string id, UnityAction<bool> action)
+        {
+            var listeners = eventListeners.GetOrCreateValue(evt);
+            if (listeners.TryGetValue(id, out var old)) evt.RemoveListener(old);
+            evt.AddListener(listeners[id] = action);
+        }
+
+        /// <summary>
+        /// The index-th copy of template under parent, shown and marked bound; made when missing.
+        /// The template itself stays hidden.
+        /// </summary>
+        public static T GetOrCloneElement<T>(this T template, RectTransform parent, int index) where T : Component
+        {
+            template.SetActive(false);
+            var info = GetElements(template, parent).ElementAtOrDefault(index);
+            if (info == null)
+            {
+                info = template.CloneGameObjectAsChild(parent).gameObject.AddComponent<UIRecycledElement>();
+                info.template = template;
+                info.isNew = true;
+            }
+            info.isBound = true;
+            info.SetActive(true);
+            return info.GetComponent<T>();
+        }
+
+        static IEnumerable<UIRecycledElement> GetElements(Component template, RectTransform parent)
+        {
+            return parent.GetComponentsInChildren<UIRecycledElement>(true).Where(x => x.template == template && x.transform.parent == parent);
         }
     }
 }

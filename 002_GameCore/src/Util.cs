@@ -410,6 +410,14 @@ namespace GameCore {
 			return LinecastCheckObstacle( startPos, destPos, GameLayers.Obstacle );
 		}
 
+		/// <summary>
+		/// The first hit on the line, or a default hit (no collider) when the line is clear.
+		/// </summary>
+		public static RaycastHit LinecastCheckObstacle( Vector3 startPos, Vector3 destPos, LayerMask layerMask ){
+			Physics.Linecast( startPos, destPos, out var hit, layerMask );
+			return hit ;
+		}
+
 		public static bool CheckWalkable( Vector3 pos, Collider excluded = null ){
 			// Any obstacle or character within 0.49 blocks the position, except the one excluded
 			// collider.
@@ -424,6 +432,22 @@ namespace GameCore {
 			}
 
 			return true ;
+		}
+
+		/// <summary>
+		/// A random cell of the map that the path grid allows and no obstacle or character holds;
+		/// Vector3.zero when there is none.
+		/// </summary>
+		public static Vector3 GetRandomWalkablePositionInSceneEnv(){
+			var env = sceneEnv ;
+			var cells = new List<Vector3>();
+			for ( int x = 0; x < env.size.x; x++ ) {
+				for ( int z = 0; z < env.size.z; z++ ) {
+					var pos = new Vector3( x, 0, z );
+					if ( env.IsWalkable( pos ) && CheckWalkable( pos ) ) cells.Add( pos );
+				}
+			}
+			return cells.Elem( UnityEngine.Random.Range( 0, cells.Count ) );
 		}
 
 		/* when EventSys need method reference, pass through there functions : */
@@ -858,6 +882,19 @@ namespace GameCore {
 				allowCloseSound = false;
 			}
 
+			/// <summary>
+			/// Confirm and Cancel close the box, then run their callback; Cancel shows only when
+			/// there is an onCancel.
+			/// </summary>
+			public override void Refresh() {
+				base.Refresh();
+				this.FindChild<Text>("Title").text = title ;
+				this.FindChild<Text>("Content").text = content ;
+				this.FindChild<Button>("Confirm").Bind( "确认", () => { Close(); onConfirm?.Invoke(); } );
+				var cancel = this.FindChild<Button>("Cancel");
+				cancel.SetActive( onCancel != null );
+				cancel.Bind( "取消", () => { Close(); onCancel?.Invoke(); } );
+			}
 		}
 		
 		/// <summary>
@@ -1081,6 +1118,10 @@ namespace GameCore {
 			return cha ;
 		}
 
+		public static Character MouseRaycastCharacter() {
+			return MouseRaycast<Character>( GameLayers.Character );
+		}
+
 		public static RaycastHit MouseRaycast(LayerMask layerMask) {
 			RaycastHit rhit;
 			Ray camRay = GetWorldCamera().ScreenPointToRay(Input.mousePosition);
@@ -1091,6 +1132,24 @@ namespace GameCore {
 		public static void SetChildLabel(this RectTransform obj, string text, Sprite icon, Color color) {
 			if ( obj == null ) return ;
 			obj.FindChild<RectTransform>("Label").SetLabel( text, icon, color );
+		}
+
+		/// <summary>
+		/// Text and colour go to the "Text" (or "Label") child, the icon to the "Icon" child, which
+		/// hides without one.
+		/// </summary>
+		public static void SetLabel( this RectTransform obj, string text, Sprite icon, Color color ) {
+			if ( obj == null ) return ;
+			var t = FindLabelText( obj );
+			if ( t ) {
+				t.text = text ;
+				t.color = color ;
+			}
+			obj.FindChild<Image>("Icon").SetSprite( icon );
+		}
+
+		private static Text FindLabelText( Component obj ) {
+			return obj.FindChild<Text>("Text") ?? obj.FindChild<Text>("Label");
 		}
 		
 		public static void SetNativeSizeAndFit( this Image image ) {
@@ -1108,6 +1167,81 @@ namespace GameCore {
 		
 		public static void Bind( this Button obj, string label, Action action, string soundId = "ButtonClick" ) {
 			obj.Bind( null, label, action, soundId );
+		}
+
+		/// <summary>
+		/// A null label keeps the button's text; a null icon hides its "Icon" child. The click
+		/// listeners are replaced, so binding again does not stack actions.
+		/// </summary>
+		public static void Bind( this Button obj, Sprite icon, string label, Action action, string soundId = "ButtonClick" ) {
+			var t = FindLabelText( obj );
+			if ( label != null && t ) t.text = label ;
+			obj.FindChild<Image>("Icon").SetSprite( icon );
+			obj.onClick.RemoveAllListeners();
+			obj.onClick.AddListener( ()=> {
+				PlaySound( soundId );
+				action?.Invoke();
+			});
+		}
+
+		/// <summary>
+		/// The action runs when the toggle turns on; setting isOn here does not run it.
+		/// </summary>
+		public static void Bind( this Toggle obj, string label, bool isOn, Action action, string soundId = "ButtonClick" ) {
+			var t = FindLabelText( obj );
+			if ( label != null && t ) t.text = label ;
+			obj.onValueChanged.RemoveAllListeners();
+			obj.isOn = isOn ;
+			obj.onValueChanged.AddListener( (v)=> {
+				if ( !v ) return ;
+				PlaySound( soundId );
+				action?.Invoke();
+			});
+		}
+
+		/// <summary>
+		/// Binds now and returns the binding, so a refresh can apply it again.
+		/// </summary>
+		public static Action BindAndRefresh( this Button obj, Sprite icon, string label, Action action ) {
+			Action bind = ()=> obj.Bind( icon, label, action );
+			bind();
+			return bind ;
+		}
+
+		public static Action BindAndRefresh( this Button obj, string label, Action action ) {
+			return obj.BindAndRefresh( null, label, action );
+		}
+
+		/// <summary>
+		/// Shows the index-th copy of prefab under group (made on first use, the prefab stays
+		/// hidden) and lets init set it up. Copies a window refresh leaves unbound are hidden.
+		/// </summary>
+		public static void BindCardElement( RectTransform group, RectTransform prefab, int index, Action<RectTransform,int> init ) {
+			init( prefab.GetOrCloneElement( group, index ), index );
+		}
+
+		public static void BindCardButton( RectTransform group, Button prefab, int index, Action<Button,int> init ) {
+			init( prefab.GetOrCloneElement( group, index ), index );
+		}
+
+		/// <summary>
+		/// A button from "Entity/UI/Button" (label in its "Text" child) under parent.
+		/// </summary>
+		public static Button AddButton( RectTransform parent, string label, Action onClick ) {
+			var btn = CreateFromRes<Button>( "Entity/UI/Button", parent );
+			btn.Bind( label, onClick );
+			return btn ;
+		}
+
+		/// <summary>
+		/// The size the text takes when drawn by the window text ("Entity/UI/WindowText").
+		/// </summary>
+		public static Vector2 MeasureTextRenderSize( string text ) {
+			var t = CreateFromRes<Text>( "Entity/UI/WindowText" );
+			t.text = text ;
+			var size = new Vector2( t.preferredWidth, t.preferredHeight );
+			UnityEngine.Object.DestroyImmediate( t.gameObject );
+			return size ;
 		}
 		
 		public static void Bind( this Slider obj, Func<float> getter, Action<float> setter ) {

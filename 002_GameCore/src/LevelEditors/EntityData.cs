@@ -16,7 +16,7 @@ namespace GameCore.LevelEditors
 
         public Vector3 eulerAngles;
 
-        private string resPath{get{return string.Format("{0}#{1}",groupId,prefabId);}}
+        private string resPath{get{return string.Format("{0}/{1}",groupId,prefabId);}}
 
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private Transform _transform;
@@ -61,8 +61,9 @@ namespace GameCore.LevelEditors
             {
                 parentToSpawn =parent.CreateChildGameObject(groupId).transform;
             }
-            // resPath is "groupId#prefabId", e.g. "Entity#tree".
-            transform = Util.CreateChildEntity<Transform>(parentToSpawn, resPath);
+            // resPath is "groupId/prefabId", e.g. "Floor/tree", under the level editor's resource
+            // root, where the brush lists find the prefabs.
+            transform = parentToSpawn.CreateChildFromLevelEditorRes<Transform>(resPath);
 
             if (transform == null)
             {

@@ -85,7 +85,7 @@ namespace GameCore.LevelEditors
 
         void LoadEntityPrefabs(string category)
         {
-            groupPrefabs[category] = Res.LoadAll<Transform>($"{category}").ToArray();
+            groupPrefabs[category] = Res.LoadAll<Transform>($"{resRootPath}/{category}").ToArray();
         }
 
 
@@ -178,6 +178,44 @@ namespace GameCore.LevelEditors
         void InitPaintTools()
         {
             backScreenPointerChecker.SetListener($"Paint", Paint);
+
+            // B picks the brush and E the eraser, as in common paint programs.
+            Util.SetUpdater(this, "PaintToolKeys", () =>
+            {
+                if (Input.GetKeyDown(KeyCode.B)) paintTool = PaintTool.Brush;
+                if (Input.GetKeyDown(KeyCode.E)) paintTool = PaintTool.Eraser;
+            });
+        }
+
+        /// <summary>
+        /// Runs every frame the pointer is held on the back screen. The pointed cell is the
+        /// pointer's point on the XZ plane, in room space, snapped to whole units. The brush puts
+        /// the selected prefab of the selected group there and the eraser removes that group's
+        /// entity; a cell already done with the same tool is skipped, so a held pointer does not
+        /// rebuild it every frame. Holding Alt picks the brush from the cell instead (with Shift,
+        /// its group too).
+        /// </summary>
+        void Paint(PointerEventData e)
+        {
+            // The middle button pans the camera.
+            if (currentRoom == null || paintTool == PaintTool.None || Input.GetMouseButton(2)) return;
+
+            var p = currentRoom.transform.InverseTransformPoint(cam.GetWorldPositionOnPlaneXZ(e.position));
+            var pos = new Vector3(Mathf.Round(p.x), 0, Mathf.Round(p.z));
+
+            if (Input.GetKey(KeyCode.LeftAlt))
+            {
+                UseEyedropper(pos, Input.GetKey(KeyCode.LeftShift));
+                refreshRoomInspectorViewElements?.Invoke();
+                RefreshPrefabView();
+                return;
+            }
+
+            // A null prefab id makes SetEntity remove the entity, which is the eraser.
+            var prefabId = paintTool == PaintTool.Brush ? brushPrefabId : null;
+            if (pos == lastMousePos && lastPaintEntity?.prefabId == prefabId) return;
+            lastMousePos = pos;
+            lastPaintEntity = currentRoom.SetEntity(prefabId, brushGroupId, pos);
         }
 
         void UseEyedropper(Vector3 position, bool pickGroup)

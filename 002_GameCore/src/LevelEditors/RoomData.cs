@@ -81,7 +81,8 @@ namespace GameCore.LevelEditors
             {
                 // A position can hold one entity per group, so painting over one replaces its
                 // prefab instead of stacking.
-                var entity = entities.FindOrAdd(x => x.position == position && x.groupId == groupId, () => new EntityData());
+                // New entities are version 2: their position is already on the XZ plane.
+                var entity = entities.FindOrAdd(x => x.position == position && x.groupId == groupId, () => new EntityData() { version = 2 });
                 entity.prefabId = prefabId;
                 entity.groupId = groupId;
                 entity.position = position;

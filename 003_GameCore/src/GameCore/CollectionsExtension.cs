@@ -351,7 +351,12 @@ namespace GameCore
             return '\0';
         }
 
-        public static TSource Elem<TSource>(this IList<TSource> list, int index)
+        public static TSource Elem<TSource>(this IList<TSource> list, int index = 0)
+        {
+            return list.GetElement(index);
+        }
+
+        public static TSource ElemOrDefault<TSource>(this IList<TSource> list, int index)
         {
             return list.GetElement(index);
         }
@@ -524,6 +529,35 @@ namespace GameCore
             {
                 dic[key] = value;
             }
+        }
+
+        /// <summary>
+        /// The value stored under key, or default when the dictionary or the key is null or the key
+        /// is missing.
+        /// </summary>
+        public static TValue TryGetValue<TKey, TValue>(this IDictionary<TKey, TValue> dic, TKey key)
+        {
+            if (dic == null || key == null)
+            {
+                return default(TValue);
+            }
+
+            dic.TryGetValue(key, out var value);
+            return value;
+        }
+
+        /// <summary>
+        /// The value stored under key; when missing, create() is stored under key and returned.
+        /// </summary>
+        public static TValue GetOrSet<TKey, TValue>(this IDictionary<TKey, TValue> dic, TKey key, Func<TValue> create)
+        {
+            if (!dic.TryGetValue(key, out var value))
+            {
+                value = create();
+                dic[key] = value;
+            }
+
+            return value;
         }
 
         /// <summary>

@@ -6,6 +6,26 @@ using Debug = UnityEngine.Debug;
 
 namespace GameCore
 {
+	public enum AnchorPresets
+	{
+		TopLeft, TopCenter, TopRight,
+		MiddleLeft, MiddleCenter, MiddleRight,
+		BottomLeft, BottomCenter, BottomRight,
+		StretchHorizontalTop, StretchHorizontalMiddle, StretchHorizontalBottom,
+		StretchVerticalLeft, StretchVerticalCenter, StretchVerticalRight,
+		StretchAll,
+	}
+
+	/// <summary>
+	/// Rows top to bottom, each left to right; SetPivot relies on this order.
+	/// </summary>
+	public enum PivotPresets
+	{
+		TopLeft, TopCenter, TopRight,
+		MiddleLeft, MiddleCenter, MiddleRight,
+		BottomLeft, BottomCenter, BottomRight,
+	}
+
 	public static class RectTransformExtensions
 	{
 		/// <summary>
@@ -167,6 +187,25 @@ namespace GameCore
 				case (AnchorPresets.StretchAll): { source.SetAnchorMinMax(0, 0, 1, 1); source.sizeDelta = Vector2.zero; break; }
 			}
 			source.anchoredPosition = new Vector2(offsetX, offsetY);
+			return source;
+		}
+
+		/// <summary>
+		/// Example: MiddleRight gives pivot (1, 0.5).
+		/// </summary>
+		public static RectTransform SetPivot(this RectTransform source, PivotPresets preset)
+		{
+			source.pivot = new Vector2((int)preset % 3 * 0.5f, 1 - (int)preset / 3 * 0.5f);
+			return source;
+		}
+
+		/// <summary>
+		/// Sets the size in local units along both axes, whatever the anchors.
+		/// </summary>
+		public static RectTransform SetSize(this RectTransform source, float width, float height)
+		{
+			source.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
+			source.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height);
 			return source;
 		}
 

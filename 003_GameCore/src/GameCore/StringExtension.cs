@@ -268,6 +268,14 @@ namespace GameCore
 		}
 
 		/// <summary>
+		/// Reads the JSON text as a T with the game's JSON settings; default when it is not a T.
+		/// </summary>
+		public static T DeserializeJsonStringTo<T>(this string json)
+		{
+			return GameJsonUtility.FromJson<T>(json);
+		}
+
+		/// <summary>
 		/// Determines whether [contains ignore case] [the specified b].
 		/// </summary>
 		/// <returns><c>true</c> if [contains ignore case] [the specified b]; otherwise, <c>false</c>.</returns>

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Text;
 
 
-namespace GameCore.Experiments.TestCommand2
+namespace GameCore
 {
 	/// <summary>
 	/// Node of a text command tree. T is the concrete node type, so tree members return T and "this
@@ -129,6 +129,10 @@ namespace GameCore.Experiments.TestCommand2
 				yield return p;
 				p =  p.parent;
 			}
+		}
+		public virtual IEnumerable<T> GetSelfAndParents()
+		{
+			return GetParents();
 		}
 		public virtual bool isPureText{get{ return !isCommand && !isGroup;}}
 		/// <summary>
@@ -430,6 +434,9 @@ namespace GameCore.Experiments.TestCommand2
 
 		public virtual object GetValueByType(System.Type type)
 		{
+			// Nullable<T> takes the value of T, and any enum type is parsed from the text by name.
+			type = type == null ? null : Nullable.GetUnderlyingType(type) ?? type;
+			if(type != null && type.IsEnum) return System.Enum.Parse(type, valueString);
 			switch(type?.FullName)
 			{
 				case "System.Single":return valueFloat;

@@ -1,4 +1,4 @@
-namespace GameCore.Experiments.TestCommand2
+namespace GameCore
 {
     /// <summary>
     /// Binds the generic command tree to a concrete type in this namespace, with no additions.

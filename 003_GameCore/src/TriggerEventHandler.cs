@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Receives the other collider of a trigger enter or exit (see TriggerEventListener).
+/// </summary>
+public delegate void TriggerEventHandler(Collider other);
