@@ -201,11 +201,10 @@ namespace UnityEngine
         internal void DestroyNow()
         {
             if (destroyed) return;
-            if (activeInHierarchy) foreach (Component c in components.ToArray())
+            foreach (Component c in components.ToArray())
                 if (c.enabledCalled && !c.destroyed) { c.enabledCalled = false; PlayerLoop.Send(c, "OnDisable"); }
             foreach (Component c in components.ToArray()) {
                 if (c.destroyed) continue;
-                if (c.enabledCalled) { c.enabledCalled = false; PlayerLoop.Send(c, "OnDisable"); }
                 if (c.awoken) PlayerLoop.Send(c, "OnDestroy");
                 if (c is MonoBehaviour) ((MonoBehaviour)c).StopAllCoroutines();
             }

@@ -81,8 +81,6 @@ namespace UnityEngine
         {
             foreach (Component c in PlayerLoop.LiveComponents())
                 if (type.IsInstanceOfType(c) && c.gameObject.activeInHierarchy) return c;
-            if (type == typeof(GameObject) || type.IsSubclassOf(typeof(GameObject)))
-                foreach (GameObject g in PlayerLoop.LiveObjects()) if (g.activeInHierarchy) return g;
             return null;
         }
 
@@ -109,13 +107,13 @@ namespace UnityEngine
             if (srcGo == null) {
                 // An asset (ScriptableObject, Material, Sprite...): a copy of its fields.
                 Object copy = (Object)original.MemberwiseClone();
-                CopyFields(original, copy, new Dictionary<object, object>(), 0);
+                CopyFields(original, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance), 0);
                 copy.instanceId = ++nextId;
                 copy.destroyed = false;
                 copy.name = original.name + "(Clone)";
                 return copy;
             }
-            Dictionary<object, object> map = new Dictionary<object, object>();
+            Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             GameObject clone = CloneTree(srcGo, map);
             foreach (KeyValuePair<object, object> kv in new List<KeyValuePair<object, object>>(map))
                 if (kv.Key is Component && !(kv.Key is Transform)) CopyFields(kv.Key, kv.Value, map, 0);

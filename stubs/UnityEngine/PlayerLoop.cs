@@ -16,7 +16,7 @@ namespace UnityEngine
         internal static List<Coroutine> coroutines = new List<Coroutine>();
         static List<KeyValuePair<Object, float>> destroys = new List<KeyValuePair<Object, float>>();
         static List<Tuple<Object, float, Action>> delayed = new List<Tuple<Object, float, Action>>();
-        static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+        static Dictionary<(Type, string, bool), MethodInfo> methods = new Dictionary<(Type, string, bool), MethodInfo>();
         static FrameContext context = new FrameContext();
 
         public static Action onPhysics; // stand-in: MATH's trigger/collision dispatch
@@ -26,7 +26,7 @@ namespace UnityEngine
 
         static MethodInfo Find(Type type, string name, bool withArg)
         {
-            string key = type.FullName + ":" + name + ":" + withArg;
+            (Type, string, bool) key = (type, name, withArg);
             MethodInfo m;
             if (methods.TryGetValue(key, out m)) return m;
             for (Type t = type; t != null && m == null && t != typeof(Object); t = t.BaseType)
@@ -115,8 +115,7 @@ namespace UnityEngine
             Input.BeginFrame();
             if (onPhysics != null) try { onPhysics(); } catch (Exception ex) { Debug.LogException(ex); }
             Pass(components.ToArray(), null);
-            Time.inFixedUpdate = true;
-            try { Pass(components.ToArray(), "FixedUpdate"); } finally { Time.inFixedUpdate = false; }
+            Pass(components.ToArray(), "FixedUpdate");
             Pass(components.ToArray(), "Update");
             foreach (Coroutine co in coroutines.ToArray()) if (co.Ready()) co.Step();
             foreach (Tuple<Object, float, Action> d in delayed.ToArray())

@@ -6,28 +6,24 @@ namespace UnityEngine
     public static class Time
     {
         internal const float step = 1f / 60f; // stand-in
-        internal static bool inFixedUpdate; // stand-in
         static Stopwatch clock = Stopwatch.StartNew();
 
         public static float timeScale = 1f;
-        public static float fixedDeltaTime = 0.02f;
         public static int frameCount { get; internal set; }
         public static float time { get; internal set; }
-        public static float unscaledTime { get; internal set; }
-        public static float deltaTime { get { return inFixedUpdate ? fixedDeltaTime * timeScale : step * timeScale; } }
+        public static float deltaTime { get { return step * timeScale; } }
         public static float unscaledDeltaTime { get { return step; } }
         public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
 
         internal static void Advance() // stand-in
         {
             time += step * timeScale;
-            unscaledTime += step;
             frameCount++;
         }
 
         internal static void Reset() // stand-in
         {
-            time = 0; unscaledTime = 0; frameCount = 0; timeScale = 1f; fixedDeltaTime = 0.02f;
+            time = 0; frameCount = 0; timeScale = 1f;
         }
     }
 }
