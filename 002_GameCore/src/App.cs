@@ -164,6 +164,7 @@ namespace GameCore
 
             Application.targetFrameRate = v;
             archive.frameRate = v;
+            SaveArchive();
         }
 
         public int GetFrameRate()

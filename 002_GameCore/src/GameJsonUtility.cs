@@ -156,12 +156,11 @@ namespace GameCore
         public static JsonSerializer serializer = JsonSerializer.Create(settings);
 
         /// <summary>
-        /// Type.GetFields returns only public fields, and base-type fields are yielded again after
-        /// the derived ones, so inherited members can appear twice.
+        /// Public fields only, each level's own ones, so an inherited field is yielded once.
         /// </summary>
         private static IEnumerable<FieldInfo> GetFieldsIncludingBaseTypes(Type type)
         {
-            var tFields = type.GetFields();
+            var tFields = type.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly);
             foreach (var field in tFields) yield return field;
 
             var pType = type.BaseType;

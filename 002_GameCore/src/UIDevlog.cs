@@ -82,9 +82,9 @@ namespace GameCore
                     //倒序浏览
                     pages.Reverse();
 
-                    // After the reverse the newest version is first; this finds the first page
+                    // After the reverse the newest version is first; this finds the last page
                     // with an entry carrying a versionCode, and everything past it is cut off.
-                    var starPage = pages.FindIndex((l) => l.Any(x => !x.versionCode.IsNullOrEmpty()));
+                    var starPage = pages.FindLastIndex((l) => l.Any(x => !x.versionCode.IsNullOrEmpty()));
 
                     if (starPage != -1)
                     {

@@ -1386,7 +1386,7 @@ namespace GameCore {
                     case "opt":
                         // "opt" emits the second child only when the indexed argument is present;
                         // a missing or out-of-range index yields an empty string.
-                        currentContent = GetArgString( args, cmd.child0 ) != null ? cmd.child1 : "" ;
+                        currentContent = GetArgString( args, cmd.child0 ) != null ? cmd.child1?.name.Trim('\'') : "" ;
 			            break;
                     case "optB":
                         currentContent = args.Elem(index).As<bool>() ? cmd.child1 : "" ;

@@ -168,7 +168,7 @@ public class BezierControlPoint
         }
         set
         {
-            var delta = m_tangentStart - position;
+            var delta = value - position;
             if (mode == BezierControlPointMode.Mirror)
             {
                 m_tangentEnd = -delta + position;
@@ -206,7 +206,7 @@ public class BezierControlPoint
         }
         set
         {
-            var delta = m_tangentEnd - position;
+            var delta = value - position;
             if (mode == BezierControlPointMode.Mirror)
             {
                 m_tangentStart = -delta + position;

@@ -91,8 +91,21 @@ public static class Host
     static GameObject Below(GameObject g, string[] parts)
     {
         if (g.name != parts[0]) return null;
-        Transform t = parts.Length > 1 ? g.transform.Find(parts[1]) : g.transform;
+        Transform t = parts.Length > 1 ? Child(g.transform, parts[1]) : g.transform;
         return t != null && t.gameObject.activeInHierarchy ? t.gameObject : null;
+    }
+
+    // A path below t through active children; "Name#n" is the n-th (from 0) active child of that name.
+    static Transform Child(Transform t, string path)
+    {
+        foreach (string part in path.Split('/')) {
+            string[] p = part.Split('#');
+            int n = p.Length > 1 ? int.Parse(p[1]) : 0;
+            Transform found = null;
+            foreach (Transform c in t) if (c.name == p[0] && c.gameObject.activeInHierarchy && n-- == 0) { found = c; break; }
+            if ((t = found) == null) return null;
+        }
+        return t;
     }
 
     // The active hierarchy, one object a line, with each Text's text and each Toggle/Slider value.
@@ -116,11 +129,12 @@ public static class Host
         foreach (Transform child in t) Dump(child, depth + 1, sb);
     }
 
-    // As when the player closes: OnApplicationQuit to every active object.
+    // As when the player closes: OnApplicationQuit to every active object, then every object is destroyed.
     public static void Quit()
     {
         if (quitting) return;
         quitting = true;
         PlayerLoop.SendMessageToAll("OnApplicationQuit");
+        foreach (GameObject r in PlayerLoop.Roots()) UnityEngine.Object.DestroyImmediate(r);
     }
 }

@@ -32,7 +32,17 @@ namespace UnityEngine
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
         public float aspect => (float)pixelWidth / pixelHeight;
 
-        public void Render() { }
+        /// <summary>Nothing draws: OnPreRender, then OnRenderImage(source, targetTexture), on this camera's scripts.</summary>
+        public void Render()
+        {
+            RenderTexture source = null;
+            foreach (MonoBehaviour b in GetComponents<MonoBehaviour>()) {
+                if (!b.isActiveAndEnabled) continue;
+                PlayerLoop.Send(b, "OnPreRender");
+                var m = b.GetType().GetMethod("OnRenderImage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(RenderTexture), typeof(RenderTexture) }, null);
+                try { m?.Invoke(b, new object[] { source ??= RenderTexture.GetTemporary(pixelWidth, pixelHeight), targetTexture }); } catch (Exception ex) { Debug.LogException(ex.InnerException ?? ex); }
+            }
+        }
         public void SetReplacementShader(Shader shader, string replacementTag) { replacementShader = shader; }
         public void ResetReplacementShader() { replacementShader = null; }
 

@@ -14,7 +14,7 @@ namespace UnityEngine
         string objectName = "";
         internal bool destroyed; // stand-in
 
-        public HideFlags hideFlags;
+        public HideFlags hideFlags { get; set; }
 
         public virtual string name { get { return objectName; } set { objectName = value ?? ""; } }
 

@@ -125,6 +125,7 @@ namespace UnityEngine
                 }
             context.Pump();
             Pass(components.ToArray(), "LateUpdate");
+            foreach (Camera cam in Object.FindObjectsOfType<Camera>()) if (cam.enabled) cam.Render(); // stand-in: what rendering sends
             foreach (KeyValuePair<Object, float> d in destroys.ToArray())
                 if (Time.time >= d.Value) { destroys.Remove(d); Object.DestroyImmediate(d.Key); }
             Time.Advance();

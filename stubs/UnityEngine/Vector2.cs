@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public struct Vector2 : IEquatable<Vector2>
     {
-        public const float kEpsilon = 1E-05f;
+        const float kEpsilon = 1E-05f;
         public float x;
         public float y;
 

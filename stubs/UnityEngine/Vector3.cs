@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public struct Vector3 : IEquatable<Vector3>
     {
-        public const float kEpsilon = 1E-05f;
+        const float kEpsilon = 1E-05f;
         public float x;
         public float y;
         public float z;

@@ -98,6 +98,7 @@ namespace GameCore.LevelEditors
 
         string[] GetRoomFilePaths()
         {
+            System.IO.Directory.CreateDirectory(roomFolderPath);
             var files = System.IO.Directory.GetFiles(roomFolderPath, "*.json");
             // Sorted by the number at the end of the file name, so "10" comes after "2"; new rooms
             // are named by count, which keeps creation order.
@@ -258,6 +259,7 @@ namespace GameCore.LevelEditors
             template.RefreshElements(categories.Length, root, (Toggle e, int i) =>
             {
                 var groupId = categories.Elem(i);
+                e.name = groupId;
                 e.isOn = brushGroupId == groupId;
                 e.onValueChanged.AddListener(v =>
                 {
@@ -285,6 +287,7 @@ namespace GameCore.LevelEditors
                 var prefab = prefabs.Elem(i);
                 // The prefab's asset name is what gets stored as prefabId in the room data.
                 var prefabId = prefab.name;
+                e.name = prefabId;
                 e.isOn = brushPrefabId == prefabId;
                 e.onValueChanged.AddListener(v =>
                 {
@@ -320,6 +323,7 @@ namespace GameCore.LevelEditors
 
                 var roomId = System.IO.Path.GetFileNameWithoutExtension(showingRoomFilePaths.ElemOrDefault(index));
                 e.isOn = roomId == selectedRoomId;
+                e.name = roomId ?? "New";
 
                 // The slot just after the last listed room is the save-new-room button.
                 if (i == showingRoomFilePaths.Length)
@@ -354,7 +358,6 @@ namespace GameCore.LevelEditors
                     Refresh();
                 });
 
-                OnCreateRecycled(e.gameObject, () => e.isOn = true);
 
 
             });
@@ -373,6 +376,7 @@ namespace GameCore.LevelEditors
             // well, the last being empty and holding only the save button.
             template.RefreshElements(roomFilePaths.Length / 10 + 1, root, (Toggle e, int i) =>
             {
+                e.name = i + "";
                 e.onValueChanged.AddListener(v =>
                 {
                     if (!v) return;

@@ -71,6 +71,8 @@ namespace GameCore
             {
                 // For Resources the parent is ignored and a loaded prefab is returned without
                 // being instantiated.
+                if (path == null)
+                    return (this.loadedRes as GameObject)?.transform;
                 return Resources.Load<Transform>(pathNoExt);
             }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace GameCore
@@ -61,10 +62,9 @@ namespace GameCore
 
         public static RaycastHit2D GetTouch(this Collider2D co, Vector2 dir, LayerMask layerMask)
         {
-            var box = co.GetCheckBox(dir);
             // Casts a thin box only 0.01 units, so this reports contact at the edge rather than
-            // hits at a distance. The caster's own collider is not filtered out here.
-            return Physics2D.BoxCast(box.center, box.size, 0, dir, 0.01f, layerMask);
+            // hits at a distance; the caster's own collider is skipped, as in GetTouchs.
+            return co.GetTouchs(dir, layerMask).FirstOrDefault();
         }
         
         public static IEnumerable<RaycastHit2D> GetTouchs(this Collider2D co, Vector2 dir, LayerMask layerMask)

@@ -25,6 +25,15 @@ namespace UnityEngine.EventSystems
         public bool dragging { get; set; }
     }
 
+    public enum MoveDirection { Left, Up, Right, Down, None }
+
+    public class AxisEventData : BaseEventData
+    {
+        public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
+
+        public MoveDirection moveDir { get; set; }
+    }
+
     public struct RaycastResult
     {
         public GameObject gameObject;

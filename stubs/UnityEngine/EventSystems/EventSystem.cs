@@ -106,7 +106,11 @@ namespace UnityEngine.EventSystems
         // Each frame: follow the pointer (Enter/Exit) and, while held and moving, drag.
         protected virtual void Update()
         {
-            if (current != this || s_Pointer == null) return;
+            if (current != this) return;
+            // As StandaloneInputModule: an arrow key sends a Move event to the selected object.
+            for (MoveDirection d = MoveDirection.Left; d < MoveDirection.None; d++)
+                if (Input.GetKeyDown(s_MoveKeys[(int)d])) Execute<IMoveHandler>(m_CurrentSelected, h => h.OnMove(new AxisEventData(this) { moveDir = d }));
+            if (s_Pointer == null) return;
             PointerEventData e = Pointer(this);
             Enter(e, pointedObject);
             if (!s_Held || e.pointerDrag == null || e.delta.sqrMagnitude == 0) return;
@@ -122,6 +126,8 @@ namespace UnityEngine.EventSystems
             }
             Execute<IDragHandler>(e.pointerDrag, h => h.OnDrag(e));
         }
+
+        static readonly KeyCode[] s_MoveKeys = { KeyCode.LeftArrow, KeyCode.UpArrow, KeyCode.RightArrow, KeyCode.DownArrow };
 
         static PointerEventData Pointer(EventSystem es)
         {

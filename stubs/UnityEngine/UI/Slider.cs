@@ -1,10 +1,11 @@
-// Stand-in for the Unity engine: Slider (value clamped to min..max, onValueChanged fires on change).
+// Stand-in for the Unity engine: Slider (value clamped to min..max, onValueChanged fires on change, arrow keys move it when selected).
 using System;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Slider : Selectable
+    public class Slider : Selectable, IMoveHandler
     {
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
@@ -29,6 +30,15 @@ namespace UnityEngine.UI
                 m_Value = v;
                 onValueChanged.Invoke(v);
             }
+        }
+
+        // Left-to-right: Left and Right step the value by a tenth of its range (1 for whole numbers).
+        public virtual void OnMove(AxisEventData eventData)
+        {
+            if (!IsActive() || !IsInteractable()) return;
+            float step = m_WholeNumbers ? 1 : (m_MaxValue - m_MinValue) * 0.1f;
+            if (eventData.moveDir == MoveDirection.Left) value -= step;
+            else if (eventData.moveDir == MoveDirection.Right) value += step;
         }
     }
 }

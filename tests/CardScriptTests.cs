@@ -1,0 +1,104 @@
+using System.Linq;
+using Xunit;
+
+namespace GameCore.Tests
+{
+    /// <summary>Card script rules, run through the game's parser and runner on the units of the first stage.</summary>
+    public class CardScriptTests : GameTest
+    {
+        Character p0, p1, mob;
+
+        // Title -> New Game -> character select -> intro -> the first stage (Player0 20 hp, Player1 14 hp, slimes 6 hp).
+        void StartStage()
+        {
+            Start("", "frames 60", "click NewGame", "frames 60", "click Continue", "frames 60", "click Continue", "frames 120");
+            p0 = Character.all.First(x => x.name == "Player0");
+            p1 = Character.all.First(x => x.name == "Player1");
+            mob = Character.all.First(x => x.name == "Mob0");
+        }
+
+        // As the game runs a stage's or a unit's initial code: parse, set the context, run.
+        static object Script(string code, Character user, Character target)
+        {
+            var cmd = Command<CardCommand>.Parse(code);
+            cmd.user = user;
+            cmd.target = target;
+            return cmd.Run();
+        }
+
+        // As the AI plays a card: aim at the unit, then use it from the hand.
+        static void Play(Character user, string cardId, Character target)
+        {
+            user.DrawCardOrCreate(cardId);
+            user.selectedPosition = target.position;
+            user.UseCard(cardId);
+        }
+
+        [Fact]
+        public void OperatorsAndPropertiesReadTheTarget()
+        {
+            StartStage();
+            Assert.Equal(5f, Script("$hp-1", p0, mob));
+            Assert.Equal(40f, Script("$user.hp*2", p0, mob));
+            Assert.Equal(true, Script("$hp==6", p0, mob));
+            Assert.Equal(false, Script("$hp!=6", p0, mob));
+            Assert.Equal(true, Script("$user.hp>=20", p0, mob));
+            Assert.Equal(0.5f, Script("50%", p0, mob));
+        }
+
+        [Fact]
+        public void PrefixChoosesWhoActsAndRemapKeepsIt()
+        {
+            StartStage();
+            Script("TakeDamage:2", p0, mob);
+            Script("user.TakeDamage:1", p0, mob);
+            Assert.Equal((4f, 19f), (mob.hp.value, p0.hp.value));
+
+            // Hit:N is remapped to TakeDamage:N by CardCommand.csv, the prefix stays.
+            Assert.Equal("user.TakeDamage", Command<CardCommand>.Parse("user.Hit:2").name);
+            Play(p0, "Bite", mob);
+            Assert.Equal(2f, mob.hp.value);
+        }
+
+        [Fact]
+        public void GuardCutsOnlyTheNextDamage()
+        {
+            StartStage();
+            Play(p0, "Guard", p1);
+            Assert.Equal(1, p1.GetBuffCount("Guard"));
+            Script("TakeDamage:5", mob, p1);
+            Assert.Equal((12f, 0), (p1.hp.value, p1.GetBuffCount("Guard")));
+            Script("TakeDamage:5", mob, p1);
+            Assert.Equal(7f, p1.hp.value);
+            // A Pre handler may also cancel the pending value.
+            Script("CreaserAvoidNext:TakeDamage", p1, p1);
+            Script("TakeDamage:5", mob, p1);
+            Assert.Equal(7f, p1.hp.value);
+        }
+
+        [Fact]
+        public void EndlessLoopGuardStopsAfterAThousandRunsInAFrame()
+        {
+            StartStage();
+            Script("AddBuff:Guard,2000", p1, p1);
+            Script("TakeDamage:5", mob, p1);
+            // The 2000 stacks would each run the handler; the guard stops after 1001 runs.
+            Assert.Equal((14f, 999), (p1.hp.value, p1.GetBuffCount("Guard")));
+            // The count starts again in the next frame.
+            Run("frames 1");
+            Script("TakeDamage:5", mob, p1);
+            Assert.Equal(0, p1.GetBuffCount("Guard"));
+        }
+
+        [Fact]
+        public void ConditionThatFailsDoesNothing()
+        {
+            StartStage();
+            Play(p0, "Execute", mob);
+            Assert.Equal((6f, false), (mob.hp.value, mob.isDied));
+            Script("TakeDamage:1", p0, mob);
+            Play(p0, "Execute", mob);
+            Assert.True(mob.isDied);
+        }
+    }
+}

@@ -1,0 +1,101 @@
+using UnityEngine;
+using Xunit;
+using static GameCore.Tests.AudioAnimationTests;
+
+namespace GameCore.Tests
+{
+    public class ComponentTests : GameTest
+    {
+        [Fact]
+        public void BezierSplineEvaluatesItsPointsInWorldSpace()
+        {
+            var spline = new GameObject("Spline").AddComponent<BezierSpline>();
+            spline.transform.position = new Vector3(0, 5, 0);
+            spline.AddPoint();
+            spline.AddPoint();
+            spline.InsertPoint(1, new Vector3(9, 9, 9));
+            spline.RemovePoint(1);
+            spline.SetAllPointMode(BezierControlPointMode.Straight);
+            Near(new Vector3(0, 5, 0), spline.Evaluate(0));
+            Near(new Vector3(0.5f, 5, 0), spline.Evaluate(0.5f));
+            Near(new Vector3(1, 5, 0), spline.Evaluate(1));
+            Near(Vector3.right, spline.EvaluateNormal(0.3f));
+
+            var point = spline.controlPoints[0];
+            point.mode = BezierControlPointMode.Mirror;
+            point.tangentStart = new Vector3(-2, 1, 0);
+            Near(new Vector3(2, -1, 0), point.tangentEnd);
+        }
+
+        [Fact]
+        public void CsvTableReadsQuotedCellsAndEscapedQuotes()
+        {
+            var table = new CSVTable("id,name,text\n1,\"a, b\",\"say \"\"hi\"\"\nthen\"\n2, c,\n");
+            Assert.Equal("a, b", table.GetElement("1").GetString("name"));
+            Assert.Equal("say \"hi\"\nthen", table.GetElement("1").GetString("text"));
+            Assert.Equal("c", table.GetElement("2").GetString("name"));
+            Assert.Equal("", table.GetElement("2").GetString("text"));
+        }
+
+        [Fact]
+        public void GroundCheckIgnoresTheObjectsOwnCollider()
+        {
+            var body = new GameObject("Body") { layer = 10 };
+            body.AddComponent<BoxCollider2D>();
+            var checker = body.AddComponent<Collider2DCollisionChecker>();
+            checker.groundLayerMask = new LayerMask { value = 1 << 10 };
+            Frames(1);
+            Assert.False(checker.isGrounded);
+            var floor = new GameObject("Floor") { layer = 10 };
+            floor.transform.position = new Vector3(0, -1.02f, 0);
+            floor.AddComponent<BoxCollider2D>();
+            Frames(1);
+            Assert.True(checker.isGrounded);
+        }
+
+        [Fact]
+        public void SmallComponentsMoveAndSpawnAsTheirCodeSays()
+        {
+            var cam = new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            cam.transform.eulerAngles = new Vector3(30, 0, 0);
+            var board = new GameObject("Board").AddComponent<BillboardRotation>();
+            var parent = new GameObject("Parent").transform;
+            var child = new GameObject("Child").AddComponent<SetParentOnStart>();
+            child.parent = parent;
+            var follow = new GameObject("Follower").AddComponent<Follow>();
+            var spawned = new GameObject("Spark").AddComponent<BoxCollider>();
+            var bomb = new GameObject("Bomb").AddComponent<SpawnOnDestroy>();
+            bomb.target = spawned;
+            bomb.transform.position = new Vector3(4, 0, 0);
+            Frames(1);
+            follow.SetTargetImmediately(parent);
+            parent.position = new Vector3(2, 0, 0);
+            Object.Destroy(bomb.gameObject);
+            Frames(120);
+            Near(cam.transform.eulerAngles, board.transform.eulerAngles);
+            Assert.Same(parent, child.transform.parent);
+            Near(new Vector3(2, 0, 0), follow.transform.position);
+            Assert.Contains(Object.FindObjectsOfType<BoxCollider>(), x => x != spawned && x.transform.position == new Vector3(4, 0, 0));
+        }
+        [Fact]
+        public void ListenersAndDetectorsReportWhatTouchesThem()
+        {
+            var zone = new GameObject("Zone");
+            zone.AddComponent<BoxCollider>().isTrigger = true;
+            var listener = zone.AddComponent<TriggerEventListener>();
+            Collider entered = null;
+            listener.onTriggerEnter = x => entered = x;
+            var detector = new GameObject("Eye").AddComponent<LinecastDetector>();
+            detector.transform.position = new Vector3(0, 0, -3);
+            detector.lines.Add(new LinecastDetector.Line { start = Vector3.zero, end = new Vector3(0, 0, 6) });
+            var box = new GameObject("Box").AddComponent<BoxCollider>();
+            Frames(2);
+            Assert.Same(box, entered);
+            Assert.True(detector.detected);
+            box.transform.position = new Vector3(0, 9, 0);
+            zone.transform.position = new Vector3(0, 9, 0);
+            Frames(2);
+            Assert.False(detector.detected);
+        }
+    }
+}

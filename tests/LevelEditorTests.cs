@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GameCore.LevelEditors;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace GameCore.Tests
+{
+    /// <summary>
+    /// The editor writes rooms into the Assets folder (as in the Unity editor); each test puts that folder back as it was.
+    /// </summary>
+    public class LevelEditorTests : GameTest
+    {
+        static readonly string assets = Path.Combine(Application.dataPath, "GameAssets");
+        static readonly string rooms = Path.Combine(assets, "Resources", "LevelEditor", "Rooms");
+        readonly Dictionary<string, byte[]> kept;
+
+        public LevelEditorTests()
+        {
+            kept = Directory.Exists(rooms) ? Directory.GetFiles(rooms).ToDictionary(f => f, File.ReadAllBytes) : null;
+            if (kept != null) foreach (var f in kept.Keys) File.Delete(f);
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            if (kept == null) { Directory.Delete(assets, true); return; }
+            foreach (var f in Directory.GetFiles(rooms)) File.Delete(f);
+            foreach (var kv in kept) File.WriteAllBytes(kv.Key, kv.Value);
+        }
+
+        static bool IsOn(string path) => Find(path).GetComponent<Toggle>().isOn;
+
+        static Vector3[] SavedPositions(string id) =>
+            GameJsonUtility.FromJson<RoomData>(File.ReadAllText(Path.Combine(rooms, id + ".json"))).entities.Select(x => x.position).ToArray();
+
+        [Fact]
+        public void PaintedRoomAndSettingsSurviveARestart()
+        {
+            Start("LevelEditor", "frames 3");
+            Assert.Null(Find("Rooms/Viewport/Content/0"));
+            Run("click Rooms/Viewport/Content/New", "click Rooms/Viewport/Content/New", "click Rooms/Viewport/Content/0",
+                "click Rooms/Viewport/Content/New", "click Rooms/Viewport/Content/1", "click Rooms/Viewport/Content/0",
+                "click RoomInspector/Groups/Floor", "click Prefabs/Viewport/Content/Grass",
+                "world 0 0 0", "down BackScreenPointerChecker", "world 1 0 0", "world 1 0 1", "up",
+                "key E", "world 1 0 0", "down BackScreenPointerChecker", "up");
+            Assert.NotNull(Find("Rooms/Viewport/Content/1"));
+
+            Start("LevelEditor", "frames 3");
+            Assert.True(IsOn("Rooms/Viewport/Content/0"));
+            Assert.True(IsOn("Prefabs/Viewport/Content/Grass"));
+            Assert.Equal(2, Find("LevelEditor/LevelEditor/0/Floor").transform.childCount);
+            Assert.Equal(new[] { Vector3.zero, new Vector3(1, 0, 1) }, SavedPositions("0"));
+            Assert.Empty(SavedPositions("1"));
+        }
+
+        [Fact]
+        public void BrushSnapsThePointerToTheNearestCell()
+        {
+            Start("LevelEditor", "frames 3", "click Rooms/Viewport/Content/New", "click Rooms/Viewport/Content/New",
+                "click Rooms/Viewport/Content/0", "click RoomInspector/Groups/Wall", "click Prefabs/Viewport/Content/Brick",
+                "world 1.4 0 -0.6", "down BackScreenPointerChecker", "up");
+            Assert.Equal(new Vector3(1, 0, -1), Find("LevelEditor/LevelEditor/0/Wall/Brick").transform.localPosition);
+        }
+
+        [Fact]
+        public void ErasingRemovesOnlyThatGroupsEntityAtTheCell()
+        {
+            Start("LevelEditor", "frames 3");
+            var room = new RoomData { id = "r" };
+            room.Load(Find("LevelEditor").transform);
+            room.SetEntity("Grass", "Floor", Vector3.zero);
+            room.SetEntity("Rock", "Obstacle", Vector3.zero);
+            room.SetEntity(null, "Floor", Vector3.zero);
+            Assert.Equal("Rock", room.entities.Single().prefabId);
+            Assert.Equal(0, room.transform.Find("Floor").childCount);
+            Assert.Equal(1, room.transform.Find("Obstacle").childCount);
+        }
+
+        [Fact]
+        public void OldEntityDataMovesItsGroundPointFromXYToXZ()
+        {
+            Start("LevelEditor", "frames 3");
+            foreach (var version in new[] { 0, 1 }) {
+                var e = new EntityData { prefabId = "Grass", groupId = "Floor", position = new Vector3(3, 5, 0), version = version };
+                e.Load(Find("LevelEditor").transform);
+                Assert.Equal(new Vector3(3, 0, 5), e.position);
+                Assert.Equal(new Vector3(3, 0, 5), e.transform.localPosition);
+                Assert.Equal(2, e.version);
+            }
+        }
+    }
+}

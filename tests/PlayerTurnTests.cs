@@ -1,0 +1,108 @@
+using System.Linq;
+using GameCore;
+using UnityEngine;
+using Xunit;
+
+namespace GameCore.Tests
+{
+    public class PlayerTurnTests : GameTest
+    {
+        static Character Unit(string name) => Character.all.First(x => x && x.name == name);
+
+        /// <summary>A new run of character 1 whose deck is exactly the given cards, all drawn in the first turn.</summary>
+        void EnterStageWithDeck(params string[] cardIds)
+        {
+            Start("", "frames 10");
+            Util.app.NewGame();
+            Util.game.InitArchive("1");
+            Util.gameArchive.player.characters[0].deckCardIds = cardIds.ToList();
+            Util.game.LoadScene<StageScene>();
+            Run("frames 120");
+        }
+
+        [Fact]
+        public void PlayingCardsMovingAndEndingTheTurn()
+        {
+            EnterStageWithDeck("Mend", "Blast", "Strike", "Strike", "Strike");
+            Character p0 = Unit("Player0"), p1 = Unit("Player1"), mob = Unit("Mob0");
+            Assert.Equal("2", Find("HUD/CardGroup/Blast/Front/EnergyReq").GetComponent<UnityEngine.UI.Text>().text);
+
+            // Heal the teammate.
+            p1.hp.value = 10;
+            Run("down CardGroup/Mend", "world 1 0 3", "frames 2", "up", "frames 30");
+            Assert.Equal(14f, p1.hp.value);
+            Assert.Equal(2f, p0.energy.value);
+
+            // Round the end of the wall (3, 2..5), then back by Undo, then again and confirm.
+            Run("click StartMove", "world 4 0 2", "down BackScreenPointerChecker", "up BackScreenPointerChecker", "frames 120");
+            Assert.Equal(new Vector3(4, 0, 2), p0.position.value);
+            Assert.Equal(0f, p0.stamina.value);
+            Run("click UndoMove", "frames 10");
+            Assert.Equal(new Vector3(1, 0, 1), p0.position.value);
+            Assert.Equal(4f, p0.stamina.value);
+            Run("world 4 0 2", "down BackScreenPointerChecker", "up BackScreenPointerChecker", "frames 120", "click ConfirmMove", "frames 10");
+            Assert.True(p0.IsPhase(Character.Phase.UseCard));
+
+            // The spread card dropped beside the enemy hurts it and costs 2.
+            Run("down CardGroup/Blast", "world 6 0 4", "frames 2", "up", "frames 60");
+            Assert.Equal(4f, mob.hp.value);
+            Assert.Equal(0f, p0.energy.value);
+
+            // Without energy, a card on the crate next door is refused.
+            var crate = Character.all.Single(x => x.id == "201");
+            Run("down CardGroup/Strike", "world 5 0 2", "frames 2", "up", "frames 60");
+            Assert.Equal(3, p0.handCards.Count);
+            Assert.Equal(5f, crate.hp.value);
+
+            Assert.Equal("0", Find("HUD/DeckCard/Count").GetComponent<UnityEngine.UI.Text>().text);
+            Run("click DiscardedCard", "frames 10");
+            var dump = Host.Dump();
+            var window = dump.Substring(dump.IndexOf("UICardSelector"));
+            Assert.Contains("Title text=\"弃牌堆\"", window);
+            Assert.Contains("text=\"治疗\"", window);
+            Assert.Contains("text=\"爆破\"", window);
+
+            Run("click EndTurn", "frames 400");
+            Assert.Equal(2, StageScene.main.combatRoundCount);
+            Assert.True(mob.isTurnEnded);
+            Assert.Same(p0, StageScene.main.curTurnCha.value);
+        }
+
+        [Fact]
+        public void RangeAndLineOfSightDecideWhereACardMayGo()
+        {
+            EnterStageWithDeck("Blast", "Strike", "Strike", "Strike", "Strike");
+            var p1 = Unit("Player1");
+            var blast = Res.Cards.Get("Blast");
+            Assert.True(p1.CanCardRunsForPosition(blast, p1.position, blast.range, new Vector3(1, 0, 6)));
+            Assert.False(p1.CanCardRunsForPosition(blast, p1.position, blast.range, new Vector3(1, 0, 8)));
+            // (4, 3) is as near, but behind the wall at (3, 3).
+            Assert.False(p1.CanCardRunsForPosition(blast, p1.position, blast.range, new Vector3(4, 0, 3)));
+
+            // A drop out of range leaves the card in hand.
+            Run("down CardGroup/Blast", "world 7 0 1", "frames 2", "up", "frames 30");
+            Assert.Contains(Unit("Player0").handCards, x => x.id == "Blast");
+        }
+
+        [Fact]
+        public void TheHandNeverExceedsItsMaximum()
+        {
+            EnterStageWithDeck("Strike", "Strike", "Strike", "Strike", "Strike", "Strike", "Strike", "Strike", "Strike", "Strike", "Strike", "Strike", "Strike");
+            var p0 = Unit("Player0");
+            p0.DrawCardsByCount(20);
+            Assert.Equal(Character.maxHandCardCount, p0.handCards.Count);
+        }
+
+        [Fact]
+        public void StaminaLimitsThePath()
+        {
+            EnterStageWithDeck("Strike", "Strike", "Strike", "Strike", "Strike");
+            var p0 = Unit("Player0");
+            p0.stamina.value = 2;
+            p0.MoveTo(new Vector3(5, 0, 1));
+            Run("frames 120");
+            Assert.Equal(new Vector3(3, 0, 1), p0.position.value);
+            Assert.Equal(0f, p0.stamina.value);
+        }
+    }
+}
