@@ -1,30 +1,83 @@
-using System;
 using System.Linq;
+using UnityEngine.UI;
 using Xunit;
 
 namespace GameCore.Tests
 {
+    /// <summary>The fight, played from typed input in the first stage: two slimes (6 hp, Bite 2) against the party.</summary>
     public class BattleTests : GameTest
     {
-        static string S()
+        static Character Cha(string name) => Character.all.First(x => x.name == name);
+        static string scene => Util.app.currentScene?.id;
+
+        // Title -> New Game -> character select -> intro -> the first stage.
+        void StartStage() => Start("", "frames 60", "click NewGame", "frames 60", "click Continue", "frames 60", "click Continue", "frames 120");
+
+        // Ends the party's turn and waits until it is the party's turn again, or the fight is over.
+        void EndTurn()
         {
-            return string.Join(" | ", Character.all.Where(x => x).Select(c => $"{c.name} {c.position.value} hp={c.hp.value} en={c.energy.value} ph={c.phase.value} hand={string.Join(",", c.handCards.Select(x => x.id))}")) + " scene=" + Util.app.currentScene?.id;
+            Run("click EndTurn", "frames 10");
+            for (int i = 0; i < 100 && scene == "StageScene" && !Cha("Player0").IsPhase(Character.Phase.UseCard); i++)
+                Run("frames 20");
+        }
+
+        // Drags the hand card onto the cell.
+        void Play(string cardId, UnityEngine.Vector3 cell) =>
+            Run("down CardGroup/" + cardId, $"world {cell.x} 0 {cell.z}", "frames 2", "up", "frames 30");
+
+        [Fact]
+        public void KillingTheEnemiesWinsTheFight()
+        {
+            StartStage();
+            for (int round = 0; round < 12 && scene == "StageScene"; round++)
+            {
+                foreach (var name in new[] { "Player0", "Player1" })
+                {
+                    var cha = Cha(name);
+                    while (StageScene.main.curTurnCha.value != cha) Run("click SwitchCharacter", "frames 5");
+                    foreach (var card in cha.handCards.Where(x => x.isHarmful).ToArray())
+                    {
+                        var mob = StageScene.main.GetMobCharacters().FirstOrDefault(x => !x.isDied && cha.IsVisible(x, card.range));
+                        if (mob != null && cha.energy >= card.energyReq) Play(card.id, mob.position.value);
+                    }
+                }
+                if (scene == "StageScene") EndTurn();
+            }
+            Assert.Equal("WinScene", scene);
         }
 
         [Fact]
-        public void Scratch()
+        public void EnemiesWalkUpAndBiteTheParty()
         {
-            var log = new System.IO.StreamWriter("/tmp/d11/log.txt") { AutoFlush = true };
-            var old = Console.Out;
-            Console.SetOut(log);
-            try {
-                Start("", "frames 60", "click NewGame", "frames 60", "click Continue", "frames 60", "click Continue", "frames 120");
-                Console.WriteLine("0 " + S());
-                for (int i = 1; i < 25 && Util.app.currentScene?.id == "StageScene"; i++) {
-                    Run("click EndTurn", "frames 600");
-                    Console.WriteLine(i + " f=" + UnityEngine.Time.frameCount + " " + S());
-                }
-            } finally { Console.SetOut(old); log.Close(); }
+            StartStage();
+            for (int i = 0; i < 3; i++) EndTurn();
+            // Slime 1 walked from (5,6) next to Player1 at (1,3) and bit it once.
+            Assert.Equal(new UnityEngine.Vector3(1, 0, 4), Cha("Mob1").position.value);
+            Assert.Equal(12f, Cha("Player1").hp.value);
+        }
+
+        [Fact]
+        public void PartyKilledLosesTheFight()
+        {
+            StartStage();
+            for (int i = 0; i < 20 && scene == "StageScene"; i++) EndTurn();
+            Assert.Equal("DieScene", scene);
+            // The death screen names the killer and the card.
+            Assert.Contains("史莱姆", Find("DieScene/Canvas/Text").GetComponent<Text>().text);
+        }
+
+        [Fact]
+        public void GuardTakesTheNextBite()
+        {
+            StartStage();
+            if (!Cha("Player0").handCards.Any(x => x.id == "Guard")) EndTurn();
+            // Player0 puts Guard on Player1, whom the slimes reach first.
+            Play("Guard", Cha("Player1").position.value);
+            var p1 = Cha("Player1");
+            Assert.Equal(1, p1.GetBuffCount("Guard"));
+            for (int i = 0; i < 6 && p1.GetBuffCount("Guard") > 0; i++) EndTurn();
+            // The bite of 2 was cut by 3 and the Guard used up.
+            Assert.Equal((0, 14f), (p1.GetBuffCount("Guard"), p1.hp.value));
         }
     }
 }

@@ -37,7 +37,7 @@ namespace GameCore.Tests
         public virtual void Dispose()
         {
             Host.Quit();
-            PlayerLoop.Reset();
+            Host.Reset();
             try { Directory.Delete(dataPath, true); } catch (IOException) { }
         }
     }

@@ -149,6 +149,8 @@ namespace GameCore
         {
             Util.app.ResetGame();
             Util.game.InitArchive(setting.characterId);
+            // A stage read after the caches were cleared gets its level only from the new game.
+            if (stageToTest != null) levelIndex = stageToTest.levelIndex;
 
             Util.game.currentLevelIndex = levelIndex;
             Action<int> addCards = Util.Delegate<int>(chaIndex =>

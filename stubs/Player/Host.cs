@@ -13,13 +13,19 @@ public static class Host
     // Starts the game afresh: the boot object "Main" with GameCore.Main, its parameter set before Awake.
     public static void Boot(string parameter)
     {
-        PlayerLoop.Reset();
-        quitting = false;
+        Reset();
         GameObject go = new GameObject("Main");
         go.SetActive(false);
         go.AddComponent<GameCore.Main>().parameter = parameter;
         go.SetActive(true);
         Frames(1);
+    }
+
+    // No objects, time from zero, the input released: as a fresh start.
+    public static void Reset()
+    {
+        PlayerLoop.Reset();
+        quitting = false;
     }
 
     public static void Frames(int n)
@@ -41,7 +47,7 @@ public static class Host
             case "wait": Frames((int)Math.Ceiling(float.Parse(arg, CultureInfo.InvariantCulture) * 60f - 0.001f)); return null;
             case "dump": string d = Dump(); Console.Write(d); return d;
             case "quit": Quit(); return null;
-            case "click": Point(arg); Input.SetKey(KeyCode.Mouse0, true); Input.SetKey(KeyCode.Mouse0, false); EventSystem.SimulateClick(EventSystem.pointedObject); break;
+            case "click": Point(arg); EventSystem.SimulatePointerDown(EventSystem.pointedObject); Frames(1); EventSystem.SimulatePointerUp(EventSystem.pointedObject); break; // a tap: pressed for one frame
             case "down":
             case "hold": Point(arg); Input.SetKey(KeyCode.Mouse0, true); EventSystem.SimulatePointerDown(EventSystem.pointedObject); break;
             case "up": if (arg != "") Point(arg); Input.SetKey(KeyCode.Mouse0, false); EventSystem.SimulatePointerUp(EventSystem.pointedObject); break;
