@@ -83,5 +83,31 @@ namespace GameCore.Tests
             AudioAnimationTests.Frames(30); // past its end: held on its last frame
             Assert.Equal(new Color(0, 0, 1), Shown(sr));
         }
+
+        [Fact]
+        public void CelStickingOutOfTheCanvasIsCutAtTheCanvasEdge()
+        {
+            // A 2x2 single-frame file with one slice; its 2x2 cel (rows red green, blue white) starts one pixel left
+            // of the canvas.
+            var file = new MemoryStream();
+            var w = new BinaryWriter(file);
+            w.Write(0u); w.Write((ushort)0xA5E0); w.Write((ushort)1); w.Write((ushort)2); w.Write((ushort)2); w.Write((ushort)32);
+            w.Write(new byte[128 - 14]);
+            var chunks = new MemoryStream();
+            var c = new BinaryWriter(chunks);
+            Chunk(c, 0x2005, b => {
+                b.Write((ushort)0); b.Write((short)-1); b.Write((short)0); b.Write((byte)255); b.Write((ushort)0); b.Write(new byte[7]); b.Write((ushort)2); b.Write((ushort)2);
+                b.Write(new byte[] { 255, 0, 0, 255, 0, 255, 0, 255, 0, 0, 255, 255, 255, 255, 255, 255 });
+            });
+            Chunk(c, 0x2022, b => { b.Write(1u); b.Write(0u); b.Write(0u); Str(b, "Icon"); b.Write(0u); b.Write(0); b.Write(0); b.Write(2u); b.Write(2u); });
+            w.Write((uint)(16 + chunks.Length)); w.Write((ushort)0xF1FA); w.Write((ushort)2); w.Write((ushort)100); w.Write((ushort)0); w.Write(2u);
+            w.Write(chunks.ToArray());
+            var path = Path.Combine(dataPath, "Icon.ase");
+            File.WriteAllBytes(path, file.ToArray());
+
+            var sprite = Asset.CreateForLocalFile(path).LoadOrCreateRuntimePrefab().GetComponent<SpriteAnimator>().GetFirstAnimationFrameSprite();
+            // Texture rows count from the bottom: the cel's right column fills the canvas's left column.
+            Assert.Equal(new[] { Color.white, Color.clear, new Color(0, 1, 0), Color.clear }, ((Texture2D)sprite.texture).GetPixels());
+        }
     }
 }

@@ -63,7 +63,9 @@ namespace GameCore.Tests
             for (int i = 0; i < 20 && scene == "StageScene"; i++) EndTurn();
             Assert.Equal("DieScene", scene);
             // The death screen names the killer and the card.
-            Assert.Contains("史莱姆", Find("DieScene/Canvas/Text").GetComponent<Text>().text);
+            var text = Find("DieScene/Canvas/Text").GetComponent<Text>().text;
+            Assert.Contains("史莱姆", text);
+            Assert.Contains("撕咬", text);
         }
 
         [Fact]

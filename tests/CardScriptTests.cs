@@ -50,7 +50,7 @@ namespace GameCore.Tests
         public void PrefixChoosesWhoActsAndRemapKeepsIt()
         {
             StartStage();
-            Script("TakeDamage:2", p0, mob);
+            Script("target.TakeDamage:2", p0, mob);
             Script("user.TakeDamage:1", p0, mob);
             Assert.Equal((4f, 19f), (mob.hp.value, p0.hp.value));
 

@@ -29,6 +29,13 @@ namespace GameCore
             rect = rect.Clamp(new UnityEngine.Rect(0, 0, ase.width, ase.height));
             var tex = new UnityEngine.Texture2D(ase.width, ase.height, UnityEngine.TextureFormat.ARGB32, false, false);
             var colors = cel.colorBuffer;
+            if (rect.width != cel.width || rect.height != cel.height)
+            {
+                // Only the part of the cel inside the canvas is copied, row by row.
+                colors = new UnityEngine.Color[(int)rect.width * (int)rect.height];
+                for (int y = 0; y < (int)rect.height; y++)
+                    System.Array.Copy(cel.colorBuffer, ((int)rect.y - cel.y + y) * cel.width + (int)rect.x - cel.x, colors, y * (int)rect.width, (int)rect.width);
+            }
             tex.SetPixels(UnityEngine.Color.clear);
             tex.SetPixels((int)rect.x, (int)rect.y, (int)rect.width, (int)rect.height, colors);
             // Point filtering keeps pixel-art edges hard when scaled.
