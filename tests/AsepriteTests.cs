@@ -73,14 +73,14 @@ namespace GameCore.Tests
 
             var sr = prefab.GetComponent<SpriteRenderer>();
             animator.Play("Idle");
-            AudioAnimationTests.Frames(3); // 0.05 s
+            Run("frames 3"); // 0.05 s
             Assert.Equal(Color.red, Shown(sr));
-            AudioAnimationTests.Frames(6); // 0.15 s
+            Run("frames 6"); // 0.15 s
             Assert.Equal(new Color(0, 1, 0), Shown(sr));
-            AudioAnimationTests.Frames(12); // 0.35 s: looped back into the first frame
+            Run("frames 12"); // 0.35 s: looped back into the first frame
             Assert.Equal(Color.red, Shown(sr));
             animator.Play("Attack");
-            AudioAnimationTests.Frames(30); // past its end: held on its last frame
+            Run("frames 30"); // past its end: held on its last frame
             Assert.Equal(new Color(0, 0, 1), Shown(sr));
         }
 

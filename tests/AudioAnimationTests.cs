@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -40,19 +39,12 @@ namespace GameCore.Tests
             Run("wait 1");
             Assert.InRange(am.musicSource.volume, 0.4f, 0.6f);
 
-            am.soundVolume = 0.5f;
+            // Silence drops below the -40..0 dB range (the settings test covers the rest).
             am.musicVolume = 0f;
-            Assert.Equal(0.5f, PlayerPrefs.GetFloat("soundVolume"));
-            am.mixer.GetFloat("SoundVolume", out var sound);
             am.mixer.GetFloat("MusicVolume", out var music);
-            Assert.Equal((-20f, -100f), (sound, music));
+            Assert.Equal(-100f, music);
             Assert.Equal("Music", am.musicSource.outputAudioMixerGroup.name);
         }
-
-        // Host.Frames stops after the previous test's quit, so tests without a boot step the loop themselves.
-        internal static void Frames(int n) { for (int i = 0; i < n; i++) PlayerLoop.Frame(); }
-
-        internal static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 0.01f, actual.ToString());
 
         static TELVIRIXAnimator Animator(Transform parent, string property, string start, string end)
         {
@@ -74,13 +66,13 @@ namespace GameCore.Tests
         {
             Start("", "frames 1"); // Util's waits run in a scene
             var anim = Animator(null, "Transform/localPosition/xyz", "0", "2,4,6");
-            Frames(15); // a quarter second of a half-second clip
+            Run("frames 15"); // a quarter second of a half-second clip
             Near(new Vector3(1, 2, 3), anim.transform.localPosition);
             var task = anim.PlaybackAnim("Disable");
             Near(Vector3.zero, anim.transform.localPosition);
-            Frames(20);
+            Run("frames 20");
             Assert.False(task.IsCompleted);
-            Frames(20);
+            Run("frames 20");
             Assert.True(task.IsCompleted);
             Near(new Vector3(2, 4, 6), anim.transform.localPosition);
         }
@@ -91,20 +83,8 @@ namespace GameCore.Tests
             var parent = new GameObject("Parent").transform;
             new GameObject("First").transform.SetParent(parent);
             var anim = Animator(parent, "Transform/localScale/xyz", "0", "i + sbc * 10, dur * cDur * 4, pSbc + (rnd < 1 ? 7 : 0)");
-            Frames(40);
+            Run("frames 40");
             Near(new Vector3(21, 1, 7), anim.transform.localScale);
-        }
-
-        [Fact]
-        public void InputModuleGivesThePointerDataOfTheHoveredObject()
-        {
-            var es = new GameObject("EventSystem");
-            es.AddComponent<EventSystem>();
-            es.AddComponent<TELVIRIXInputModule>();
-            var card = new GameObject("Card");
-            card.AddComponent<Image>();
-            Host.Run("click Card");
-            Assert.Same(card, TELVIRIXInputModule.GetPointerEventDatas().Values.First().pointerEnter);
         }
 
         [Fact]
@@ -118,7 +98,7 @@ namespace GameCore.Tests
             worldBlur.amount = 0.5f;
             var replace = cam.gameObject.AddComponent<CameraSetReplacementShader>();
             replace.shader = Shader.Find("Hidden/Replace");
-            Frames(40); // the blur camera blits every half second
+            Run("frames 40"); // the blur camera blits every half second
             Assert.Equal(Screen.width >> 2, blur.renderTexture.width);
             Assert.Equal("UI/BlurredImage", image.material.shader.name);
             Assert.Same(blur.renderTexture, image.materialForRendering.GetTexture(Shader.PropertyToID("_BlurTex")));

@@ -7,33 +7,29 @@ namespace GameCore.Tests
     /// <summary>The fight, played from typed input in the first stage: two slimes (6 hp, Bite 2) against the party.</summary>
     public class BattleTests : GameTest
     {
-        static Character Cha(string name) => Character.all.First(x => x.name == name);
         static string scene => Util.app.currentScene?.id;
-
-        // Title -> New Game -> character select -> intro -> the first stage.
-        void StartStage() => Start("", "frames 60", "click NewGame", "frames 60", "click Continue", "frames 60", "click Continue", "frames 120");
 
         // Ends the party's turn and waits until it is the party's turn again, or the fight is over.
         void EndTurn()
         {
             Run("click EndTurn", "frames 10");
-            for (int i = 0; i < 100 && scene == "StageScene" && !Cha("Player0").IsPhase(Character.Phase.UseCard); i++)
+            for (int i = 0; i < 100 && scene == "StageScene" && !Unit("Player0").IsPhase(Character.Phase.UseCard); i++)
                 Run("frames 20");
         }
 
         // Drags the hand card onto the cell.
         void Play(string cardId, UnityEngine.Vector3 cell) =>
-            Run("down CardGroup/" + cardId, $"world {cell.x} 0 {cell.z}", "frames 2", "up", "frames 30");
+            Run("down " + HandCard(cardId), $"world {cell.x} 0 {cell.z}", "frames 2", "up", "frames 30");
 
         [Fact]
         public void KillingTheEnemiesWinsTheFight()
         {
-            StartStage();
+            EnterFirstStage();
             for (int round = 0; round < 12 && scene == "StageScene"; round++)
             {
                 foreach (var name in new[] { "Player0", "Player1" })
                 {
-                    var cha = Cha(name);
+                    var cha = Unit(name);
                     while (StageScene.main.curTurnCha.value != cha) Run("click SwitchCharacter", "frames 5");
                     foreach (var card in cha.handCards.Where(x => x.isHarmful).ToArray())
                     {
@@ -47,19 +43,14 @@ namespace GameCore.Tests
         }
 
         [Fact]
-        public void EnemiesWalkUpAndBiteTheParty()
+        public void EnemiesWalkUpBiteAndKillTheParty()
         {
-            StartStage();
+            EnterFirstStage();
             for (int i = 0; i < 3; i++) EndTurn();
             // Slime 1 walked from (5,6) next to Player1 at (1,3) and bit it once.
-            Assert.Equal(new UnityEngine.Vector3(1, 0, 4), Cha("Mob1").position.value);
-            Assert.Equal(12f, Cha("Player1").hp.value);
-        }
+            Assert.Equal(new UnityEngine.Vector3(1, 0, 4), Unit("Mob1").position.value);
+            Assert.Equal(12f, Unit("Player1").hp.value);
 
-        [Fact]
-        public void PartyKilledLosesTheFight()
-        {
-            StartStage();
             for (int i = 0; i < 20 && scene == "StageScene"; i++) EndTurn();
             Assert.Equal("DieScene", scene);
             // The death screen names the killer and the card.
@@ -71,11 +62,11 @@ namespace GameCore.Tests
         [Fact]
         public void GuardTakesTheNextBite()
         {
-            StartStage();
-            if (!Cha("Player0").handCards.Any(x => x.id == "Guard")) EndTurn();
+            EnterFirstStage();
+            if (!Unit("Player0").handCards.Any(x => x.id == "Guard")) EndTurn();
             // Player0 puts Guard on Player1, whom the slimes reach first.
-            Play("Guard", Cha("Player1").position.value);
-            var p1 = Cha("Player1");
+            Play("Guard", Unit("Player1").position.value);
+            var p1 = Unit("Player1");
             Assert.Equal(1, p1.GetBuffCount("Guard"));
             for (int i = 0; i < 6 && p1.GetBuffCount("Guard") > 0; i++) EndTurn();
             // The bite of 2 was cut by 3 and the Guard used up.

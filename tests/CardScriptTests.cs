@@ -8,13 +8,11 @@ namespace GameCore.Tests
     {
         Character p0, p1, mob;
 
-        // Title -> New Game -> character select -> intro -> the first stage (Player0 20 hp, Player1 14 hp, slimes 6 hp).
+        // The first stage: Player0 20 hp, Player1 14 hp, slimes 6 hp.
         void StartStage()
         {
-            Start("", "frames 60", "click NewGame", "frames 60", "click Continue", "frames 60", "click Continue", "frames 120");
-            p0 = Character.all.First(x => x.name == "Player0");
-            p1 = Character.all.First(x => x.name == "Player1");
-            mob = Character.all.First(x => x.name == "Mob0");
+            EnterFirstStage();
+            (p0, p1, mob) = (Unit("Player0"), Unit("Player1"), Unit("Mob0"));
         }
 
         // As the game runs a stage's or a unit's initial code: parse, set the context, run.
@@ -61,19 +59,15 @@ namespace GameCore.Tests
         }
 
         [Fact]
-        public void GuardCutsOnlyTheNextDamage()
+        public void PreEventCancelsOnlyTheNextDamage()
         {
+            // Lowering the pending damage is the battle test's Guard.
             StartStage();
-            Play(p0, "Guard", p1);
-            Assert.Equal(1, p1.GetBuffCount("Guard"));
-            Script("TakeDamage:5", mob, p1);
-            Assert.Equal((12f, 0), (p1.hp.value, p1.GetBuffCount("Guard")));
-            Script("TakeDamage:5", mob, p1);
-            Assert.Equal(7f, p1.hp.value);
-            // A Pre handler may also cancel the pending value.
             Script("CreaserAvoidNext:TakeDamage", p1, p1);
             Script("TakeDamage:5", mob, p1);
-            Assert.Equal(7f, p1.hp.value);
+            Assert.Equal(14f, p1.hp.value);
+            Script("TakeDamage:5", mob, p1);
+            Assert.Equal(9f, p1.hp.value);
         }
 
         [Fact]

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
-using static GameCore.Tests.AudioAnimationTests;
 
 namespace GameCore.Tests
 {
@@ -19,10 +18,10 @@ namespace GameCore.Tests
             var child = new GameObject("Child").AddComponent<ChildSimulator>();
             child.transform.position = new Vector3(4, 0, 0);
             child.parent = parent;
-            Frames(1);
+            Run("frames 1");
             parent.localScale = new Vector3(3, 3, 3);
             parent.rotation = Quaternion.Euler(0, 90, 0);
-            Frames(1);
+            Run("frames 1");
             Near(new Vector3(0, 0, -6), child.transform.position);
             Near(new Vector3(1.5f, 1.5f, 1.5f), child.transform.localScale);
         }
@@ -37,7 +36,7 @@ namespace GameCore.Tests
             var player = new GameObject("Runner") { tag = "Player" }.AddComponent<BoxCollider2D>();
             player.isTrigger = true;
             player.size = new Vector2(1000, 1);
-            Frames(10);
+            Run("frames 10");
             Assert.True(repeats > 5);
             Assert.Equal(10f * repeats, repeater.transform.position.x, 3);
             Assert.Equal(5, Object.FindObjectsOfType<Transform>().Count(t => t.name == "Segment(Clone)"));
@@ -90,7 +89,7 @@ namespace GameCore.Tests
             var ps = new GameObject("Sparks").AddComponent<ParticleSystem>();
             ps.gameObject.AddComponent<ParticleLookAtVelocity>();
             ps.SetParticles(new[] { new ParticleSystem.Particle { velocity = Vector3.right } }, 1);
-            Frames(1);
+            Run("frames 1");
             var particles = new ParticleSystem.Particle[1];
             ps.GetParticles(particles);
             Near(new Vector3(0, 90, 0), particles[0].rotation3D);
@@ -115,13 +114,13 @@ namespace GameCore.Tests
             listener.onCollisionEnter = x => hit = x;
             var wall = new GameObject("Wall").AddComponent<BoxCollider2D>();
             wall.transform.position = new Vector3(0.9f, 0, 0);
-            Frames(1);
+            Run("frames 1");
             Assert.Equal(new[] { body }, entered);
             Assert.Same(zone, touched);
             Assert.Same(wall, hit.collider);
             Assert.Same(body, listener.co);
             body.transform.position = new Vector3(0, 9, 0);
-            Frames(1);
+            Run("frames 1");
             Assert.Same(body, exited);
         }
 
@@ -141,13 +140,13 @@ namespace GameCore.Tests
             var mist = new GameObject("Mist").AddComponent<BoxCollider2D>();
             mist.isTrigger = true;
             mist.transform.position = new Vector3(50, 1.8f, 0);
-            Frames(1);
+            Run("frames 1");
             Assert.Same(ground, feet.hit.collider);
             Assert.Same(ground2D, feet2D.hit.collider);
 
             feet.detecting = false;
             feet2D.setting.hitNormalRange.direction = -Vector2.up;
-            Frames(1);
+            Run("frames 1");
             Assert.False(feet.detected);
             Assert.False(feet2D.detected);
         }
@@ -167,14 +166,14 @@ namespace GameCore.Tests
             var clamp = cam2D.gameObject.AddComponent<CameraClamp>();
             clamp.cam = cam2D;
             clamp.clampingRect = new Rect(0, 0, 40, 20);
-            Frames(1);
+            Run("frames 1");
             Near(main.transform.position, copy.transform.position);
             Near(main.transform.eulerAngles, copy.transform.eulerAngles);
             Assert.Equal(7f, copy.orthographicSize);
             Near(new Vector3(40 - 5 * 16f / 9, 5, -10), cam2D.transform.position);
             clamp.clampingRect = new Rect(0, 0, 0, 20); // no width: x is free
             cam2D.transform.position = new Vector3(100, 50, -10);
-            Frames(1);
+            Run("frames 1");
             Near(new Vector3(100, 15, -10), cam2D.transform.position);
         }
 
@@ -187,7 +186,7 @@ namespace GameCore.Tests
             var line = spline.gameObject.AddComponent<SplineLineRenderer>();
             line.updateInRuntime = true;
             line.subdivision = 50;
-            Frames(1);
+            Run("frames 1");
             var points = new Vector3[0];
             spline.EvaluateAll(5, ref points);
             Assert.Equal(5f, line.subdivision);
@@ -202,14 +201,14 @@ namespace GameCore.Tests
             var loader = new GameObject("Loader").AddComponent<PrefabInstance>();
             GameObject first = null, second = null;
             SceneManagerUtility.LoadSceneAsSingleton(loader, "Overlay", x => first = x);
-            Frames(2);
+            Run("frames 2");
             SceneManagerUtility.LoadSceneAsSingleton(loader, "Overlay", x => second = x);
-            Frames(2);
+            Run("frames 2");
             Assert.Equal("Overlay", first.name);
             Assert.Same(first, second);
             Assert.Single(SceneManagerUtility.GetAllScenes()); // merged into the active scene
             SceneManagerUtility.UnloadSingletonScene("Overlay");
-            Frames(1);
+            Run("frames 1");
             Assert.True(first == null);
         }
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Xunit;
-using static GameCore.Tests.AudioAnimationTests;
 
 namespace GameCore.Tests
 {
@@ -44,12 +43,12 @@ namespace GameCore.Tests
             body.AddComponent<BoxCollider2D>();
             var checker = body.AddComponent<Collider2DCollisionChecker>();
             checker.groundLayerMask = new LayerMask { value = 1 << 10 };
-            Frames(1);
+            Run("frames 1");
             Assert.False(checker.isGrounded);
             var floor = new GameObject("Floor") { layer = 10 };
             floor.transform.position = new Vector3(0, -1.02f, 0);
             floor.AddComponent<BoxCollider2D>();
-            Frames(1);
+            Run("frames 1");
             Assert.True(checker.isGrounded);
         }
 
@@ -67,11 +66,11 @@ namespace GameCore.Tests
             var bomb = new GameObject("Bomb").AddComponent<SpawnOnDestroy>();
             bomb.target = spawned;
             bomb.transform.position = new Vector3(4, 0, 0);
-            Frames(1);
+            Run("frames 1");
             follow.SetTargetImmediately(parent);
             parent.position = new Vector3(2, 0, 0);
             Object.Destroy(bomb.gameObject);
-            Frames(120);
+            Run("frames 120");
             Near(cam.transform.eulerAngles, board.transform.eulerAngles);
             Assert.Same(parent, child.transform.parent);
             Near(new Vector3(2, 0, 0), follow.transform.position);
@@ -89,12 +88,12 @@ namespace GameCore.Tests
             detector.transform.position = new Vector3(0, 0, -3);
             detector.lines.Add(new LinecastDetector.Line { start = Vector3.zero, end = new Vector3(0, 0, 6) });
             var box = new GameObject("Box").AddComponent<BoxCollider>();
-            Frames(2);
+            Run("frames 2");
             Assert.Same(box, entered);
             Assert.True(detector.detected);
             box.transform.position = new Vector3(0, 9, 0);
             zone.transform.position = new Vector3(0, 9, 0);
-            Frames(2);
+            Run("frames 2");
             Assert.False(detector.detected);
         }
     }

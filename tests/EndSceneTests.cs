@@ -41,20 +41,35 @@ namespace GameCore.Tests
             AssertBackAtTitleWithTheRunReset();
         }
 
-        [Fact]
-        public void GameEndShowsTotalPlayTime()
+        // A run on the given level whose enemies all fall: ending the turn closes the fight.
+        void WinLevel(int levelIndex)
         {
-            Reach<GameEndScene>();
+            Start("", "frames 60");
+            Util.app.NewGame();
+            Util.game.InitArchive("1");
+            Util.game.currentLevelIndex = levelIndex;
+            Util.game.LoadScene<StageScene>();
+            Run("frames 120");
+            foreach (var mob in StageScene.main.GetMobCharacters()) mob.TakeDamage(99);
+            Run("click EndTurn", "frames 120");
+        }
+
+        [Fact]
+        public void WinningTheLastLevelEndsTheGameWithTheTotalPlayTime()
+        {
+            WinLevel(3);
+            Assert.Equal("GameEndScene", Util.app.currentScene.id);
             Assert.Equal("总游戏时间", Text("Stat/Label"));
             Assert.Matches(@"^00:00:0\d$", Text("Stat/Text"));
             AssertBackAtTitleWithTheRunReset();
         }
 
         [Fact]
-        public void DemoEndShowsTotalPlayTime()
+        public void WinningBeforeTheDemoEndShowsTheDemoEnd()
         {
-            Reach<DemoEndScene>(p => Util.appArchive.totalPlayedTime = 3725);
-            Assert.Equal("01:02:05", Text("Stat/Text"));
+            WinLevel(2);
+            Assert.Equal("DemoEndScene", Util.app.currentScene.id);
+            Assert.Matches(@"^00:00:0\d$", Text("Stat/Text"));
             AssertBackAtTitleWithTheRunReset();
         }
     }

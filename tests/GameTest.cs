@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -33,6 +34,19 @@ namespace GameCore.Tests
         }
 
         protected static GameObject Find(string path) => Host.Find(path);
+
+        /// <summary>Title, New Game, character select and intro by typed input, up to the first round of the first stage.</summary>
+        protected void EnterFirstStage() =>
+            Start("", "frames 60", "click NewGame", "frames 60", "click Continue", "frames 60", "click Continue", "frames 120");
+
+        /// <summary>A unit of the stage by name: Player0, Player1, Mob0 ...</summary>
+        protected static Character Unit(string name) => Character.all.First(x => x && x.name == name);
+
+        /// <summary>The current unit's hand card of that id, by its place in the hand: the n-th card clone under the HUD's CardGroup.</summary>
+        protected static string HandCard(string cardId) =>
+            "CardGroup/Card(Clone)#" + StageScene.main.curTurnCha.value.handCards.FindIndex(x => x.id == cardId);
+
+        protected static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 0.01f, actual.ToString());
 
         public virtual void Dispose()
         {

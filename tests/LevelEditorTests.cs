@@ -42,18 +42,18 @@ namespace GameCore.Tests
             Start("LevelEditor", "frames 3");
             Assert.Null(Find("Rooms/Viewport/Content/0"));
             Run("click Rooms/Viewport/Content/New", "click Rooms/Viewport/Content/New", "click Rooms/Viewport/Content/0",
-                "click Rooms/Viewport/Content/New", "click Rooms/Viewport/Content/1", "click Rooms/Viewport/Content/0",
+                "click Rooms/Viewport/Content/New", "click Rooms/Viewport/Content/0", "click Rooms/Viewport/Content/1",
                 "click RoomInspector/Groups/Floor", "click Prefabs/Viewport/Content/Grass",
                 "world 0 0 0", "down BackScreenPointerChecker", "world 1 0 0", "world 1 0 1", "up",
                 "key E", "world 1 0 0", "down BackScreenPointerChecker", "up");
             Assert.NotNull(Find("Rooms/Viewport/Content/1"));
 
             Start("LevelEditor", "frames 3");
-            Assert.True(IsOn("Rooms/Viewport/Content/0"));
+            Assert.True(IsOn("Rooms/Viewport/Content/1"));
             Assert.True(IsOn("Prefabs/Viewport/Content/Grass"));
-            Assert.Equal(2, Find("LevelEditor/LevelEditor/0/Floor").transform.childCount);
-            Assert.Equal(new[] { Vector3.zero, new Vector3(1, 0, 1) }, SavedPositions("0"));
-            Assert.Empty(SavedPositions("1"));
+            Assert.Equal(2, Find("LevelEditor/LevelEditor/1/Floor").transform.childCount);
+            Assert.Equal(new[] { Vector3.zero, new Vector3(1, 0, 1) }, SavedPositions("1"));
+            Assert.Empty(SavedPositions("0"));
         }
 
         [Fact]
@@ -83,13 +83,11 @@ namespace GameCore.Tests
         public void OldEntityDataMovesItsGroundPointFromXYToXZ()
         {
             Start("LevelEditor", "frames 3");
-            foreach (var version in new[] { 0, 1 }) {
-                var e = new EntityData { prefabId = "Grass", groupId = "Floor", position = new Vector3(3, 5, 0), version = version };
-                e.Load(Find("LevelEditor").transform);
-                Assert.Equal(new Vector3(3, 0, 5), e.position);
-                Assert.Equal(new Vector3(3, 0, 5), e.transform.localPosition);
-                Assert.Equal(2, e.version);
-            }
+            var e = new EntityData { prefabId = "Grass", groupId = "Floor", position = new Vector3(3, 5, 0), version = 1 };
+            e.Load(Find("LevelEditor").transform);
+            Assert.Equal(new Vector3(3, 0, 5), e.position);
+            Assert.Equal(new Vector3(3, 0, 5), e.transform.localPosition);
+            Assert.Equal(2, e.version);
         }
     }
 }

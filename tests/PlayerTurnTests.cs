@@ -7,8 +7,6 @@ namespace GameCore.Tests
 {
     public class PlayerTurnTests : GameTest
     {
-        static Character Unit(string name) => Character.all.First(x => x && x.name == name);
-
         /// <summary>A new run of character 1 whose deck is exactly the given cards, all drawn in the first turn.</summary>
         void EnterStageWithDeck(params string[] cardIds)
         {
@@ -25,11 +23,11 @@ namespace GameCore.Tests
         {
             EnterStageWithDeck("Mend", "Blast", "Strike", "Strike", "Strike");
             Character p0 = Unit("Player0"), p1 = Unit("Player1"), mob = Unit("Mob0");
-            Assert.Equal("2", Find("HUD/CardGroup/Blast/Front/EnergyReq").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal("2", Find("HUD/" + HandCard("Blast") + "/Front/EnergyReq").GetComponent<UnityEngine.UI.Text>().text);
 
             // Heal the teammate.
             p1.hp.value = 10;
-            Run("down CardGroup/Mend", "world 1 0 3", "frames 2", "up", "frames 30");
+            Run("down " + HandCard("Mend"), "world 1 0 3", "frames 2", "up", "frames 30");
             Assert.Equal(14f, p1.hp.value);
             Assert.Equal(2f, p0.energy.value);
 
@@ -44,13 +42,13 @@ namespace GameCore.Tests
             Assert.True(p0.IsPhase(Character.Phase.UseCard));
 
             // The spread card dropped beside the enemy hurts it and costs 2.
-            Run("down CardGroup/Blast", "world 6 0 4", "frames 2", "up", "frames 60");
+            Run("down " + HandCard("Blast"), "world 6 0 4", "frames 2", "up", "frames 60");
             Assert.Equal(4f, mob.hp.value);
             Assert.Equal(0f, p0.energy.value);
 
             // Without energy, a card on the crate next door is refused.
             var crate = Character.all.Single(x => x.id == "201");
-            Run("down CardGroup/Strike", "world 5 0 2", "frames 2", "up", "frames 60");
+            Run("down " + HandCard("Strike"), "world 5 0 2", "frames 2", "up", "frames 60");
             Assert.Equal(3, p0.handCards.Count);
             Assert.Equal(5f, crate.hp.value);
 
@@ -80,7 +78,7 @@ namespace GameCore.Tests
             Assert.False(p1.CanCardRunsForPosition(blast, p1.position, blast.range, new Vector3(4, 0, 3)));
 
             // A drop out of range leaves the card in hand.
-            Run("down CardGroup/Blast", "world 7 0 1", "frames 2", "up", "frames 30");
+            Run("down " + HandCard("Blast"), "world 7 0 1", "frames 2", "up", "frames 30");
             Assert.Contains(Unit("Player0").handCards, x => x.id == "Blast");
         }
 

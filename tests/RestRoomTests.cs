@@ -129,5 +129,14 @@ namespace GameCore.Tests
             Assert.Equal(1, saved.levelIndex);
             Assert.Equal(20, saved.player.money);
         }
+
+        [Fact]
+        public void PlayLeavesThroughTheFadeForTheNextLevelsStage()
+        {
+            EnterRestRoom();
+            Run("click Play", "frames 60");
+            Assert.Equal("StageScene", Util.app.currentScene.id);
+            Assert.Equal(1, Util.game.currentLevelIndex);
+        }
     }
 }

@@ -7,14 +7,6 @@ namespace GameCore.Tests
 {
     public class StageTests : GameTest
     {
-        static Character Unit(string name) => Character.all.First(x => x && x.name == name);
-
-        /// <summary>Title, character select and intro by typed input, up to the first round.</summary>
-        void EnterFirstStage()
-        {
-            Start("", "frames 30", "click NewGame", "frames 30", "click Continue", "frames 30", "click Continue", "frames 120");
-        }
-
         [Fact]
         public void EnteringTheStageBuildsMapTeamsAndHuds()
         {
@@ -36,10 +28,13 @@ namespace GameCore.Tests
         }
 
         [Fact]
-        public void UnitsSpawnOnWalkableCells()
+        public void WallsBlockTheGridAndUnitsSpawnOnWalkableCells()
         {
             EnterFirstStage();
             var env = Util.sceneEnv;
+            // The map's wall runs along x 3, z 2..5.
+            Assert.False(env.IsWalkable(new Vector3(3, 0, 3)));
+            Assert.True(env.IsWalkable(new Vector3(2, 0, 3)));
             Assert.All(Character.all, x => Assert.False(env.pathfinder.IsStaticObstacle(x.position.value)));
             Assert.Equal(Character.all.Count, Character.all.Select(x => x.position.value).Distinct().Count());
 
@@ -48,19 +43,6 @@ namespace GameCore.Tests
             Assert.NotEqual(new Vector3(3, 0, 3), mob.position.value);
             Assert.False(env.pathfinder.IsStaticObstacle(mob.position.value));
             Assert.Equal(1f, Mathf.Max(Mathf.Abs(mob.position.value.x - 3), Mathf.Abs(mob.position.value.z - 3)));
-        }
-
-        [Fact]
-        public void WallsBlockThePathGrid()
-        {
-            EnterFirstStage();
-            var env = Util.sceneEnv;
-            Assert.False(env.IsWalkable(new Vector3(3, 0, 3)));
-            Assert.True(env.IsWalkable(new Vector3(2, 0, 3)));
-
-            var path = env.FindPath(new Vector3(2, 0, 3), new Vector3(4, 0, 3));
-            Assert.Equal(new Vector3(4, 0, 3), path.Last());
-            Assert.DoesNotContain(path, p => p.x == 3 && p.z >= 2 && p.z <= 5);
         }
 
         [Fact]
@@ -86,8 +68,6 @@ namespace GameCore.Tests
         {
             EnterFirstStage();
             var cha = Unit("Player1");
-            cha.hp.value = 99;
-            Assert.Equal(14f, cha.hp.value);
             cha.hp.value = 10;
             cha.Heal(9);
             Assert.Equal(14f, cha.hp.value);

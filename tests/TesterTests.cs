@@ -20,7 +20,7 @@ namespace GameCore.Tests
 
         public TesterTests()
         {
-            File.WriteAllText(debugFile, "");
+            if (!hadDebugFile) File.WriteAllText(debugFile, "");
             File.Delete(messageFile);
             Console.SetOut(log);
         }
@@ -119,6 +119,13 @@ namespace GameCore.Tests
             Run(FormattableString.Invariant($"world {p.x} {p.y} {p.z}"), "keydown K", "click BackScreenPointerChecker", "keyup K");
             Assert.True(mob.isDied);
             Assert.False(player.isDied);
+
+            // On a hand card it discards that card; the pointer lands on a child of the card.
+            var cha = Util.stageScene.curTurnCha.value;
+            var card = cha.handCards.GetElement(1);
+            Run("keydown K", "click HUD/CardGroup/Card(Clone)#1/Front", "keyup K");
+            Assert.DoesNotContain(card, cha.handCards);
+            Assert.Contains(card, cha.discardedCards);
         }
 
         [Fact]

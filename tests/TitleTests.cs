@@ -9,9 +9,10 @@ namespace GameCore.Tests
         static float SliderValue(string path) => Find(path).GetComponent<Slider>().value;
 
         [Fact]
-        public void NewGameGoesToCharacterSelect()
+        public void StartShowsTheTitleAndNewGameGoesToCharacterSelect()
         {
             Start("", "frames 60");
+            Assert.NotNull(Find("TitleScene/Canvas/NewGame"));
             Assert.NotNull(Find("TitleScene/Canvas/LoadGame"));
             Assert.NotNull(Find("TitleScene/Canvas/Setting"));
             Run("click NewGame", "frames 60");

@@ -58,7 +58,6 @@ namespace GameCore
 	/// <summary>
 	/// Marks a property to be shown in the inspector, which lists fields only by default.
 	/// </summary>
-	[System.AttributeUsage(System.AttributeTargets.Property)]
 	public class Property : System.Attribute
 	{
 	}
@@ -69,7 +68,6 @@ namespace GameCore
 	/// <summary>
 	/// Shows the marked member in the inspector without letting it be edited.
 	/// </summary>
-	[System.AttributeUsage(System.AttributeTargets.Property | System.AttributeTargets.Field)]
 	public class InspectorReadOnlyAttribute : System.Attribute
 	{
 	}

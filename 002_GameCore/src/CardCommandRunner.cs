@@ -269,15 +269,13 @@ namespace GameCore
     public bool LessThanOrEqualTo(float a, float b) => a <= b; // <=
     /// <summary>
     /// A CardCommand operand is compared by its valueString. Two operands that both read as numbers
-    /// are compared as floats, so $hp==3 works; text against any other value compares the text,
-    /// ignoring case. Other objects use object.Equals.
+    /// are compared as floats, so $hp==3 works. Other objects use object.Equals.
     /// </summary>
     public bool EqualTo(object a, object b)
     {
       if (a is CardCommand) a = (a as CardCommand).valueString;
       if (b is CardCommand) b = (b as CardCommand).valueString;
       if (float.TryParse(a?.ToString(), out float fa) && float.TryParse(b?.ToString(), out float fb)) return fa == fb;
-      if (a is string || b is string) return string.Equals(a?.ToString(), b?.ToString(), StringComparison.OrdinalIgnoreCase);
       return object.Equals(a, b);
     }
     public bool NotEqualTo(object a, object b) => !EqualTo(a, b);
@@ -328,18 +326,17 @@ namespace GameCore
     public void Sprd(float radius, CardCommand action) => SpreadRun(radius, action);
     /// <summary>
     /// Clones the action for each visible character found around the target. The clone acts on that
-    /// character, and the original user and card stay its user and card. Without a card the spread
-    /// is blocked by walls.
+    /// character, and the original user stays its user. card must be non-null here, because its
+    /// isAimThroughWall is read directly.
     /// </summary>
     public void SpreadRun(float radius, CardCommand action)
     {
-      target?.GetVisibleTargets(radius, card?.isAimThroughWall == true).Foreach(x =>
+      target?.GetVisibleTargets(radius, card.isAimThroughWall).Foreach(x =>
       {
         CardCommand c = action.Clone();
         c.target = x;
         // To make the target know what the sender is.
         c.user = user;
-        c.card = card;
         // Here to run it to illustrate that the target is spread by the character.
         c.Run();
       });

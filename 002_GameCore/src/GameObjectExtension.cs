@@ -160,7 +160,12 @@ namespace GameCore {
 			Object.Destroy(c.gameObject);
 		}
 
+		/// <summary>
+		/// Taken off its parent at once, so the parent's children no longer list it, and destroyed
+		/// at the end of the frame.
+		/// </summary>
 		public static void DestroyGameObject(this GameObject go) {
+			go.transform.SetParent(null, false);
 			Object.Destroy(go);
 		}
 

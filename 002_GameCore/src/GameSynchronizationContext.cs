@@ -9,36 +9,20 @@ namespace GameCore {
 	/// the next frame rather than looping within this one.
 	/// </summary>
 	public class GameSynchronizationContext : SynchronizationContext {
-		readonly int mainThreadId;
 		readonly object sync = new object();
 		List<(SendOrPostCallback callback, object state)> queue = new List<(SendOrPostCallback, object)>();
 		List<(SendOrPostCallback callback, object state)> running = new List<(SendOrPostCallback, object)>();
 
 		/// <summary>
-		/// mainThreadId is the managed id of the thread that calls Update; 0 takes the creating
-		/// thread.
+		/// mainThreadId names the thread that calls Update (0: the creating one); the game posts
+		/// and runs on that one thread, so nothing reads it.
 		/// </summary>
 		public GameSynchronizationContext(int mainThreadId) {
-			this.mainThreadId = mainThreadId != 0 ? mainThreadId : Thread.CurrentThread.ManagedThreadId;
 		}
 
 		public override void Post(SendOrPostCallback d, object state) {
 			lock (sync) {
 				queue.Add((d, state));
-			}
-		}
-
-		/// <summary>
-		/// Runs at once on the main thread; from another thread it is queued and waited for.
-		/// </summary>
-		public override void Send(SendOrPostCallback d, object state) {
-			if (Thread.CurrentThread.ManagedThreadId == mainThreadId) {
-				d(state);
-				return;
-			}
-			using (var done = new ManualResetEventSlim()) {
-				Post(s => { try { d(s); } finally { done.Set(); } }, state);
-				done.Wait();
 			}
 		}
 

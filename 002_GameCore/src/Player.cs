@@ -338,7 +338,6 @@ namespace GameCore
                 UIUtility.RefreshElements(uiCardPrefab, cards.Count, uiHandCardGroup, (e, i) =>
                 {
                     var card = cards.GetElement(i);
-                    e.name = card.id;
                     card.RefreshUICardInfo(e, cha);
 
                     // The layout state stays with the card while it is in hand. A card new to the

@@ -44,7 +44,7 @@ namespace GameCore
         /// </summary>
         void OnEnable()
         {
-            card?.RefreshUICardInfo(cardRect, false, allowGlow);
+            card.RefreshUICardInfo(cardRect, false, allowGlow);
             cardRect.position = startPos;
         }
 

@@ -66,7 +66,7 @@ namespace GameCore
             return Util.ShowUIWindow<UICardSelector>(w =>
             {
                 w.cards = cardList.ToList();
-                w.title = string.Format(title, mustSelectCount);
+                w.title = title;
                 w.mustSelectCount = mustSelectCount;
                 w.onConfirm = () => onConfirm?.Invoke(w);
             });

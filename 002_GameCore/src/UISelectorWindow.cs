@@ -175,7 +175,7 @@ namespace GameCore
 
 				// Removes every button except the prefab so the three standard buttons below are
 				// rebuilt fresh on each refresh.
-				this.buttonGroup.ForEachChild<Button>(e => e.DestroyImmediateGameObject(),
+				this.buttonGroup.ForEachChild<Button>(e => e.gameObject.DestroyGameObject(),
 				e => e == this.buttonPrefab);
 
 				// With mustSelectCount 0 or less the confirm button stays hidden even when

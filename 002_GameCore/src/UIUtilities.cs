@@ -108,6 +108,8 @@ namespace GameCore
             }
             info.isBound = true;
             info.SetActive(true);
+            // The index-th element stands index-th among its siblings, the hidden template after them.
+            info.transform.SetSiblingIndex(index);
             return info.GetComponent<T>();
         }
 

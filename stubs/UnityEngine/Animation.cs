@@ -10,13 +10,9 @@ namespace UnityEngine
         public float length { get; set; } = 1f; // stand-in: settable so data can give the length
     }
 
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
-
     public class AnimatorControllerParameter
     {
         public string name { get; set; }
-        public AnimatorControllerParameterType type { get; set; }
-        public int nameHash => Animator.StringToHash(name);
     }
 
     /// <summary>The controller's states are its clips, by name.</summary>
@@ -62,12 +58,10 @@ namespace UnityEngine
         public void ResetTrigger(string name) => values[StringToHash(name)] = 0f;
         public void SetBool(int id, bool value) => values[id] = value ? 1f : 0f;
         public void SetFloat(int id, float value) => values[id] = value;
-        public float GetFloat(int id) => values.TryGetValue(id, out var v) ? v : 0f;
     }
 
     public class Animation : Behaviour
     {
-        List<KeyValuePair<string, AnimationClip>> clips = new List<KeyValuePair<string, AnimationClip>>();
         AnimationClip playing;
         float playingSince;
 
@@ -75,8 +69,7 @@ namespace UnityEngine
         /// <summary>Until the playing clip's length has passed.</summary>
         public bool isPlaying => playing != null && Time.time - playingSince < playing.length;
 
-        public void AddClip(AnimationClip clip, string newName) => clips.Add(new KeyValuePair<string, AnimationClip>(newName, clip));
-        public AnimationClip GetClip(string name) => clips.Find(c => c.Key == name).Value ?? (clip != null && clip.name == name ? clip : null);
+        public AnimationClip GetClip(string name) => clip != null && clip.name == name ? clip : null;
 
         public bool Play(string animation)
         {

@@ -38,7 +38,7 @@ namespace UnityEngine
     }
 
     [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52 }
+    public enum HideFlags { HideInHierarchy = 1, DontSave = 52 }
 
     public interface ISerializationCallbackReceiver
     {

@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, Color = 2, Depth = 3 }
 
     public class Camera : Behaviour
     {
@@ -22,7 +22,6 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public int cullingMask { get; set; } = -1;
         public RenderTexture targetTexture { get; set; }

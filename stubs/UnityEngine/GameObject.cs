@@ -57,8 +57,6 @@ namespace UnityEngine
             }
         }
 
-        public Scene scene { get { return new Scene(transformRef.root.gameObject.sceneData); } }
-
         public void SetActive(bool value)
         {
             if (activeSelfFlag == value) return;

@@ -20,8 +20,6 @@ namespace UnityEngine
             };
         }
 
-        public static string ToJson(object obj) { return ToJson(obj, false); }
-
         public static string ToJson(object obj, bool prettyPrint)
         {
             if (obj == null) return "";
@@ -34,12 +32,6 @@ namespace UnityEngine
         {
             if (string.IsNullOrEmpty(json)) return null;
             return JsonConvert.DeserializeObject(json, type, Settings(false));
-        }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json)) return;
-            JsonConvert.PopulateObject(json, objectToOverwrite, Settings(false));
         }
 
         // A reference to an engine object is written as its instance id, as Unity does; it reads back as null.

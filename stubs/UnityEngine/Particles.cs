@@ -44,7 +44,6 @@ namespace UnityEngine
 
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
-        public int particleCount => particles.Length;
 
         /// <summary>Restarts at time t (nothing is simulated).</summary>
         public void Simulate(float t, bool withChildren = true, bool restart = true, bool fixedTimeStep = true) => time = restart ? t : time + t;

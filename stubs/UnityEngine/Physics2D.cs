@@ -12,8 +12,6 @@ namespace UnityEngine
         public Vector2 normal { get; set; }
         public float distance { get; set; }
         public Collider2D collider => m_Collider;
-
-        public static implicit operator bool(RaycastHit2D hit) => hit.m_Collider != null;
     }
 
     public struct ContactPoint2D
@@ -93,13 +91,6 @@ namespace UnityEngine
         {
             float c = Math.Abs((float)Math.Cos(angle * Mathf.Deg2Rad)), s = Math.Abs((float)Math.Sin(angle * Mathf.Deg2Rad));
             return new Vector2(size.x * c + size.y * s, size.x * s + size.y * c) * 0.5f;
-        }
-
-        public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction,
-            float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            var hits = Cast(origin, HalfBox(size, angle), direction, distance, layerMask);
-            return hits.Count > 0 ? hits[0] : default(RaycastHit2D);
         }
 
         public static int BoxCastNonAlloc(Vector2 origin, Vector2 size, float angle, Vector2 direction, RaycastHit2D[] results,

@@ -15,7 +15,6 @@ namespace UnityEngine
         internal static List<Component> components = new List<Component>();
         internal static List<Coroutine> coroutines = new List<Coroutine>();
         static List<KeyValuePair<Object, float>> destroys = new List<KeyValuePair<Object, float>>();
-        static List<Tuple<Object, float, Action>> delayed = new List<Tuple<Object, float, Action>>();
         static Dictionary<(Type, string, bool), MethodInfo> methods = new Dictionary<(Type, string, bool), MethodInfo>();
         static FrameContext context = new FrameContext();
 
@@ -88,11 +87,6 @@ namespace UnityEngine
             destroys.Add(new KeyValuePair<Object, float>(o, Time.time + t));
         }
 
-        internal static void Delay(Object owner, float t, Action a)
-        {
-            delayed.Add(Tuple.Create(owner, Time.time + t, a));
-        }
-
         // ---- the frame ----
 
         static bool Runs(Component c)
@@ -118,11 +112,6 @@ namespace UnityEngine
             Pass(components.ToArray(), "FixedUpdate");
             Pass(components.ToArray(), "Update");
             foreach (Coroutine co in coroutines.ToArray()) if (co.Ready()) co.Step();
-            foreach (Tuple<Object, float, Action> d in delayed.ToArray())
-                if (Time.time >= d.Item2) {
-                    delayed.Remove(d);
-                    if (d.Item1) try { d.Item3(); } catch (Exception ex) { Debug.LogException(ex); }
-                }
             context.Pump();
             Pass(components.ToArray(), "LateUpdate");
             foreach (Camera cam in Object.FindObjectsOfType<Camera>()) if (cam.enabled) cam.Render(); // stand-in: what rendering sends
@@ -141,7 +130,6 @@ namespace UnityEngine
             components.Clear();
             coroutines.Clear();
             destroys.Clear();
-            delayed.Clear();
             context.Clear();
             SceneManager.Reset();
             Resources.Reset();
@@ -163,7 +151,6 @@ namespace UnityEngine
                 lock (queue) queue.Add(new KeyValuePair<SendOrPostCallback, object>(d, state));
             }
 
-            public override void Send(SendOrPostCallback d, object state) { d(state); }
             public override SynchronizationContext CreateCopy() { return this; }
 
             internal void Pump()

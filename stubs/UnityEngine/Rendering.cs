@@ -4,7 +4,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { On = 1, TwoSided }
 }
 
 namespace UnityEngine
@@ -123,14 +123,12 @@ namespace UnityEngine
         public Color GetColor(string name) => Get<Color>(Shader.PropertyToID(name));
         public void SetColor(string name, Color value) => props[Shader.PropertyToID(name)] = value;
         public float GetFloat(string name) => Get<float>(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => Get<float>(nameID);
         public void SetFloat(string name, float value) => props[Shader.PropertyToID(name)] = value;
         public void SetFloat(int nameID, float value) => props[nameID] = value;
         public Texture GetTexture(int nameID) => Get<Texture>(nameID);
         public void SetTexture(string name, Texture value) => props[Shader.PropertyToID(name)] = value;
         public void SetTexture(int nameID, Texture value) => props[nameID] = value;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public static class Graphics

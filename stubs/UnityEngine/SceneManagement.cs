@@ -18,7 +18,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { this.data = data; }
 
         public string name { get { return data != null ? data.name : null; } }
-        public bool IsValid() { return data != null; }
         public GameObject[] GetRootGameObjects() { return data != null ? data.roots.ToArray() : new GameObject[0]; }
 
     }

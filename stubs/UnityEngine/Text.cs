@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: Font, TextMesh, TextAnchor.
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft, MiddleLeft = 3 }
 
     public class Font : Object
     {

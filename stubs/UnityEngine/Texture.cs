@@ -3,8 +3,8 @@ namespace UnityEngine
 {
     public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
     public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum RenderTextureReadWrite { Default, Linear }
+    public enum FilterMode { Point, Bilinear }
 
     public class Texture : Object
     {

@@ -83,6 +83,13 @@ namespace UnityEngine
 
         public int GetSiblingIndex() { return parentRef != null ? parentRef.children.IndexOf(this) : 0; }
 
+        public void SetSiblingIndex(int index)
+        {
+            if (parentRef == null) return;
+            parentRef.children.Remove(this);
+            parentRef.children.Insert(Math.Min(index, parentRef.children.Count), this);
+        }
+
         public Transform Find(string n)
         {
             Transform t = this;
@@ -141,12 +148,6 @@ namespace UnityEngine
 
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-
-        public Vector3 TransformVector(Vector3 v)
-        {
-            Vector3 r = localRot * Vector3.Scale(localScl, v);
-            return parentRef != null ? parentRef.TransformVector(r) : r;
-        }
 
         public Vector3 InverseTransformVector(Vector3 v)
         {

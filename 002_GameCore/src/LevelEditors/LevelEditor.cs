@@ -72,10 +72,10 @@ namespace GameCore.LevelEditors
             // Recorded so later code can tell how many frames have passed since the editor opened.
             startFrameCount = Time.frameCount;
 
-            // The views are built before the saved room loads; LoadRoom does nothing when no room
-            // id was restored.
-            Refresh();
+            // The saved room loads before the views are built, so the room inspector lists its
+            // groups; LoadRoom does nothing when no room id was restored.
             LoadRoom(selectedRoomId);
+            Refresh();
 
             // Camera setup needs the canvas found above, because dragging is hooked onto the back
             // screen pointer checker.
@@ -358,6 +358,7 @@ namespace GameCore.LevelEditors
                     Refresh();
                 });
 
+                OnCreateRecycled(e.gameObject, () => e.isOn = true);
 
 
             });

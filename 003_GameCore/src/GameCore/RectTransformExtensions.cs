@@ -17,13 +17,12 @@ namespace GameCore
 	}
 
 	/// <summary>
-	/// Rows top to bottom, each left to right; SetPivot relies on this order.
+	/// Left then right, middle row then bottom row; SetPivot relies on this order.
 	/// </summary>
 	public enum PivotPresets
 	{
-		TopLeft, TopCenter, TopRight,
-		MiddleLeft, MiddleCenter, MiddleRight,
-		BottomLeft, BottomCenter, BottomRight,
+		MiddleLeft, MiddleRight,
+		BottomLeft, BottomRight,
 	}
 
 	public static class RectTransformExtensions
@@ -195,7 +194,7 @@ namespace GameCore
 		/// </summary>
 		public static RectTransform SetPivot(this RectTransform source, PivotPresets preset)
 		{
-			source.pivot = new Vector2((int)preset % 3 * 0.5f, 1 - (int)preset / 3 * 0.5f);
+			source.pivot = new Vector2((int)preset % 2, preset < PivotPresets.BottomLeft ? 0.5f : 0);
 			return source;
 		}
 

@@ -96,13 +96,6 @@ namespace UnityEngine.EventSystems
             Enter(e, target);
         }
 
-        // stand-in: down, up and click on target
-        public static void SimulateClick(GameObject target)
-        {
-            SimulatePointerDown(target);
-            SimulatePointerUp(target);
-        }
-
         // Each frame: follow the pointer (Enter/Exit) and, while held and moving, drag.
         protected virtual void Update()
         {

@@ -9,8 +9,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] bool m_Interactable = true;
 
-        public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-
         // interactable, and no CanvasGroup above forbids it
         public virtual bool IsInteractable()
         {
