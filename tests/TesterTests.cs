@@ -97,7 +97,7 @@ namespace GameCore.Tests
             Assert.Equal(99, player.stamina.value);
             Assert.Equal(player.maxHp.value, player.hp.value);
             Assert.Equal(99, Time.timeScale);
-            Run("keyup T", "keydown BackQuote", "key C");
+            Run("keyup T", "keydown BackQuote", "key C", "frames 1");
             Assert.False(Util.stageScene.curTurnCha.value.isPlayerControllable);
             Run("key X", "keyup BackQuote", "frames 60");
             Assert.NotEqual("StageScene", Util.gameArchive.sceneId);

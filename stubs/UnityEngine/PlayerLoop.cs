@@ -105,7 +105,6 @@ namespace UnityEngine
 
         public static void Frame()
         {
-            SynchronizationContext.SetSynchronizationContext(context);
             Input.BeginFrame();
             if (onPhysics != null) try { onPhysics(); } catch (Exception ex) { Debug.LogException(ex); }
             Pass(components.ToArray(), null);
@@ -120,7 +119,8 @@ namespace UnityEngine
             Time.Advance();
         }
 
-        // stand-in: destroy everything and start over, so tests can boot the game again in one process
+        // stand-in: destroy everything and start over, so tests can boot the game again in one process;
+        // the engine's own context is installed, as at the player's start (the game may put its own in place)
         public static void Reset()
         {
             SynchronizationContext.SetSynchronizationContext(context);
