@@ -1122,7 +1122,7 @@ namespace GameCore
         /// <summary>
         /// Energy is only kept from going below 0; it may stay above the maximum.
         /// </summary>
-        private float PreChangeEnergy(float v) => Mathf.Clamp(v, 0, float.MaxValue);
+        private float PreChangeEnergy(float v) => Mathf.Max(v, 0);
 
         public void Die()
         {

@@ -115,7 +115,7 @@ namespace GameCore
 
         static IEnumerable<UIRecycledElement> GetElements(Component template, RectTransform parent)
         {
-            return parent.GetComponentsInChildren<UIRecycledElement>(true).Where(x => x.template == template && x.transform.parent == parent);
+            return parent.GetChildren().Select(x => x.GetComponent<UIRecycledElement>()).Where(x => x && x.template == template);
         }
     }
 }
