@@ -321,7 +321,7 @@ namespace GameCore.LevelEditors
             {
                 var index = i;
 
-                var roomId = System.IO.Path.GetFileNameWithoutExtension(showingRoomFilePaths.ElemOrDefault(index));
+                var roomId = System.IO.Path.GetFileNameWithoutExtension(showingRoomFilePaths.Elem(index));
                 e.isOn = roomId == selectedRoomId;
                 e.name = roomId ?? "New";
 

@@ -356,11 +356,6 @@ namespace GameCore
             return list.GetElement(index);
         }
 
-        public static TSource ElemOrDefault<TSource>(this IList<TSource> list, int index)
-        {
-            return list.GetElement(index);
-        }
-
         public static TSource GetElement<TSource>(this IList<TSource> list, int index)
         {
             if (list == null)
