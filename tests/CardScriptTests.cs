@@ -75,6 +75,7 @@ namespace GameCore.Tests
         {
             StartStage();
             Script("AddBuff:Guard,2000", p1, p1);
+            expectedErrors = 1; // the guard logs the endless loop once
             Script("TakeDamage:5", mob, p1);
             // The 2000 stacks would each run the handler; the guard stops after 1001 runs.
             Assert.Equal((14f, 999), (p1.hp.value, p1.GetBuffCount("Guard")));

@@ -10,15 +10,21 @@ namespace GameCore.Tests
 {
     /// <summary>
     /// Starts the game through the player host, as the start command does, with its own empty save folder.
+    /// A test fails when the game logged an error or an exception, unless it expects them in expectedErrors.
     /// </summary>
     public abstract class GameTest : IDisposable
     {
         protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "gamecore-test-" + Guid.NewGuid().ToString("N"));
+        protected int expectedErrors;
+        readonly int loggedBefore = Debug.errorCount + Debug.exceptionCount;
+        readonly StringWriter errorLog = new StringWriter();
+        readonly TextWriter stderr = Console.Error;
 
         protected GameTest()
         {
             Directory.CreateDirectory(dataPath);
             Environment.SetEnvironmentVariable("GAMECORE_DATA", dataPath);
+            Console.SetError(errorLog);
         }
 
         /// <summary>Boots with the parameter, then runs each input-device command line.</summary>
@@ -52,7 +58,9 @@ namespace GameCore.Tests
         {
             Host.Quit();
             Host.Reset();
+            Console.SetError(stderr);
             try { Directory.Delete(dataPath, true); } catch (IOException) { }
+            Assert.True(Debug.errorCount + Debug.exceptionCount - loggedBefore == expectedErrors, errorLog.ToString());
         }
     }
 }

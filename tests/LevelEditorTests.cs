@@ -25,10 +25,14 @@ namespace GameCore.Tests
 
         public override void Dispose()
         {
-            base.Dispose();
-            if (kept == null) { Directory.Delete(assets, true); return; }
-            foreach (var f in Directory.GetFiles(rooms)) File.Delete(f);
-            foreach (var kv in kept) File.WriteAllBytes(kv.Key, kv.Value);
+            try { base.Dispose(); }
+            finally {
+                if (kept == null) Directory.Delete(assets, true);
+                else {
+                    foreach (var f in Directory.GetFiles(rooms)) File.Delete(f);
+                    foreach (var kv in kept) File.WriteAllBytes(kv.Key, kv.Value);
+                }
+            }
         }
 
         static bool IsOn(string path) => Find(path).GetComponent<Toggle>().isOn;

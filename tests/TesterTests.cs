@@ -13,24 +13,29 @@ namespace GameCore.Tests
     public class TesterTests : GameTest
     {
         static readonly string debugFile = Application.dataPath + "/Debug.txt";
-        static readonly string messageFile = Path.GetTempPath() + "/" + Application.productName + "/message.txt";
+        static readonly string messageFolder = Path.GetTempPath() + "/" + Application.productName;
+        static readonly string messageFile = messageFolder + "/message.txt";
         readonly bool hadDebugFile = File.Exists(debugFile);
+        readonly bool hadMessageFolder = Directory.Exists(messageFolder);
         readonly StringWriter log = new StringWriter();
         readonly TextWriter console = Console.Out;
 
         public TesterTests()
         {
+            if (File.Exists(messageFile)) File.Delete(messageFile);
             if (!hadDebugFile) File.WriteAllText(debugFile, "");
-            File.Delete(messageFile);
             Console.SetOut(log);
         }
 
         public override void Dispose()
         {
-            base.Dispose();
-            Console.SetOut(console);
-            if (!hadDebugFile) File.Delete(debugFile);
-            File.Delete(messageFile);
+            try { base.Dispose(); }
+            finally {
+                Console.SetOut(console);
+                if (!hadDebugFile) File.Delete(debugFile);
+                if (File.Exists(messageFile)) File.Delete(messageFile);
+                if (!hadMessageFolder && Directory.Exists(messageFolder)) Directory.Delete(messageFolder, true);
+            }
         }
 
         // Focus regained with a command dropped in message.txt.
@@ -163,6 +168,7 @@ namespace GameCore.Tests
         {
             Start("", "frames 30", "click NewGame", "frames 30");
             Message("Tester 2");
+            expectedErrors = 1; // the failing command's exception is logged
             Message("NoSuchMethod 1");
             Assert.False(File.Exists(messageFile));
             Assert.Equal("Tester 2", PlayerPrefs.GetString("Tester.lastCommand"));

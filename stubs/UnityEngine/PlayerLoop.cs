@@ -136,8 +136,6 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             PlayerPrefs.Reset();
-            Debug.errorCount = 0;
-            Debug.exceptionCount = 0;
             quitRequested = false;
         }
 
