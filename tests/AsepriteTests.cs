@@ -85,6 +85,24 @@ namespace GameCore.Tests
         }
 
         [Fact]
+        public void PackageAseIconIsItsFirstFrameAndLeavesNoObject()
+        {
+            var folder = Path.Combine(Res.packageGroupFolder, "Mod", "CharacterModel");
+            bool hadStreamingAssets = Directory.Exists(Application.streamingAssetsPath);
+            Directory.CreateDirectory(folder);
+            File.Copy(WriteAse(), Path.Combine(folder, "1.ase"));
+            try {
+                Start("", "frames 60", "click NewGame", "frames 60");
+                var icon = Find("CharacterGroup/Character(Clone)#0/Icon").GetComponent<UnityEngine.UI.Image>().sprite;
+                Assert.Equal(Color.red, ((Texture2D)icon.texture).GetPixels()[(int)icon.rect.x]);
+                Run("frames 1");
+                Assert.Null(Find("1"));
+            } finally {
+                Directory.Delete(hadStreamingAssets ? Path.Combine(Res.packageGroupFolder, "Mod") : Application.streamingAssetsPath, true);
+            }
+        }
+
+        [Fact]
         public void CelStickingOutOfTheCanvasIsCutAtTheCanvasEdge()
         {
             // A 2x2 single-frame file with one slice; its 2x2 cel (rows red green, blue white) starts one pixel left

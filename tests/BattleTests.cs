@@ -72,5 +72,18 @@ namespace GameCore.Tests
             // The bite of 2 was cut by 3 and the Guard used up.
             Assert.Equal((0, 14f), (p1.GetBuffCount("Guard"), p1.hp.value));
         }
+
+        [Fact]
+        public void StrikeOnACellWithACorpseHitsTheLivingSlime()
+        {
+            EnterFirstStage();
+            Character dead = Unit("Mob0"), living = Unit("Mob1");
+            var cell = new UnityEngine.Vector3(2, 0, 1);
+            dead.position.value = living.position.value = cell;
+            dead.Die();
+            Unit("Player0").DrawCardOrCreate("Strike");
+            Play("Strike", cell);
+            Assert.Equal(3f, living.hp.value);
+        }
     }
 }

@@ -29,6 +29,14 @@ namespace GameCore.Tests
         }
 
         [Fact]
+        public void QuittingDuringTheIntroKeepsItPlayed()
+        {
+            Start("", "frames 60", "click NewGame", "frames 60", "click Continue", "frames 60", "quit");
+            Start("", "frames 60", "click NewGame", "frames 10");
+            Assert.NotNull(Find("Confirm"));
+        }
+
+        [Fact]
         public void UnlockedNextCharacterCanLeadTheParty()
         {
             Start("", "frames 60", "click NewGame", "frames 60", "click Continue", "frames 60");

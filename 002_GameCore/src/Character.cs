@@ -684,7 +684,7 @@ namespace GameCore
                 // a spread card, else the one standing there. With none it runs once untargeted.
                 var targets = selectedPosition == null ? new List<Character>()
                     : cardInHand.spreadRadius > 0 ? CharacterDetector.GetTargets(selectedPosition.Value, cardInHand.spreadRadius, GetTargetTeamId(cardInHand), cardInHand.isAimThroughWall)
-                    : new List<Character> { Util.GetCharacterAtPosition(selectedPosition.Value) }.Where(x => x != null).ToList();
+                    : CharacterDetector.GetTargets(selectedPosition.Value, 0, null, cardInHand.isAimThroughWall);
                 if (targets.Count == 0)
                     targets.Add(null);
                 targets.Foreach(x => RunCard(cardInHand, x, selectedPosition, selectedPosition));

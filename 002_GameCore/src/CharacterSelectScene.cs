@@ -26,8 +26,8 @@ namespace GameCore
             {
                 if (!Util.app.archive.introPlayed)
                 {
-                    Util.LoadScene<IntroScene>();
                     Util.appArchive.introPlayed = true;
+                    Util.LoadScene<IntroScene>();
                 }
                 else
                 {

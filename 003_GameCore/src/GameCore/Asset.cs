@@ -116,14 +116,15 @@ namespace GameCore
             var ass = ext;
             if (ass == ".ase")
             {
-                // Builds a whole object just to read the renderer sprite; the object stays in the
-                // scene. The animator only puts a sprite on the renderer once it plays a frame.
-                var prefab = LoadOrCreateRuntimePrefab()?.GetComponent<SpriteRenderer>();
+                // Builds a whole object just to read the animator's first frame sprite; the object
+                // goes once it is read.
+                var prefab = LoadOrCreateRuntimePrefab()?.GetComponent<SpriteAnimator>();
                 if (prefab == null)
                 {
                     return null;
                 }
-                return prefab.sprite;
+                Object.Destroy(prefab.gameObject);
+                return prefab.GetFirstAnimationFrameSprite();
 
             }
 
