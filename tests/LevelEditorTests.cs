@@ -41,23 +41,26 @@ namespace GameCore.Tests
             GameJsonUtility.FromJson<RoomData>(File.ReadAllText(Path.Combine(rooms, id + ".json"))).entities.Select(x => x.position).ToArray();
 
         [Fact]
-        public void PaintedRoomAndSettingsSurviveARestart()
+        public void PaintedRoomsAndSettingsSurviveARoomSwitchAndARestart()
         {
             Start("LevelEditor", "frames 3");
             Assert.Null(Find("Rooms/Viewport/Content/0"));
             Run("click Rooms/Viewport/Content/New", "click Rooms/Viewport/Content/New", "click Rooms/Viewport/Content/0",
-                "click Rooms/Viewport/Content/New", "click Rooms/Viewport/Content/0", "click Rooms/Viewport/Content/1",
                 "click RoomInspector/Groups/Floor", "click Prefabs/Viewport/Content/Grass",
-                "world 0 0 0", "down BackScreenPointerChecker", "world 1 0 0", "world 1 0 1", "up",
-                "key E", "world 1 0 0", "down BackScreenPointerChecker", "up");
-            Assert.NotNull(Find("Rooms/Viewport/Content/1"));
+                "world 1 0 1", "down BackScreenPointerChecker", "world 1 0 0", "world 0 0 0", "up",
+                "click Rooms/Viewport/Content/1", "down BackScreenPointerChecker", "up");
+            // Opening room 1 saved room 0 as painted and left room 1's file as it was.
+            Assert.Equal(new[] { new Vector3(1, 0, 1), new Vector3(1, 0, 0), Vector3.zero }, SavedPositions("0"));
+            Assert.Empty(SavedPositions("1"));
 
+            // The same cell and prefab as the last stroke of room 0 were painted in room 1, and the first eraser stroke of
+            // a new start on (0, 0) erases.
             Start("LevelEditor", "frames 3");
             Assert.True(IsOn("Rooms/Viewport/Content/1"));
             Assert.True(IsOn("Prefabs/Viewport/Content/Grass"));
-            Assert.Equal(2, Find("LevelEditor/LevelEditor/1/Floor").transform.childCount);
-            Assert.Equal(new[] { Vector3.zero, new Vector3(1, 0, 1) }, SavedPositions("1"));
-            Assert.Empty(SavedPositions("0"));
+            Assert.Equal(new[] { Vector3.zero }, SavedPositions("1"));
+            Run("key E", "world 0 0 0", "down BackScreenPointerChecker", "up");
+            Assert.Equal(0, Find("LevelEditor/LevelEditor/1/Floor").transform.childCount);
         }
 
         [Fact]

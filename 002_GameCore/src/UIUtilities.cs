@@ -80,16 +80,17 @@ namespace GameCore
             if (go.GetComponent<UIRecycledElement>()?.isNew == true) action();
         }
 
-        static readonly ConditionalWeakTable<UnityEventBase, Dictionary<string, UnityAction<bool>>> eventListeners = new ConditionalWeakTable<UnityEventBase, Dictionary<string, UnityAction<bool>>>();
+        static readonly ConditionalWeakTable<UnityEventBase, UnityAction<bool>> eventListeners = new ConditionalWeakTable<UnityEventBase, UnityAction<bool>>();
 
         /// <summary>
-        /// Adds action to evt in place of the one added before under the same id.
+        /// Adds action to evt in place of the one set before, under whatever id: a recycled element
+        /// that changes role keeps only its new listener.
         /// </summary>
         public static void SetListener(UnityEvent<bool> evt, string id, UnityAction<bool> action)
         {
-            var listeners = eventListeners.GetOrCreateValue(evt);
-            if (listeners.TryGetValue(id, out var old)) evt.RemoveListener(old);
-            evt.AddListener(listeners[id] = action);
+            if (eventListeners.TryGetValue(evt, out var old)) evt.RemoveListener(old);
+            eventListeners.AddOrUpdate(evt, action);
+            evt.AddListener(action);
         }
 
         /// <summary>

@@ -192,9 +192,9 @@ namespace GameCore.LevelEditors
         /// Runs every frame the pointer is held on the back screen. The pointed cell is the
         /// pointer's point on the XZ plane, in room space, snapped to whole units. The brush puts
         /// the selected prefab of the selected group there and the eraser removes that group's
-        /// entity; a cell already done with the same tool is skipped, so a held pointer does not
-        /// rebuild it every frame. Holding Alt picks the brush from the cell instead (with Shift,
-        /// its group too).
+        /// entity; a cell already done with the same tool in the same room is skipped, so a held
+        /// pointer does not rebuild it every frame. Holding Alt picks the brush from the cell
+        /// instead (with Shift, its group too).
         /// </summary>
         void Paint(PointerEventData e)
         {
@@ -214,7 +214,8 @@ namespace GameCore.LevelEditors
 
             // A null prefab id makes SetEntity remove the entity, which is the eraser.
             var prefabId = paintTool == PaintTool.Brush ? brushPrefabId : null;
-            if (pos == lastMousePos && lastPaintEntity?.prefabId == prefabId) return;
+            if (currentRoom == lastPaintRoom && pos == lastMousePos && lastPaintEntity?.prefabId == prefabId) return;
+            lastPaintRoom = currentRoom;
             lastMousePos = pos;
             lastPaintEntity = currentRoom.SetEntity(prefabId, brushGroupId, pos);
         }
@@ -241,6 +242,7 @@ namespace GameCore.LevelEditors
 
         Vector3 lastMousePos;
         EntityData lastPaintEntity;
+        RoomData lastPaintRoom;
         Action refreshRoomInspectorViewElements, refreshPrefabViewElements;
         int selectedWorldIndex;
 
