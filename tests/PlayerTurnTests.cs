@@ -67,6 +67,30 @@ namespace GameCore.Tests
         }
 
         [Fact]
+        public void LongPressOnTheGroundPreviewsTheRouteThenMovesAlongIt()
+        {
+            EnterFirstStage();
+            var p0 = Unit("Player0");
+            // Outside the move phase a hold draws nothing.
+            Run("world 5 0 4", "hold BackScreenPointerChecker", "frames 10", "up", "frames 10");
+            Assert.Null(Find("Player0/NavPathLine"));
+
+            // Held in the move phase: the route from (1, 1) round the end of the wall (3, 2..5) is on the unit's line,
+            // 7 particles a step.
+            Run("click StartMove", "world 1 0 1", "hold BackScreenPointerChecker", "world 5 0 4", "frames 10");
+            var route = new[] { new Vector3(1, 0, 1), new Vector3(2, 0, 1), new Vector3(3, 0, 1), new Vector3(4, 0, 1),
+                new Vector3(4, 0, 2), new Vector3(4, 0, 3), new Vector3(4, 0, 4), new Vector3(5, 0, 4) };
+            Assert.Equal(route, Util.sceneEnv.lastPathFinderPath);
+            var line = Find("Player0/NavPathLine").GetComponent<ParticleSystem>();
+            Assert.Equal(7 * 7, line.main.maxParticles);
+
+            // Released: the unit goes as far as its 4 stamina take it, and the line is cleared.
+            Run("up", "frames 120");
+            Assert.Equal(route[4], p0.position.value);
+            Assert.Equal(0, line.main.maxParticles);
+        }
+
+        [Fact]
         public void RangeAndLineOfSightDecideWhereACardMayGo()
         {
             EnterStageWithDeck("Blast", "Strike", "Strike", "Strike", "Strike");

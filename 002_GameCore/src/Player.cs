@@ -79,7 +79,21 @@ namespace GameCore
 
             Vector3? lastNavDestPos = null;
             screenBlocker?.GetOrAddComponent<UIPointerHoldListener>().SetListener("DrawNavLine", (PointerEventData e) => {
-              
+                if (!character.isMovePhase) return;
+
+                // A long press previews the route, white within the stamina and red beyond; the
+                // route is searched again only when the pointed point changes.
+                Vector3 navDestPos = cam.cam.GetWorldPositionOnPlaneXZ(e.position);
+                if (isDragNavPointMode && navDestPos == lastNavDestPos) return;
+                isDragNavPointMode = true;
+                lastNavDestPos = navDestPos;
+
+                var path = Util.sceneEnv.FindPath(character.position, navDestPos);
+                character.moveAlongPathLineDrawer.SetLinePoints(path?.Select((x, i) => new LineDrawerPoint()
+                {
+                    position = x,
+                    color = i >= character.staminaCeilToInt ? Color.red : Color.white,
+                }).ToArray());
             });
 
             // With the drag flag false, a click moves only as a quick tap: under 0.2 s since mouse
