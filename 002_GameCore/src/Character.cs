@@ -1351,6 +1351,18 @@ namespace GameCore
             return line;
         }
 
+        /// <summary>
+        /// Shows the path on the move preview line: white within the stamina, red beyond.
+        /// </summary>
+        public void DrawMovePath(List<Vector3> path)
+        {
+            moveAlongPathLineDrawer.SetLinePoints(path.Select((x, i) => new LineDrawerPoint()
+            {
+                position = x,
+                color = i >= staminaCeilToInt ? Color.red : Color.white,
+            }).ToArray());
+        }
+
         public async Task MoveTo(Vector3 destPos)
         {
             var path = Util.sceneEnv.FindPath(position, destPos);
@@ -1402,11 +1414,7 @@ namespace GameCore
                 onPreMoveAlongPath.Invoke(path);
 
                 // 渲染待移动轨迹颜色
-                moveAlongPathLineDrawer.SetLinePoints(path.Select((x, i) => new LineDrawerPoint()
-                {
-                    position = x,
-                    color = i >= staminaCeilToInt ? Color.red : Color.white,
-                }).ToArray());
+                DrawMovePath(path);
 
                 // 剪切掉体力不足的结点
                 var _ = stamina;

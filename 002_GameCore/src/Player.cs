@@ -88,12 +88,7 @@ namespace GameCore
                 isDragNavPointMode = true;
                 lastNavDestPos = navDestPos;
 
-                var path = Util.sceneEnv.FindPath(character.position, navDestPos);
-                character.moveAlongPathLineDrawer.SetLinePoints(path?.Select((x, i) => new LineDrawerPoint()
-                {
-                    position = x,
-                    color = i >= character.staminaCeilToInt ? Color.red : Color.white,
-                }).ToArray());
+                character.DrawMovePath(Util.sceneEnv.FindPath(character.position, navDestPos));
             });
 
             // With the drag flag false, a click moves only as a quick tap: under 0.2 s since mouse
