@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -38,6 +39,10 @@ namespace GameCore.Tests
             Util.FadeInMusic("9");
             Run("wait 1");
             Assert.InRange(am.musicSource.volume, 0.4f, 0.6f);
+            am.FadeOutMusic(0.5f);
+            Run("wait 1");
+            Util.PlayMusic("9"); // the faded-out clip plays again
+            Assert.True(am.musicSource.isPlaying);
 
             // Silence drops below the -40..0 dB range (the settings test covers the rest).
             am.musicVolume = 0f;
@@ -85,6 +90,12 @@ namespace GameCore.Tests
             var anim = Animator(parent, "Transform/localScale/xyz", "0", "i + sbc * 10, dur * cDur * 4, pSbc + (rnd < 1 ? 7 : 0)");
             Run("frames 40");
             Near(new Vector3(21, 1, 7), anim.transform.localScale);
+
+            // A number reads the same under a culture with a decimal comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { TELVIRIXAnimatorCurveProperty half = 0.5f; Assert.Equal(0.5f, (float)half); }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]

@@ -65,7 +65,10 @@ namespace GameCore
 				v = -100f;
 			}
 
-			mixer.SetFloat(isSound ? "SoundVolume" : "MusicVolume", v);
+			if (mixer)
+			{
+				mixer.SetFloat(isSound ? "SoundVolume" : "MusicVolume", v);
+			}
 		}
 
 		public AudioMixer mixer { get; private set; }
@@ -297,7 +300,7 @@ namespace GameCore
 		public void FadeOutMusic(float duration = 2f)
 		{
 			// Music stops when the fade ends.
-			FadeMusic(1f, 0f, duration, musicSource.Stop);
+			FadeMusic(1f, 0f, duration, StopMusic);
 		}
 
 		public void FadeResumeMusic(float duration = 2f)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -30,7 +31,7 @@ namespace GameCore
 		{
 			{ "i", (p) => { return p.transform.GetSiblingIndex(); } },
 			{ "sbc", (p) => { return p.transform.parent?.childCount ?? 0; } },
-			{ "pI", (p) => { return p.transform.parent.GetSiblingIndex(); } },
+			{ "pI", (p) => { return p.transform.parent?.GetSiblingIndex() ?? 0; } },
 			{ "pSbc", (p) => { return p.transform.parent?.parent?.childCount ?? 0; } },
 			{ "dur", (p) => { return p.owner.duration; } },
 			{ "cDur", (p) => { return (float)p.curve.duration; } },
@@ -137,7 +138,7 @@ namespace GameCore
 
 			// A plain number skips the expression engine; anything that fails to parse or evaluate
 			// yields 0.
-			if (!float.TryParse(code.Trim(), out value))
+			if (!float.TryParse(code.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 			{
 				try
 				{
@@ -168,9 +169,8 @@ namespace GameCore
 
 		public static implicit operator TELVIRIXAnimatorCurveProperty(float v)
 		{
-			// ToString uses the current culture, so a comma decimal separator would be split as
-			// two parts when parsed.
-			return new TELVIRIXAnimatorCurveProperty() { code = v.ToString() };
+			// Written with a decimal point whatever the culture, so it is not split at a decimal comma.
+			return new TELVIRIXAnimatorCurveProperty() { code = v.ToString(CultureInfo.InvariantCulture) };
 		}
 
 		public static implicit operator float(TELVIRIXAnimatorCurveProperty v)

@@ -40,6 +40,13 @@ namespace GameCore
             renderTexture.DiscardContents();
         }
 
+        // What OnEnable made goes with the disable, so a re-enable does not leak it.
+        void OnDisable()
+        {
+            DestroyImmediate(material);
+            DestroyImmediate(renderTexture);
+        }
+
         /// <summary>
         /// Each downsample step halves the size, e.g. 1920 &gt;&gt; 2 = 480.
         /// </summary>

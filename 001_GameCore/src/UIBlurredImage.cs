@@ -19,6 +19,12 @@ namespace GameCore
             image.material = new Material(Shader.Find("UI/BlurredImage"));
         }
 
+        // The material OnEnable made goes with the disable, so a re-enable does not leak it.
+        void OnDisable()
+        {
+            Destroy(image.material);
+        }
+
         private void Update()
         {
             // Looked up every frame until found, because the blur camera may be enabled after this

@@ -44,6 +44,13 @@ namespace GameCore
             renderTexture.DiscardContents();
         }
 
+        // What OnEnable made goes with the disable, so a re-enable does not leak it.
+        void OnDisable()
+        {
+            DestroyImmediate(material);
+            DestroyImmediate(renderTexture);
+        }
+
         /// <summary>
         /// Screen width shifted by downsample, e.g. 1920 &gt;&gt; 2 = 480.
         /// </summary>

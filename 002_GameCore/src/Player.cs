@@ -25,7 +25,11 @@ namespace GameCore
         public void SetCharacter(Character cha)
         {
 			character = cha;
-            if (lookPoint && cha) lookPoint.position = cha.position;
+            if (lookPoint && cha)
+            {
+                lookPoint.position = cha.position;
+                lookPoint.Update(9999);
+            }
         }
 
         CameraLookPoint lookPoint;
@@ -55,6 +59,8 @@ namespace GameCore
 
             if (character == null)
                 SetCharacter(Util.CreateChildEntity<Character>(this, "Character"));
+            else
+                SetCharacter(character); // set before Awake, when there was no look point to move
 
 
             // When the scene has no pointer checker, all the listeners below are skipped and the

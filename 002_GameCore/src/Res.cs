@@ -230,7 +230,7 @@ namespace GameCore {
         public static Dictionary<string, CSVTableElement> GetDatabase(string dbName, bool logError = true) {
             return GetOrSetCache(
                 $"Database/{dbName}",
-                () => LoadDatabaseElements(dbName, logError).ToDictionary(x => x.firstCell, x => x),
+                () => LoadDatabaseElements(dbName, logError)?.ToDictionary(x => x.firstCell, x => x),
                 logError);
         }
 
@@ -277,7 +277,7 @@ namespace GameCore {
                     var newValue = Convert.ChangeType(value, field.FieldType);
                     field.SetValue(obj, newValue);
                 } catch (Exception e) {
-                    Debug.LogErrorFormat($"Failed to Populate {name}:{value} to {obj}\n{e}");
+                    Debug.LogError($"Failed to Populate {name}:{value} to {obj}\n{e}");
                 }
             }
         }

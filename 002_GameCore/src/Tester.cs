@@ -11,7 +11,7 @@ namespace GameCore
         bool allowSpeedup;
         KeyCode[] keypadKeyCodes = new KeyCode[]
         {
-            KeyCode.Keypad0, KeyCode.Keypad1, KeyCode.Keypad2, KeyCode.Keypad3, KeyCode.Keypad5,
+            KeyCode.Keypad0, KeyCode.Keypad1, KeyCode.Keypad2, KeyCode.Keypad3, KeyCode.Keypad4,
             KeyCode.Keypad5, KeyCode.Keypad6, KeyCode.Keypad7, KeyCode.Keypad8, KeyCode.Keypad9
         };
 
@@ -252,7 +252,7 @@ namespace GameCore
                         Debug.Log($"archive.player.money:{Util.gameArchive.player.money}");
                     }
                 }
-                if (Input.GetKeyDown(KeyCode.H))
+                if (Input.GetKeyDown(KeyCode.H) && Util.stageScene)
                 {
                     Util.stageScene.curTurnCha.value.hp.value = 99;
                     Debug.Log($"playerCha.hp:{Util.playerCha.hp}");
@@ -262,7 +262,7 @@ namespace GameCore
                 {
                     Util.app.currentScene.Exit();
                 }
-                if (Input.GetKeyDown(KeyCode.C))
+                if (Input.GetKeyDown(KeyCode.C) && Util.stageScene)
                 {
                     Util.stageScene.PlayerEndTurn();
                 }
