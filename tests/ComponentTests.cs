@@ -37,6 +37,55 @@ namespace GameCore.Tests
         }
 
         [Fact]
+        public void CsvTryGetVectorOfAMissingHeaderIsZero()
+        {
+            var table = new CSVTable("id,pos\n1,\"1,2\"\n");
+            Assert.Equal(new Vector3(1, 2, 0), table.GetElement("1").TryGetVector("pos"));
+            Assert.Equal(Vector3.zero, table.GetElement("1").TryGetVector("size"));
+        }
+
+        [Fact]
+        public void CsvRowShorterThanTheHeaderReadsItsMissingCellsAsEmpty()
+        {
+            var row = new CSVTable("id,name,hp\n1,a\n").GetElement("1");
+            Assert.Equal("a", row.GetString("name"));
+            Assert.Equal("", row.TryGetString("hp"));
+            Assert.Equal(0, row.TryGetInt("hp"));
+        }
+
+        [Fact]
+        public void CsvNumbersReadTheSameUnderACommaDecimalCulture()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var row = new CSVTable("id,speed,pos\n1,1.5,\"0.5,2\"\n").GetElement("1");
+                Assert.Equal(1.5f, row.GetFloat("speed"));
+                Assert.Equal(new Vector3(0.5f, 2, 0), row.GetVector("pos"));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void MatchesReplaceEachMatchWhenTheReplacementChangesTheLength()
+        {
+            var text = "a1b22c333";
+            Assert.Equal("a<n>b<n>c<n>", text.RegexMatches(@"\d+").Replace(text, "<n>"));
+        }
+
+        [Fact]
+        public void TimeSpanMillisecondsArePaddedToThreeDigits()
+        {
+            var span = new System.TimeSpan(0, 0, 1, 2, 5);
+            Assert.Equal("01:02.005", span.ToString(false, true, true, true));
+            Assert.Equal("01:02.123", new System.TimeSpan(0, 0, 1, 2, 123).ToString(false, true, true, true));
+        }
+
+        [Fact]
         public void GroundCheckIgnoresTheObjectsOwnCollider()
         {
             var body = new GameObject("Body") { layer = 10 };

@@ -26,7 +26,7 @@ public class BezierSpline : MonoBehaviour
     public Vector3 Evaluate(float t)
     {
         if (controlPoints.Count == 0) return Vector3.zero;
-        if (controlPoints.Count == 1) return controlPoints[0].position;
+        if (controlPoints.Count == 1) return tsm.TransformPoint(controlPoints[0].position);
 
         int seg = controlPoints.Count - 1;
         if (loop) seg++;

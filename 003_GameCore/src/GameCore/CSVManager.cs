@@ -29,12 +29,12 @@ namespace GameCore
         }
 
         /// <summary>
-        /// Pairs each cell with the header at the same position, so a row longer than the header
-        /// row throws when indexing headerRow.
+        /// Pairs each cell with the header at the same position; cells past the last header, e.g.
+        /// from a trailing delimiter, have no header and are skipped.
         /// </summary>
         public IEnumerable<KeyValuePair<string, string>> GetHeaderValuePairs()
         {
-            for (int i = 0; i < row.Length; i++)
+            for (int i = 0; i < row.Length && i < table.headerRow.Length; i++)
             {
                 var header = table.headerRow[i];
                 var value = row[i];
@@ -91,14 +91,13 @@ namespace GameCore
         }
 
         /// <summary>
-        /// Same as GetVector but swallows conversion errors; a missing header still yields a null
-        /// string and Split throws before the try.
+        /// Same as GetVector but swallows conversion errors; a missing header gives zero too.
         /// </summary>
         public Vector3 TryGetVector(string header)
         {
-            string[] values = TryGetString(header).Split(',');
             try
             {
+                string[] values = TryGetString(header).Split(',');
                 if (values.Length == 2)
                     return new Vector2(Convert<float>(values[0]), Convert<float>(values[1]));
                 else if (values.Length == 3)
@@ -151,32 +150,30 @@ namespace GameCore
         }
 
         /// <summary>
-        /// An unknown header returns null silently; the error log fires only when the header exists
-        /// but the cell is null.
+        /// An unknown header returns null, logging the error when logError is set.
         /// </summary>
         private string GetValue(string header, bool logError = true)
         {
             if (table == null)
                 return null;
-            if (table.headerToCellIndex.TryGetValue(header, out var cell) == false)
-                return null;
-            // Throws if this row has fewer cells than the header's index, since the parser keeps
-            // short rows short.
-            var value = row[cell];
+            string value = null;
+            // The parser keeps short rows short, so a cell past the row's end reads as empty.
+            if (table.headerToCellIndex.TryGetValue(header, out var cell))
+                value = cell < row.Length ? row[cell] : "";
             if (value == null && logError)
                 Debug.LogError("Invalid header: " + header + ". All headers:" + table.rows[0].JoinStrings(", "));
             return value;
         }
 
         /// <summary>
-        /// Uses invariant-free ChangeType, so parsing follows the current culture; "true"/"false"
+        /// Parses with the invariant culture, so "1.5" reads the same everywhere; "true"/"false"
         /// work for bool, "1" does not.
         /// </summary>
         private T Convert<T>(object value)
         {
             try
             {
-                return (T)System.Convert.ChangeType(value, typeof(T));
+                return (T)System.Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception e) { throw e; }
         }

@@ -14,6 +14,10 @@ namespace GameCore
     /// </summary>
     public static class CollectionsExtension
     {
+        // One generator for the calls that take none: fresh ones made in quick succession can share
+        // a time-based seed and give the same picks.
+        static readonly Random sharedRandom = new Random();
+
         public static ObservableCollection<T> ToObservableCollection<T>(this IEnumerable<T> list)
         {
             return new ObservableCollection<T>(list);
@@ -227,7 +231,7 @@ namespace GameCore
 
         public static IEnumerable<T> Randomize<T>(this IEnumerable<T> source)
         {
-            return source.Randomize(new Random());
+            return source.Randomize(sharedRandom);
         }
 
         public static IEnumerable<T> Randomize<T>(this IEnumerable<T> source, Random random)
@@ -248,7 +252,7 @@ namespace GameCore
         //否则随机返回一个
         public static T GetRandomElement<T>(this T[] array)
         {
-            return array.GetRandomElement(new Random());
+            return array.GetRandomElement(sharedRandom);
         }
 
         public static T GetRandomElement<T>(this T[] array, Random random)
@@ -273,7 +277,7 @@ namespace GameCore
 
         public static T GetRandomElementByWeight<T>(this IEnumerable<T> source, Func<T, float> weightSelector)
         {
-            return source.GetRandomElementByWeight(weightSelector, new Random());
+            return source.GetRandomElementByWeight(weightSelector, sharedRandom);
         }
 
         /// <summary>

@@ -47,12 +47,12 @@ namespace GameCore
 		}
 
 		/// <summary>
-		/// Each match's Index refers to the original string; once a replacement changes the length,
-		/// later matches land at shifted positions.
+		/// Each match's Index refers to the original string, so the matches are replaced from the last
+		/// one back and a replacement of another length does not shift the ones still to come.
 		/// </summary>
 		public static string Replace(this MatchCollection matches, string source, string replacement)
 		{
-			foreach (Match match in matches.Cast<Match>())
+			foreach (Match match in matches.Cast<Match>().Reverse())
 			{
 				source = match.Replace(source, replacement);
 			}

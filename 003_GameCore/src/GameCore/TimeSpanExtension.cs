@@ -9,8 +9,8 @@ namespace GameCore
 	public static class TimeSpanExtension
 	{
 		/// <summary>
-		/// Hours is the 0-23 part of the span, so whole days are dropped. Milliseconds use "D2", so
-		/// 5 ms prints ".05" while 123 ms prints ".123".
+		/// Hours is the 0-23 part of the span, so whole days are dropped. Milliseconds use "D3", so
+		/// 5 ms prints ".005" and 123 ms prints ".123".
 		/// </summary>
 		public static string ToString(this TimeSpan timeSpan, bool hours, bool minutes, bool secends, bool millisecond, string separator = ":")
 		{
@@ -30,7 +30,7 @@ namespace GameCore
 			var text = string.Join(separator, strs.ToArray());
 			if (millisecond)
 			{
-				text += "." + timeSpan.Milliseconds.ToString("D2");
+				text += "." + timeSpan.Milliseconds.ToString("D3");
 			}
 			return text;
 		}
