@@ -33,8 +33,7 @@ namespace GameCore.Tests
             var repeater = Repeater.Create(segment, Vector2.right, Vector2.zero, new Vector2(10, 10));
             int repeats = 0;
             repeater.onRepeat += x => repeats++;
-            var player = new GameObject("Runner") { tag = "Player" }.AddComponent<BoxCollider2D>();
-            player.isTrigger = true;
+            var player = new GameObject("Runner") { tag = "Player" }.AddComponent<BoxCollider2D>(); // solid: the repeater is the trigger
             player.size = new Vector2(1000, 1);
             Run("frames 10");
             Assert.True(repeats > 5);
@@ -227,6 +226,16 @@ namespace GameCore.Tests
             Assert.Equal((new Vector2(0, 1), new Vector2(1, 1), 0f, new Vector2(0, -20), new Vector2(0.5f, 1)),
                 (panel.anchorMin, panel.anchorMax, panel.sizeDelta.x, panel.anchoredPosition, panel.pivot));
             Assert.Equal(new Vector2(2, 1), new Texture2D(4, 2).ToSprite().pivot);
+        }
+
+        [Fact]
+        public void BoxRectsRoundTripAndADestroyedSpriteMeshIsRebuiltOnce()
+        {
+            var box = new GameObject("Box").AddComponent<BoxCollider2D>();
+            Assert.Equal(new Rect(-1, 1, 4, 2), box.SetLocalRect(new Rect(-1, 1, 4, 2)).GetLocalRect());
+            var sprite = new Texture2D(4, 2).ToSprite();
+            Object.DestroyImmediate(sprite.GetMesh());
+            Assert.Same(sprite.GetMesh(), sprite.GetMesh());
         }
     }
 }

@@ -53,6 +53,24 @@ namespace GameCore.Tests
         }
 
         [Fact]
+        public void SimpleGroundCheckEndsWhenTheBodyWalksOffItsGround()
+        {
+            var body = new GameObject("Body") { layer = 10 };
+            body.AddComponent<BoxCollider2D>();
+            var checker = body.AddComponent<Collider2DCollisionChecker>();
+            checker.simpleMode = true;
+            checker.groundLayerMask = new LayerMask { value = 1 << 10 };
+            var floor = new GameObject("Floor") { layer = 10 };
+            floor.transform.position = new Vector3(0, -0.98f, 0);
+            floor.AddComponent<BoxCollider2D>();
+            Run("frames 1");
+            Assert.True(checker.isGrounded);
+            body.transform.position = new Vector3(3, 0, 0);
+            Run("frames 1");
+            Assert.False(checker.isGrounded);
+        }
+
+        [Fact]
         public void SmallComponentsMoveAndSpawnAsTheirCodeSays()
         {
             var cam = new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();

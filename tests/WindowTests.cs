@@ -46,6 +46,7 @@ namespace GameCore.Tests
             Assert.Equal("第一个可玩的关卡", Texts(Rows)[1]);
             Run("click " + Rows + "/WindowText#1", "frames 1");
             Assert.Equal("QQ群号已复制", Texts("UIMessageStrip/Text")[0]);
+            Assert.Equal("0.1.0", UnityEngine.GUIUtility.systemCopyBuffer);
             Run("click UIDevlog/Base/Button#2", "frames 1");
             Assert.Null(Find("UIDevlog"));
         }

@@ -25,9 +25,9 @@ public class ColliderDetector : MonoBehaviour
 		{
 			get
 			{
-				// The threshold is linear in the angle. An angle of 0 gives 1 and needs an exact
-				// match, 90 gives 0.5, and 180 gives 0.
-				return 1-angle/180;
+				// The threshold is the cosine of the angle. An angle of 0 gives 1 and needs an exact
+				// match, 90 gives 0, and 180 gives -1.
+				return Mathf.Cos(angle*Mathf.Deg2Rad);
 			}
 		}
 	}
@@ -75,8 +75,7 @@ public class ColliderDetector : MonoBehaviour
 			RaycastHit tempHit;
 			if (Physics.BoxCast(origin,halfExtents,diff,out tempHit,transform.rotation,diff.magnitude,layerMask))
 			{
-				// Vector2.Dot drops the z of both vectors.
-				if (Vector2.Dot(tempHit.normal,direction)>=s.hitNormalRange.dot)
+				if (Vector3.Dot(tempHit.normal,direction)>=s.hitNormalRange.dot)
 				{
 					detected=true;
 					// Later entries overwrite earlier ones, so hit holds the last match in list

@@ -101,6 +101,7 @@ public class Repeater : MonoBehaviour
 		this.center=center;
 		this.size=size;
 		this.lastSize=size;
+		GetTrigger();
 		InstantiatePrefab();
 		inited=true;
 	}

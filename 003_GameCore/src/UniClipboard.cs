@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Every call goes through the Android board built on first use, so the Java clipboard class must
-/// be present at runtime.
+/// Every call goes through the board built on first use: the Java clipboard class on Android, the
+/// system copy buffer elsewhere.
 /// </summary>
 public class UniClipboard
 {
@@ -12,7 +12,7 @@ public class UniClipboard
         get
         {
             if (_board == null)
-                _board = new AndroidBoard();
+                _board = Application.platform == RuntimePlatform.Android ? (IBoard)new AndroidBoard() : new StandardBoard();
             return _board;
         }
     }

@@ -12,6 +12,7 @@ namespace UnityEngine
         public static readonly float Epsilon = float.Epsilon;
 
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
+        public static float Cos(float f) => (float)Math.Cos(f);
         public static float Abs(float f) => Math.Abs(f);
         public static int Abs(int value) => Math.Abs(value);
         public static float Min(float a, float b) => a < b ? a : b;

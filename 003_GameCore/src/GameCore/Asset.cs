@@ -228,6 +228,7 @@ namespace GameCore
 
             if (!loader.error.IsNullOrEmpty())
             {
+                loader.Dispose();
                 return null;
             }
             return loader;

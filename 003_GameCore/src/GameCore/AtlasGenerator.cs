@@ -20,7 +20,7 @@ namespace GameCore
             public Texture2D texture;
         }
 
-        public static Atlas GenerateAtlas(ASEFile file, Vector2 pivot, int pixelsPerUnit, bool importLayersMode)
+        public static Atlas GenerateAtlas(ASEFile file, Vector2 pivot, int pixelsPerUnit, bool importLayersMode, Vector4 border = default)
         {
             // Each entry: its key, size and pixels (row-major, top row first).
             var parts = new List<(object key, int w, int h, Color[] pixels)>();
@@ -68,7 +68,7 @@ namespace GameCore
             left = 0;
             foreach (var part in parts)
             {
-                atlas.sprites[part.key] = Sprite.Create(atlas.texture, new Rect(left, 0, part.w, part.h), pivot, pixelsPerUnit);
+                atlas.sprites[part.key] = Sprite.Create(atlas.texture, new Rect(left, 0, part.w, part.h), pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, border);
                 left += part.w;
             }
             return atlas;

@@ -49,14 +49,11 @@ namespace GameCore
         void OnCollisionExit2D(Collision2D co)
         {
             if (!simpleMode) return;
-            foreach (var c in co.contacts)
+            // Exit callbacks carry no contact points, so the leaving collider alone tells whether
+            // the ground was left.
+            if (co.collider == groundCollider)
             {
-                if (Vector2.Dot(tsm.up, c.normal) > 0.5f && groundLayerMask.ContainsFlag(c.collider.gameObject.layer))
-                {
-                    // Leaving any matching ground clears the state, even if another ground contact
-                    // is still held.
-                    groundCollider = null;
-                }
+                groundCollider = null;
             }
         }
     }

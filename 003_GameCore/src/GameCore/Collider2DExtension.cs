@@ -49,8 +49,8 @@ namespace GameCore
 
             return new Rect
             {
-                center = obj.offset,
-                size = obj.size
+                size = obj.size,
+                center = obj.offset
             };
         }
 

@@ -90,6 +90,13 @@ namespace GameCore
 				{
 					singleton = x;
 				});
+				// A request for the same scene that finished loading first keeps its copy; this one goes.
+				GameObject loaded = null;
+				if (singletonLookup.TryGetValue(name, out loaded) && loaded)
+				{
+					GameObject.Destroy(singleton);
+					singleton = loaded;
+				}
 				// Kept across scene loads so the cached object outlives the scene change.
 				GameObject.DontDestroyOnLoad(singleton);
 			}

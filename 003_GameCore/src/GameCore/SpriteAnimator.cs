@@ -213,10 +213,10 @@ namespace GameCore
             else if (image)
             {
                 image.sprite = sprite;
-                if (imageUseNativeRect)
+                if (imageUseNativeRect && sprite)
                 {
                     // Converts the pixel pivot into the 0..1 range that RectTransform uses, e.g.
-                    // pivot (16,8) on a 32x16 sprite gives (0.5,0.5). A null sprite fails here.
+                    // pivot (16,8) on a 32x16 sprite gives (0.5,0.5).
                     image.rectTransform.pivot = sprite.pivot / new Vector2(sprite.rect.width, sprite.rect.height);
                     image.SetNativeSize();
                 }
@@ -362,7 +362,7 @@ namespace GameCore
                     }
 
                     pivot.y = 1f - pivot.y;
-                    var atlasBuilded = AtlasGenerator.GenerateAtlas(aseFile, pivot, pixelsPerUnit, importLayersMode);
+                    var atlasBuilded = AtlasGenerator.GenerateAtlas(aseFile, pivot, pixelsPerUnit, importLayersMode, border);
                     var sprites = atlasBuilded.sprites;
 
                     var frameTags = aseFile.frameTags.ToList();
@@ -516,11 +516,8 @@ namespace GameCore
                                 indexSpriteId += indexOffset + j;
 
                             var sprite = Sprite.Create(tex, rr, pp, pixelsPerUnit, 0, SpriteMeshType.FullRect, sliceBorder);
-                            sprite.name = nameWithoutCommands;
-
-                            // Only multi-column grids get an index suffix; the sprite name ignores
-                            // indexOffset.
-                            if (cols > 1) sprite.name += j;
+                            // Grids of more than one cell get the offset index as a suffix.
+                            sprite.name = indexSpriteId;
                             // Every slice sprite goes into the first animation; it is made as
                             // "_Atlas" if the list is empty.
                             var anim = animations?.Elem();

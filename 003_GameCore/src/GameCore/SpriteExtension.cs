@@ -23,16 +23,13 @@ namespace GameCore
 		public static Mesh GetMesh(this Sprite sprite)
 		{
 			var mesh = default(Mesh);
-			var fetched = meshCaches.TryGetValue(sprite, out mesh);
+			meshCaches.TryGetValue(sprite, out mesh);
 			if (mesh == null)
 			{
 				mesh = sprite.CreateMesh();
 				// DontSave keeps the generated mesh out of saved scenes and assets.
 				mesh.hideFlags = HideFlags.DontSave;
-			}
-			if (!fetched)
-			{
-				meshCaches.Add(sprite, mesh);
+				meshCaches[sprite] = mesh;
 			}
 			return mesh;
 		}
