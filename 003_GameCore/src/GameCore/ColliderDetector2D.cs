@@ -61,9 +61,9 @@ namespace GameCore
         public class NormalRange
         {
             /// <summary>
-            /// Maps the angle linearly to a dot threshold: 90 gives 0.5, 180 gives 0, 0 gives 1.
+            /// The dot threshold is the cosine of the angle: 90 gives 0, 180 gives -1, 0 gives 1.
             /// </summary>
-            public float dot => 1f - angle / 180f;
+            public float dot => Mathf.Cos(angle * Mathf.Deg2Rad);
             public Vector2 direction = Vector2.up;
             public float angle = 90f;
         }
