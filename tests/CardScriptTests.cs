@@ -95,5 +95,32 @@ namespace GameCore.Tests
             Play(p0, "Execute", mob);
             Assert.True(mob.isDied);
         }
+
+        [Fact]
+        public void OrderingConditionsReadNamesThroughTheResolver()
+        {
+            System.Func<string, object> values = x => x == "hp" ? 6f : null;
+            Assert.True(ConditionExpression.Create("hp>5", values));
+            Assert.False(ConditionExpression.Create("hp<=5", values));
+            Assert.True(ConditionExpression.Create("5<hp", values));
+        }
+
+        [Fact]
+        public void YellowTokenHighlightsItsText()
+        {
+            Assert.Equal("受到<color=yellow>眩晕</color>", new CardCommandInfo().GetDecoratedDescription("受到{yellow:眩晕}"));
+        }
+
+        [Fact]
+        public void CardsThatQuoteEachOtherListEachOtherOnce()
+        {
+            Start();
+            var a = new CardInfo { id = "A", code = "TakeDamage:1" };
+            var b = new CardInfo { id = "B", code = "TakeDamage:2" };
+            a.command.quotedCards = new System.Collections.Generic.List<CardInfo> { b };
+            b.command.quotedCards = new System.Collections.Generic.List<CardInfo> { a };
+            Assert.Equal(new[] { a, b }, a.quotedCards);
+            Assert.Equal(new[] { b, a }, b.quotedCards);
+        }
     }
 }

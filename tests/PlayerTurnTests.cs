@@ -126,5 +126,18 @@ namespace GameCore.Tests
             Assert.Equal(new Vector3(3, 0, 1), p0.position.value);
             Assert.Equal(0f, p0.stamina.value);
         }
+
+        [Fact]
+        public void AHandCardAddedAgainMovesToTheEnd()
+        {
+            EnterStageWithDeck("Mend", "Blast", "Strike");
+            var hand = Unit("Player0").handCards;
+            var cards = hand.ToArray();
+            hand.Add(cards[0]);
+            Assert.Equal(new[] { cards[1], cards[2], cards[0] }, hand);
+            // Adding the list's own cards keeps each once, in order.
+            hand.AddRange(hand);
+            Assert.Equal(new[] { cards[1], cards[2], cards[0] }, hand);
+        }
     }
 }

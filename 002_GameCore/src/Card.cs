@@ -207,9 +207,8 @@ namespace GameCore
                 if (m_isAoeShrinkOrder == null)
                 {
                     // Any command anywhere under the root whose access name contains "PushForce"
-                    // marks the card; this needs command to be non-null, so a card with empty code
-                    // throws here.
-                    m_isAoeShrinkOrder = command.GetChildrenDeep().FirstOrDefault(x => x?.accessName?.Contains("PushForce") == true) != null;
+                    // marks the card; a card with empty code has no command and is not marked.
+                    m_isAoeShrinkOrder = command?.GetChildrenDeep().FirstOrDefault(x => x?.accessName?.Contains("PushForce") == true) != null;
                 }
                 return (bool)m_isAoeShrinkOrder;
             }
@@ -340,6 +339,9 @@ namespace GameCore
         {
             List<CardInfo> r2 = new List<CardInfo>();
             r2.Add(this);
+            // Cached before the quoted cards are expanded, so a card reached again through a
+            // cycle of references reads this list instead of loading it anew.
+            m_quotedCards = r2;
             var list = command?.quotedCards ?? Enumerable.Empty<CardInfo>();
             foreach (var i in list)
             {
@@ -351,7 +353,7 @@ namespace GameCore
 
                     // Only one extra level is expanded here, but each child's own quotedCards
                     // already includes its children through this same method, so depth comes from
-                    // recursion and a cycle of references would recurse without end.
+                    // recursion; a cycle of references ends at a card whose list is being loaded.
                     var subRelatedCardList = i?.quotedCards ?? Enumerable.Empty<CardInfo>();
                     foreach (var n in subRelatedCardList)
                     {
@@ -716,6 +718,8 @@ namespace GameCore
 
         public virtual void Add(CardInfo card)
         {
+            // Detached first, so a card already in this list goes to the end of the shorter list.
+            TryUnparentCard(card);
             Insert(Count, card);
         }
 

@@ -121,9 +121,8 @@ namespace GameCore
                         break;
                     case "yellow":
                     case "AddRichTagYellow":
-                        // replaceValue is always empty at this point, so this token only yields
-                        // the tags wrapped around an empty string.
-                        replaceValue = Util.AddRichTagYellow(replaceValue);
+                        // The text of the first child is wrapped in the yellow tags.
+                        replaceValue = Util.AddRichTagYellow(cmd.child0);
                         break;
                     case "qteRmp":
                     case "QuoteRemapCode":

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -60,7 +61,9 @@ namespace GameCore
 
         private float GetFloat(string str)
         {
-            return CodeUtility.TryParseFloat(str);
+            // A name that is not a number is resolved through getValue, as for equality.
+            var value = GetValue(str);
+            return value is IConvertible c ? CodeUtility.TryParseFloat(c.ToString(CultureInfo.InvariantCulture)) : 0;
         }
 
 
