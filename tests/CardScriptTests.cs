@@ -86,6 +86,31 @@ namespace GameCore.Tests
         }
 
         [Fact]
+        public void SetChildPutsANodeOfTheSameParentAtTheIndex()
+        {
+            StartStage();
+            var cmd = Command<CardCommand>.Parse("f:a,b,c");
+            var (a, b, c) = (cmd.child0, cmd.child1, cmd.child2);
+            cmd.SetChild(1, b);
+            Assert.Equal(new[] { a, b, c }, cmd.children);
+            // c takes a's place and leaves its own.
+            cmd.SetChild(0, c);
+            Assert.Equal(new[] { c, b }, cmd.children);
+            Assert.Same(cmd, c.parent);
+        }
+
+        [Fact]
+        public void AnEffectThatIsNotThereIsOnlyLogged()
+        {
+            StartStage();
+            var exceptions = UnityEngine.Debug.exceptionCount;
+            expectedErrors = 1; // the missing resource
+            Script("ShowEffect:NoSuchEffect", p0, mob);
+            Run("frames 2");
+            Assert.Equal(exceptions, UnityEngine.Debug.exceptionCount);
+        }
+
+        [Fact]
         public void ConditionThatFailsDoesNothing()
         {
             StartStage();

@@ -213,6 +213,20 @@ namespace GameCore.Tests
         }
 
         [Fact]
+        public void EntityReloadsAtTheSceneRootWhenItHasNoParent()
+        {
+            Start("", "frames 10");
+            var info = new EntityInfo { id = "NavPathLine", resPath = "Entity/NavPathLine" };
+            info.Reload(); // nothing loaded yet: at the origin, no parent
+            var first = info.transform;
+            Assert.Null(first.parent);
+            info.Reload();
+            Assert.True(first == null);
+            Assert.Null(info.transform.parent);
+            Assert.Equal("NavPathLine", info.transform.name);
+        }
+
+        [Fact]
         public void HudPositionsAnchorsAndSpritesFollowTheExtensionRules()
         {
             var cam = new GameObject("WorldCamera").AddComponent<Camera>();

@@ -36,6 +36,20 @@ namespace GameCore.Tests
             Assert.Equal("", table.GetElement("2").GetString("text"));
         }
 
+        public class SavedThing { [SerializeField] int m_count; public object data; public int count { get => m_count; set => m_count = value; } }
+        public class SavedPoint { public int x; }
+        public class SavedTaggedPoint : SavedPoint { public string tag; }
+
+        [Fact]
+        public void SaveDataKeepsPrivateMarkedFieldsAndRuntimeTypes()
+        {
+            var json = GameJsonUtility.ToJson(new SavedThing { count = 3, data = new SavedTaggedPoint { x = 1, tag = "t" } });
+            var back = GameJsonUtility.FromJson<SavedThing>(json);
+            Assert.Equal(3, back.count);
+            var point = Assert.IsType<SavedTaggedPoint>(back.data);
+            Assert.Equal((1, "t"), (point.x, point.tag));
+        }
+
         [Fact]
         public void GroundCheckIgnoresTheObjectsOwnCollider()
         {

@@ -91,6 +91,35 @@ namespace GameCore.Tests
         }
 
         [Fact]
+        public void RouteLineParticlesLieJustAboveTheRoute()
+        {
+            EnterFirstStage();
+            Run("click StartMove", "world 1 0 1", "hold BackScreenPointerChecker", "world 5 0 4", "frames 10");
+            var line = Find("Player0/NavPathLine").GetComponent<ParticleSystem>();
+            // The stand-in emits nothing: the particles are put there as the emission would.
+            line.SetParticles(new ParticleSystem.Particle[49], 49);
+            Run("frames 1");
+            var particles = new ParticleSystem.Particle[49];
+            line.GetParticles(particles);
+            Near(new Vector3(1, 0.02f, 1), particles[0].position);
+            Near(new Vector3(2, 0.02f, 1), particles[7].position);
+        }
+
+        [Fact]
+        public void AHighlightedUnitKeepsItsOutlineUnderAnEmissionColour()
+        {
+            EnterFirstStage();
+            var mob = Unit("Mob0");
+            var ren = mob.model.modelRens.Single();
+            ren.material.shader = Shader.Find("Sprites/Default"); // as in Unity, where a material always has a shader
+            mob.UpdateUIHighlight();
+            mob.UpdateEmissionColor(Color.red);
+            Assert.True(ren.outlineEnabled);
+            Assert.Same(Res.SpriteOutlineShader, ren.material.shader);
+            Assert.Equal(Color.red, ren.emissionColor);
+        }
+
+        [Fact]
         public void RangeAndLineOfSightDecideWhereACardMayGo()
         {
             EnterStageWithDeck("Blast", "Strike", "Strike", "Strike", "Strike");

@@ -64,6 +64,22 @@ namespace GameCore.Tests
         }
 
         [Fact]
+        public void TiledGidsPickTheirTilesetAndDirection()
+        {
+            var map = new Tilemap { tilesets = new[] { new Tileset { firstGid = 1, tileCount = 5 }, new Tileset { firstGid = 6, tileCount = 5 } } };
+            // Gid 5 is the last tile of the first tileset, 6 the first of the second.
+            Assert.Equal(4u, map.GetTilesetIdFromGid(5, out var tileset));
+            Assert.Same(map.tilesets[0], tileset);
+            Assert.Equal(0u, map.GetTilesetIdFromGid(6, out tileset));
+            Assert.Same(map.tilesets[1], tileset);
+
+            // Diagonal flip turns right into down the rows (+z); with the horizontal flip too, Tiled's 90° turn, still +z.
+            Near(new Vector3(0, 0, 1), Tilemap.GidToDirectionXZ(0x20000002));
+            Near(new Vector3(0, 0, 1), Tilemap.GidToDirectionXZ(0xA0000002));
+            Near(new Vector3(0, 0, -1), Tilemap.GidToDirectionXZ(0x60000002));
+        }
+
+        [Fact]
         public void HpNeverGoesAboveItsMaximum()
         {
             EnterFirstStage();

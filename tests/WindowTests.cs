@@ -51,6 +51,19 @@ namespace GameCore.Tests
         }
 
         [Fact]
+        public void AClosingWindowCountsAsClosed()
+        {
+            Start("", "frames 60");
+            var window = Util.ShowUIWindow<UIPauseMenu>();
+            Run("frames 1");
+            Assert.False(window.IsNullOrClosed());
+            window.Close();
+            Assert.True(window.IsNullOrClosed());
+            Run("frames 60");
+            Assert.True(window.IsNullOrClosed());
+        }
+
+        [Fact]
         public void MessageBoxWithoutCancelCallback()
         {
             Start("", "frames 60");

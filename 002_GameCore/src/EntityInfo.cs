@@ -120,8 +120,8 @@ namespace GameCore
                 obj = ObjectPoolExtensions.Spawn(org);
             else
                 obj = Object.Instantiate(org);
-            // parent is dereferenced with no null check, so callers must pass a parent here.
-            obj.transform.SetParent(parent.transform);
+            // A null parent leaves the object at the scene root.
+            obj.transform.SetParent(parent?.transform);
             obj.transform.position = pos;
             obj.transform.rotation = rot;
             return obj;

@@ -143,24 +143,26 @@ namespace GameCore
         }
 
         /// <summary>
-        /// Every type name found in $type resolves to null.
+        /// A type name found in $type resolves as the default binder does, from the assembly and
+        /// type names written with it.
         /// </summary>
         public class TypeBinder : DefaultSerializationBinder
         {
             public override Type BindToType(string assemblyName, string typeName)
             {
-                return null;
+                return base.BindToType(assemblyName, typeName);
             }
         }
 
         public static JsonSerializer serializer = JsonSerializer.Create(settings);
 
         /// <summary>
-        /// Public fields only, each level's own ones, so an inherited field is yielded once.
+        /// Public and non-public fields, each level's own ones, so an inherited field is yielded
+        /// once and a private [SerializeField] field is found too.
         /// </summary>
         private static IEnumerable<FieldInfo> GetFieldsIncludingBaseTypes(Type type)
         {
-            var tFields = type.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly);
+            var tFields = type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly);
             foreach (var field in tFields) yield return field;
 
             var pType = type.BaseType;

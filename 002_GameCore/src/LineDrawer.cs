@@ -32,7 +32,8 @@ namespace GameCore
             {
                 var particle = particles[i];
                 var udpate = points[i];
-                particle.position = udpate.position + offset;
+                // The offset is already in the points, added by SetLinePoints.
+                particle.position = udpate.position;
                 particle.startColor = udpate.color;
                 // The lifetime is reset every frame to just over one frame, so a particle lives
                 // only while it keeps getting a point.

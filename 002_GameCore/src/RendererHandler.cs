@@ -90,7 +90,8 @@ namespace GameCore
             Util.UpdateDrawer(this, nameof(UpdateEmissionColor), () =>
             {
                 emissionColor = color;
-                SetShader(initialShader);
+                // An outline being drawn keeps its shader; turning it off restores the initial one.
+                if (!outlineEnabled) SetShader(initialShader);
             }, () =>
             {
                 // Reverts to the colour captured in Awake or set in the inspector.

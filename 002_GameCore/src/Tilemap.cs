@@ -134,13 +134,15 @@ namespace GameCore
 
         /// <summary>
         /// Flags are stripped first. The chosen tileset is the last one in array order whose range
-        /// starts at or below the gid, so tilesets are expected in ascending firstGid order.
+        /// starts at or below the gid, so tilesets are expected in ascending firstGid order. A gid
+        /// below every range (0, an empty cell) takes the first tileset, and its id wraps to
+        /// uint.MaxValue, which reads as -1 as an int.
         /// </summary>
         public uint GetTilesetIdFromGid(uint gid, out Tileset tileset)
         {
             gid = DecodeGid(gid);
 
-            tileset = tilesets.LastOrDefault(t => t != null && t.firstGid - 1 <= gid);
+            tileset = tilesets.LastOrDefault(t => t != null && t.firstGid <= gid) ?? tilesets.FirstOrDefault(t => t != null);
             var idInTileset = gid - tileset.firstGid;
             return idInTileset;
         }
@@ -163,7 +165,7 @@ namespace GameCore
             return v;
         }
         /// <summary>
-        /// The base direction is right. A diagonal flip reverses both axes, then the horizontal and
+        /// The base direction is right. A diagonal flip swaps the axes, then the horizontal and
         /// vertical flips each negate their own axis. A horizontal flip alone gives left.
         /// </summary>
         static UnityEngine.Vector2 GidToDirection(uint rawGid)
@@ -174,8 +176,7 @@ namespace GameCore
             UnityEngine.Vector2 v = UnityEngine.Vector2.right;
             if (diagonalFlip)
             {
-                v.x = -v.x;
-                v.y = -v.y;
+                v = new UnityEngine.Vector2(v.y, v.x);
             }
             if (horizontalFlip) v.x = -v.x;
             if (verticalFlip) v.y = -v.y;

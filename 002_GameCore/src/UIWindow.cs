@@ -178,7 +178,8 @@ namespace GameCore
 	{
 		public static bool IsNullOrClosed(this UIWindow window)
 		{
-			return window == null;
+			// A closing window still exists until its Disable animation ends, but is closed.
+			return window == null || !window.isOpened;
 		}
 	}
 }

@@ -150,13 +150,12 @@ namespace GameCore {
 		
 		/// <summary>
 		/// Despite the name, this reads the trailing digits: "Lv12" gives 12. With no trailing
-		/// digits, TryParse fails and writes 0 into "number", so the default value is overwritten
-		/// and 0 is returned.
+		/// digits, the default value is returned.
 		/// </summary>
 		public static int GetPrefixNumber( string str, int defaultValue = 0 ) {
 			var suffix = Regex.Match( str, @"([0-9]*)$" ).Groups[1] .ToString();
 			var number = defaultValue ;
-			int.TryParse( suffix, out number );
+			if ( !int.TryParse( suffix, out number ) ) number = defaultValue ;
 			return number ;
 		}
 
@@ -243,12 +242,12 @@ namespace GameCore {
 		
 		/// <summary>
 		/// The handler list is built once, on first use, and stays cached. Animators added to
-		/// children later are not picked up, because both methods keep a non-null list.
+		/// children later are picked up only by Recache, which builds the list again.
 		/// </summary>
 		public class AnimatorCollector : MonoBehaviour {
 			public List<AnimatorHandler> anims;
 			public void Recache(){
-				anims = anims ?? GetAnimatorHandlers(this).ToList() ;
+				anims = GetAnimatorHandlers(this).ToList() ;
 			}
 			public void TryCache(){
 				anims = anims ?? GetAnimatorHandlers(this).ToList() ;
@@ -551,13 +550,13 @@ namespace GameCore {
 		}
 
         /// <summary>
-        /// Suppresses ShowEffect calls made synchronously inside the action. If the action throws,
-        /// the flag stays set and later effects are silently dropped.
+        /// Suppresses ShowEffect calls made synchronously inside the action. The flag is cleared
+        /// even if the action throws.
         /// </summary>
         public static void DoActionWithoutEffects(Action action) {
             muteEffects = true;
-            action();
-            muteEffects = false;
+            try { action(); }
+            finally { muteEffects = false; }
         }
 
         public static void ShowEffect( string id, Vector3 pos) {
@@ -577,7 +576,7 @@ namespace GameCore {
             var e = Res.effects.Get( id, true );
 
             AsDelayableEffectAction(() => {
-                e.logErrorIfNotPrefab = false;
+                if ( e != null ) e.logErrorIfNotPrefab = false;
                 if ( e?.prefab != null ) {
                     if ( isUI && parent == null ) parent = Util.GetCurSceneCanvas() ;
                     if ( parent == null ) parent = Util.sceneEnv ;
@@ -1038,7 +1037,10 @@ namespace GameCore {
 		private static Transform CreateChildFromModelset( this Component obj, string modelsetId, string modelId ) {
 			var modelset = obj.CreateChildFromRes( $"Modelset/{modelsetId}" );
 			var raw = modelset?.FindChild<Transform>( modelId );
-			return raw?.CloneGameObjectAsChild( obj.transform );
+			var model = raw?.CloneGameObjectAsChild( obj.transform );
+			// Only the clone stays; the modelset instance it was taken from goes.
+			if ( modelset ) modelset.DestroyImmediateGameObject();
+			return model;
 		}
 
 		public static T CreateChildEntityInactive<T>( this Component self, string id = null ) where T:Component {

@@ -58,18 +58,22 @@ namespace GameCore
 			child.parent = null;
 			// A child not in this list still loses its parent link, though the list is left as it
 			// was.
-			m_children.Remove(child);
+			m_children?.Remove(child);
 			RefreshChildrenParent();
 		}
 
 		public void SetChild(int index, T child)
 		{
 			if(!CheckChildIndex(index)) return;
-			// The child that was at this index keeps its parent link.
+			// The child that was at this index loses its parent link.
+			var oldChild = m_children[index];
+			if(oldChild != null && oldChild != child) oldChild.parent = null;
+			var oldIndex = m_children.IndexOf(child);
 			m_children[index] = child;
 			if(child == null) return;
-			//如果已经有parent，则先断开旧关系
-			child.parent?.RemoveChild(child);
+			//如果已经有parent，则先断开旧关系；已在本节点下时只去掉它原来的位置
+			if(oldIndex < 0) child.parent?.RemoveChild(child);
+			else if(oldIndex != index) m_children.RemoveAt(oldIndex);
 			child.parent = this as T;
 		}
 
