@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -92,10 +91,7 @@ namespace GameCore.Tests
             Near(new Vector3(21, 1, 7), anim.transform.localScale);
 
             // A number reads the same under a culture with a decimal comma.
-            var culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            try { TELVIRIXAnimatorCurveProperty half = 0.5f; Assert.Equal(0.5f, (float)half); }
-            finally { CultureInfo.CurrentCulture = culture; }
+            UnderCommaDecimalCulture(() => { TELVIRIXAnimatorCurveProperty half = 0.5f; Assert.Equal(0.5f, (float)half); });
         }
 
         [Fact]

@@ -70,18 +70,12 @@ namespace GameCore.Tests
         [Fact]
         public void CsvNumbersReadTheSameUnderACommaDecimalCulture()
         {
-            var culture = System.Globalization.CultureInfo.CurrentCulture;
-            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-            try
+            UnderCommaDecimalCulture(() =>
             {
                 var row = new CSVTable("id,speed,pos\n1,1.5,\"0.5,2\"\n").GetElement("1");
                 Assert.Equal(1.5f, row.GetFloat("speed"));
                 Assert.Equal(new Vector3(0.5f, 2, 0), row.GetVector("pos"));
-            }
-            finally
-            {
-                System.Globalization.CultureInfo.CurrentCulture = culture;
-            }
+            });
         }
 
         [Fact]

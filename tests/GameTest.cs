@@ -52,6 +52,15 @@ namespace GameCore.Tests
         protected static string HandCard(string cardId) =>
             "CardGroup/Card(Clone)#" + StageScene.main.curTurnCha.value.handCards.FindIndex(x => x.id == cardId);
 
+        /// <summary>Runs the action under a culture whose decimal separator is a comma (de-DE), then restores the culture.</summary>
+        protected static void UnderCommaDecimalCulture(Action action)
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { action(); }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        }
+
         protected static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 0.01f, actual.ToString());
 
         public virtual void Dispose()
