@@ -82,6 +82,8 @@ namespace GameCore.Tests
             dead.position.value = living.position.value = cell;
             dead.Die();
             Unit("Player0").DrawCardOrCreate("Strike");
+            // The HUD lays a newly drawn card out on the next frame.
+            Run("frames 2");
             Play("Strike", cell);
             Assert.Equal(3f, living.hp.value);
         }
