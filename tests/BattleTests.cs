@@ -1,5 +1,4 @@
 using System.Linq;
-using UnityEngine.UI;
 using Xunit;
 
 namespace GameCore.Tests
@@ -54,7 +53,7 @@ namespace GameCore.Tests
             for (int i = 0; i < 20 && scene == "StageScene"; i++) EndTurn();
             Assert.Equal("DieScene", scene);
             // The death screen names the killer and the card.
-            var text = Find("DieScene/Canvas/Text").GetComponent<Text>().text;
+            var text = Text("DieScene/Canvas/Text");
             Assert.Contains("史莱姆", text);
             Assert.Contains("撕咬", text);
         }

@@ -1,12 +1,9 @@
-using UnityEngine.UI;
 using Xunit;
 
 namespace GameCore.Tests
 {
     public class EndSceneTests : GameTest
     {
-        static string Text(string path) => Find(path).GetComponent<Text>().text;
-
         // A run with the knight's party on level 0, then the end scene the stage would load.
         void Reach<T>(System.Action<PlayerArchive> setUp = null) where T : GameScene
         {

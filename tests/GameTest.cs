@@ -41,6 +41,9 @@ namespace GameCore.Tests
 
         protected static GameObject Find(string path) => Host.Find(path);
 
+        /// <summary>The text of the Text component at that path.</summary>
+        protected static string Text(string path) => Find(path).GetComponent<UnityEngine.UI.Text>().text;
+
         /// <summary>Title, New Game, character select and intro by typed input, up to the first round of the first stage.</summary>
         protected void EnterFirstStage() =>
             Start("", "frames 60", "click NewGame", "frames 60", "click Continue", "frames 60", "click Continue", "frames 120");

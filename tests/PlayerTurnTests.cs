@@ -23,7 +23,7 @@ namespace GameCore.Tests
         {
             EnterStageWithDeck("Mend", "Blast", "Strike", "Strike", "Strike");
             Character p0 = Unit("Player0"), p1 = Unit("Player1"), mob = Unit("Mob0");
-            Assert.Equal("2", Find("HUD/" + HandCard("Blast") + "/Front/EnergyReq").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal("2", Text("HUD/" + HandCard("Blast") + "/Front/EnergyReq"));
 
             // Heal the teammate.
             p1.hp.value = 10;
@@ -52,7 +52,7 @@ namespace GameCore.Tests
             Assert.Equal(3, p0.handCards.Count);
             Assert.Equal(5f, crate.hp.value);
 
-            Assert.Equal("0", Find("HUD/DeckCard/Count").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal("0", Text("HUD/DeckCard/Count"));
             Run("click DiscardedCard", "frames 10");
             var dump = Host.Dump();
             var window = dump.Substring(dump.IndexOf("UICardSelector"));

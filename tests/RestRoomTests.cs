@@ -1,5 +1,4 @@
 using System.Linq;
-using UnityEngine.UI;
 using Xunit;
 
 namespace GameCore.Tests
@@ -21,8 +20,6 @@ namespace GameCore.Tests
             Util.LoadScene<WinScene>();
             Run("frames 5", "click Continue", "frames 60");
         }
-
-        static string Text(string path) => Find(path).GetComponent<Text>().text;
 
         static string[] Offered() => Find("UICardSelector/ElementGroup/Viewport/Content").GetComponentsInChildren<UICardInfo>()
             .Select(x => x.title.text).ToArray();

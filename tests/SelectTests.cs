@@ -1,5 +1,4 @@
 using System.Linq;
-using UnityEngine.UI;
 using Xunit;
 
 namespace GameCore.Tests
@@ -17,7 +16,7 @@ namespace GameCore.Tests
 
             Run("click CharacterGroup/Character(Clone)#1", "frames 5", "click Continue", "frames 60");
             Assert.Equal(new[] { "1", "3" }, PartyIds());
-            Assert.StartsWith("战火蔓延到了边境小镇。", Find("IntroScene/Canvas/Text").GetComponent<Text>().text);
+            Assert.StartsWith("战火蔓延到了边境小镇。", Text("IntroScene/Canvas/Text"));
 
             Run("click Continue", "frames 60");
             Assert.Equal("StageScene", Util.app.currentScene.id);
