@@ -249,13 +249,11 @@ namespace GameCore
 			musicSource.loop = loop;
 			musicSource.volume = 1f;
 
-			var time = 0f;
-
 			// Asking for the clip already playing does nothing more than restore loop and volume,
 			// so it does not restart.
 			if (lastMusicClip == clip) return;
 
-			PlayMusic(clip, loop, time);
+			PlayMusic(clip, loop, 0f);
 		}
 
 		Coroutine fadeMusicCoroutine;

@@ -178,9 +178,9 @@ namespace GameCore
                     {
                         // Earlier builds in TempCompiled and editor assemblies are left out, so
                         // runtime code cannot bind to them.
-                        bool exist = assem.Location.Contains("TempCompiled");
-                        bool isCompiling = System.IO.Path.GetFileNameWithoutExtension(assem.Location).StartsWith("Assembly-CSharp-Editor");
-                        if (!exist && !isCompiling && !assem.Location.Contains(".Editor."))
+                        bool isTempCompiled = assem.Location.Contains("TempCompiled");
+                        bool isEditorAssembly = System.IO.Path.GetFileNameWithoutExtension(assem.Location).StartsWith("Assembly-CSharp-Editor");
+                        if (!isTempCompiled && !isEditorAssembly && !assem.Location.Contains(".Editor."))
                             compilerParameters.ReferencedAssemblies.Add(assem.Location);
                     }
                 }

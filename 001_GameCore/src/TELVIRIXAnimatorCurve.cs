@@ -528,9 +528,8 @@ namespace GameCore
             where T : Component
         {
             var a = transform;
-            var lastCount = this.lastChildCount;
             // An unrefreshed array is still null, so callers use null-conditional access.
-            if (lastCount == a.childCount) return;
+            if (lastChildCount == a.childCount) return;
             field = a.GetChildren()
                      .Select(x => x.GetComponent<T>())
                      .Where(x => x != null)

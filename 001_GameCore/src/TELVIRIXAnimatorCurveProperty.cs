@@ -34,7 +34,7 @@ namespace GameCore
 			{ "pI", (p) => { return p.transform.parent?.GetSiblingIndex() ?? 0; } },
 			{ "pSbc", (p) => { return p.transform.parent?.parent?.childCount ?? 0; } },
 			{ "dur", (p) => { return p.owner.duration; } },
-			{ "cDur", (p) => { return (float)p.curve.duration; } },
+			{ "cDur", (p) => { return p.curve.duration; } },
 			{ "rnd", (p) => { return p.randomValue; } },
 		};
 
@@ -44,9 +44,7 @@ namespace GameCore
 			{
 				// Drawn once per instance and kept, so "rnd" gives the same number every time this
 				// property is evaluated.
-				var v = m_randomValue ?? (m_randomValue = UnityEngine.Random.value).Value;
-
-				return v;
+				return m_randomValue ?? (m_randomValue = UnityEngine.Random.value).Value;
 			}
 		}
 
@@ -56,9 +54,7 @@ namespace GameCore
 			{
 				// Parsed once and cached; changing code afterwards has no effect until
 				// EditorClearCache runs.
-				var v = (m_values ?? (m_values = TryParseMultiple(code))).Value;
-
-				return v;
+				return (m_values ?? (m_values = TryParseMultiple(code))).Value;
 			}
 		}
 
@@ -108,17 +104,15 @@ namespace GameCore
 			var count = 4;
 			var v = new Vector4();
 
-			var values = code.Split(',');
+			var parts = code.Split(',');
 			var lastValue = 0f;
 			for (int i = 0; i < count; i++)
 			{
-				if (i < values.Length)
+				if (i < parts.Length)
 				{
-					var code2 = values[i];
-
-					var v2 = TryParseSingle(code2);
+					var v2 = TryParseSingle(parts[i]);
 					v[i] = v2;
-					if (i == values.Length - 1)
+					if (i == parts.Length - 1)
 					{
 						lastValue = v2;
 					}
@@ -144,12 +138,11 @@ namespace GameCore
 				{
 					var e = new Expression(code);
 
-					var prop = this;
 					e.EvaluateParameter += delegate (string name, ParameterArgs args)
 					{
 						var func = codeParameters.TryGetValue(name);
 
-						args.Result = func(prop);
+						args.Result = func(this);
 					};
 
 					value = Convert.ToSingle(e.Evaluate());

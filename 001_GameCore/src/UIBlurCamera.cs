@@ -25,7 +25,7 @@ namespace GameCore
         /// </summary>
         int mainTexId = Shader.PropertyToID("_MainTex");
         int sizeId = Shader.PropertyToID("size");
-        float updateInternal = 0.5f;
+        float updateInterval = 0.5f;
         float lastBlitTime;
 
         public static UIBlurCamera main { get; private set; }
@@ -58,9 +58,9 @@ namespace GameCore
             if (material == null)
                 return;
 
-            // Refreshing only every updateInternal seconds limits the cost, at the price of a blur
+            // Refreshing only every updateInterval seconds limits the cost, at the price of a blur
             // up to 0.5 s behind.
-            if (Time.time > lastBlitTime + updateInternal)
+            if (Time.time > lastBlitTime + updateInterval)
             {
                 lastBlitTime = Time.time;
                 material.SetFloat(sizeId, size);
