@@ -20,8 +20,7 @@ public class Follow : MonoBehaviour
         {
             this.targetPos = this.target.position;
         }
-        Vector3 b = this.targetPos + this.offset;
-        base.transform.position = Vector3.Lerp(base.transform.position, b, Time.deltaTime * speed);
+        base.transform.position = Vector3.Lerp(base.transform.position, this.targetPos + this.offset, Time.deltaTime * speed);
     }
 
     public Vector3 targetPos { get; private set; }

@@ -17,7 +17,7 @@ public class SetFontFilterMode : MonoBehaviour {
 			text.font.material.mainTexture.filterMode=mode;
 		}
 		
-		var textMesh=GetComponent<TextMesh>();;
+		var textMesh=GetComponent<TextMesh>();
 
 		if (textMesh)
 		{

@@ -33,7 +33,7 @@ public class ShowFPS : MonoBehaviour
 
 		string text;
 
-		text=string.Format("{0:0.} fps", fps);;
+		text=string.Format("{0:0.} fps", fps);
 
 		GUI.Label(r, text,style);
 	}

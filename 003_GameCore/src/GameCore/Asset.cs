@@ -80,8 +80,7 @@ namespace GameCore
             var bytes = LoadBytes();
             if(bytes != null)
             {
-                var ass = ext;
-                if (ass == ".ase")
+                if (ext == ".ase")
                 {
                    // Builds a live object under parent holding a SpriteRenderer and a
                    // SpriteAnimator filled from the .ase bytes.
@@ -100,8 +99,7 @@ namespace GameCore
 
         static T InstantiatePrefab<T>( T obj, Transform parent) where T:Component
         {
-            var newobj = Object.Instantiate(obj, parent);
-            return newobj;
+            return Object.Instantiate(obj, parent);
         }
 
         public Sprite LoadSprite()
@@ -113,8 +111,7 @@ namespace GameCore
                 return Resources.Load<Sprite>(pathNoExt);
             }
 
-            var ass = ext;
-            if (ass == ".ase")
+            if (ext == ".ase")
             {
                 // Builds a whole object just to read the animator's first frame sprite; the object
                 // goes once it is read.
@@ -168,18 +165,16 @@ namespace GameCore
 
             // An unknown extension is read as WAV.
             var type = AudioType.WAV;
-            var ass = ext;
-            switch (ass)
+            switch (ext)
             {
                 case ".wav": type = AudioType.WAV; break;
                 case ".ogg": type = AudioType.OGGVORBIS; break;
                 case ".mp3": type = AudioType.MPEG; break;
             }
-            using (var www = SendWwW(() => UnityEngine.Networking.UnityWebRequestMultimedia.GetAudioClip(url, type)))
+            using (var www = SendWWW(() => UnityEngine.Networking.UnityWebRequestMultimedia.GetAudioClip(url, type)))
             {
                 var d = www?.downloadHandler as UnityEngine.Networking.DownloadHandlerAudioClip;
-                var audioClip = d?.audioClip;
-                return audioClip;
+                return d?.audioClip;
             }
         }
 
@@ -192,7 +187,7 @@ namespace GameCore
                 return Resources.Load<TextAsset>(pathNoExt)?.text ?? Resources.Load<GameTextAsset>(pathNoExt)?.text;
             }
 
-            using (var www = SendWwW(() => UnityEngine.Networking.UnityWebRequest.Get(url)))
+            using (var www = SendWWW(() => UnityEngine.Networking.UnityWebRequest.Get(url)))
             {
                 if (www == null)
                     return null;
@@ -209,7 +204,7 @@ namespace GameCore
                 return Resources.Load<TextAsset>(pathNoExt)?.bytes ?? Resources.Load<BytesAsset>(pathNoExt)?.bytes;
             }
 
-            using (var www = SendWwW(()=>UnityEngine.Networking.UnityWebRequest.Get(url)))
+            using (var www = SendWWW(()=>UnityEngine.Networking.UnityWebRequest.Get(url)))
             {
                 if (www == null)
                     return null;
@@ -218,7 +213,7 @@ namespace GameCore
             }
         }
 
-        UnityEngine.Networking.UnityWebRequest SendWwW(Func<UnityEngine.Networking.UnityWebRequest> method)
+        UnityEngine.Networking.UnityWebRequest SendWWW(Func<UnityEngine.Networking.UnityWebRequest> method)
         {
             var loader = method.Invoke();
             loader.SendWebRequest();

@@ -13,16 +13,16 @@ namespace GameCore
         private void LateUpdate()
         {
             if (!cam) return;
-            var q = cam.GetWorldRect(transform);
+            var rect = cam.GetWorldRect(transform);
             // A zero-size rect turns clamping off; a zero width or height frees only that axis.
             if (clampingRect.size != Vector2.zero)
             {
-                var p = q.ClampPosition(clampingRect);
-                if (clampingRect.width == 0) p.x = q.x;
-                if (clampingRect.height == 0) p.y = q.y;
-                q = p;
+                var clamped = rect.ClampPosition(clampingRect);
+                if (clampingRect.width == 0) clamped.x = rect.x;
+                if (clampingRect.height == 0) clamped.y = rect.y;
+                rect = clamped;
             }
-            cam.SetWorldRect(q, transform);
+            cam.SetWorldRect(rect, transform);
         }
 
         private void OnDrawGizmos()

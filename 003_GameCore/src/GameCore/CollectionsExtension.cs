@@ -289,11 +289,11 @@ namespace GameCore
             T selected = default(T);
             // Weights are recomputed on each enumeration, so weightSelector runs once for the sum
             // and again in the loop.
-            var newSrouce = source.Select(x => new { value = x, weight = weightSelector(x) });
-            var totalWeight = newSrouce.Sum(x => x.weight);
+            var newSource = source.Select(x => new { value = x, weight = weightSelector(x) });
+            var totalWeight = newSource.Sum(x => x.weight);
             var randomValue = random.NextDouble(0, totalWeight);
             float base_weight = 0;
-            foreach (var x in newSrouce)
+            foreach (var x in newSource)
             {
                 if (base_weight < randomValue && base_weight + x.weight > randomValue)
                 {

@@ -32,10 +32,10 @@ namespace GameCore
             groundCollider = co.GetTouch(-tsm.up, groundLayerMask).collider;
         }
 
-        void OnCollisionEnter2D(Collision2D co)
+        void OnCollisionEnter2D(Collision2D collision)
         {
             if (!simpleMode) return;
-            foreach (var c in co.contacts)
+            foreach (var c in collision.contacts)
             {
                 // A dot above 0.5 with up means a contact normal within 60 degrees of up counts as
                 // ground.
@@ -46,12 +46,12 @@ namespace GameCore
             }
         }
 
-        void OnCollisionExit2D(Collision2D co)
+        void OnCollisionExit2D(Collision2D collision)
         {
             if (!simpleMode) return;
             // Exit callbacks carry no contact points, so the leaving collider alone tells whether
             // the ground was left.
-            if (co.collider == groundCollider)
+            if (collision.collider == groundCollider)
             {
                 groundCollider = null;
             }

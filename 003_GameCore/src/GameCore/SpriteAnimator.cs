@@ -196,8 +196,7 @@ namespace GameCore
 
         void ProcessFrame(SpriteAnimationFrame frame)
         {
-            var sprite = frame?.sprite;
-            SetSprite(sprite);
+            SetSprite(frame?.sprite);
         }
 
         void InvokeCommand(SpriteAnimationFrame frame, Command command)
@@ -256,7 +255,6 @@ namespace GameCore
             {
                 var atlasBuilded = AtlasGenerator.GenerateAtlas(aseFile, pivot, pixelsPerUnit, importLayersMode);
                 var sprites = atlasBuilded.sprites;
-                var atlasTex = atlasBuilded.texture;
 
                 var anim = this.AddAnimation("Layers");
                 anim.SetFrames(sprites.Select(x => new SpriteAnimationFrame { sprite = x.Value }).ToList());
@@ -318,7 +316,7 @@ namespace GameCore
                             child.name = l.layerName;
                         }
 
-                        childs.Add(new KeyValuePair<Transform, int>(child, (int)l.childLevel));
+                        childs.Add(new KeyValuePair<Transform, int>(child, l.childLevel));
                     }
                 }
 
@@ -547,7 +545,7 @@ namespace GameCore
             return a;
         }
 
-        private bool IsAnimLoop(string animName, string paramaters)
+        private bool IsAnimLoop(string animName, string parameters)
         {
             // Names containing one of these words loop, matched as substrings ignoring case, so
             // "Running" and "Idle2" loop as well.
@@ -559,8 +557,8 @@ namespace GameCore
                 animName.ContainsIgnoreCase("Run") ||
                 animName.ContainsIgnoreCase("Say") ||
                 animName.ContainsIgnoreCase("Interact") ||
-                paramaters.ContainsIgnoreCase("l") ||
-                paramaters.ContainsIgnoreCase("loop");
+                parameters.ContainsIgnoreCase("l") ||
+                parameters.ContainsIgnoreCase("loop");
         }
     }
 }

@@ -8,12 +8,12 @@ namespace GameCore
     {
         public UnityEngine.Sprite sprite;
         public string code;
-        private object m_commands;
+        private List<Command> m_commands;
         /// <summary>
         /// Parsed from code on first access and then cached, so later edits to code are not picked
         /// up.
         /// </summary>
-        public List<Command> commands { get { return (m_commands ?? (m_commands = Command.ParseMultiple(code))) as List<Command>; } }
+        public List<Command> commands { get { return m_commands ?? (m_commands = Command.ParseMultiple(code)); } }
         public float duration = 0.1f;
     }
 

@@ -35,15 +35,15 @@ namespace GameCore
 			{
 				return 0;
 			}
-			int num = 1;
+			int lineCount = 1;
 			for (int i = 0; i < str.Length; i++)
 			{
 				if (str[i] == '\n')
 				{
-					num++;
+					lineCount++;
 				}
 			}
-			return num;
+			return lineCount;
 		}
 
 		/// <summary>
@@ -183,8 +183,7 @@ namespace GameCore
 			{
 				return input;
 			}
-			char c = input.First<char>();
-			return c.ToString().ToUpper() + input.Substring(1);
+			return input.First().ToString().ToUpper() + input.Substring(1);
 		}
 
 		public static string[] SplitAndTrim(this string text, char sp)
@@ -228,14 +227,14 @@ namespace GameCore
 		/// </summary>
 		public static string GetPrettyByteSize(ulong value, int decimalPlaces = 1)
 		{
-			int num = 0;
-			decimal num2 = value;
-			while (Math.Round(num2, decimalPlaces) >= 1000m)
+			int suffixIndex = 0;
+			decimal size = value;
+			while (Math.Round(size, decimalPlaces) >= 1000m)
 			{
-				num2 /= new decimal(1024);
-				num++;
+				size /= 1024m;
+				suffixIndex++;
 			}
-			return string.Format("{0:n" + decimalPlaces + "} {1}", num2, StringExtension.sizeSuffixes[num]);
+			return string.Format("{0:n" + decimalPlaces + "} {1}", size, StringExtension.sizeSuffixes[suffixIndex]);
 		}
 
 		/// <summary>
@@ -341,7 +340,7 @@ namespace GameCore
 		}
 		/// <summary>
 		/// Returns a prefix of the clamped range that grows with time, e.g. "abcdef" from 0 to 6 at
-		/// time 0.5 gives "abc", if the int Lerp interpolates linearly. After clamping startIndex
+		/// time 0.5 gives "abc". After clamping startIndex
 		/// is never greater than endIndex.
 		/// </summary>
 		public static string Lerp(this string text, int startIndex, int endIndex, float time)

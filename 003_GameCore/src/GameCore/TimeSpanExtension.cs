@@ -12,7 +12,7 @@ namespace GameCore
 		/// Hours is the 0-23 part of the span, so whole days are dropped. Milliseconds use "D3", so
 		/// 5 ms prints ".005" and 123 ms prints ".123".
 		/// </summary>
-		public static string ToString(this TimeSpan timeSpan, bool hours, bool minutes, bool secends, bool millisecond, string separator = ":")
+		public static string ToString(this TimeSpan timeSpan, bool hours, bool minutes, bool seconds, bool millisecond, string separator = ":")
 		{
 			List<string> strs = new List<string>();
 			if (hours)
@@ -23,7 +23,7 @@ namespace GameCore
 			{
 				strs.Add(timeSpan.Minutes.ToString("D2"));
 			}
-			if (secends)
+			if (seconds)
 			{
 				strs.Add(timeSpan.Seconds.ToString("D2"));
 			}
