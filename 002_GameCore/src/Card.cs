@@ -337,19 +337,19 @@ namespace GameCore
         /// </summary>
         List<CardInfo> LoadQuotedCards()
         {
-            List<CardInfo> r2 = new List<CardInfo>();
-            r2.Add(this);
+            List<CardInfo> cards = new List<CardInfo>();
+            cards.Add(this);
             // Cached before the quoted cards are expanded, so a card reached again through a
             // cycle of references reads this list instead of loading it anew.
-            m_quotedCards = r2;
+            m_quotedCards = cards;
             var list = command?.quotedCards ?? Enumerable.Empty<CardInfo>();
             foreach (var i in list)
             {
                 // Dedup is by id, not reference, so two clones of the same card appear once.
-                var sameCard = r2.Find(x => x.id == i?.id);
+                var sameCard = cards.Find(x => x.id == i?.id);
                 if(sameCard == null)
                 {
-                    r2.Add(i);
+                    cards.Add(i);
 
                     // Only one extra level is expanded here, but each child's own quotedCards
                     // already includes its children through this same method, so depth comes from
@@ -357,15 +357,15 @@ namespace GameCore
                     var subRelatedCardList = i?.quotedCards ?? Enumerable.Empty<CardInfo>();
                     foreach (var n in subRelatedCardList)
                     {
-                        var sameCardSub = r2.Find(x => x.id == n?.id);
+                        var sameCardSub = cards.Find(x => x.id == n?.id);
                         if (sameCardSub == null)
                         {
-                            r2.Add(n);
+                            cards.Add(n);
                         }
                     }
                 }
             }
-            return r2;
+            return cards;
         }
 
         /// <summary>
@@ -558,7 +558,7 @@ namespace GameCore
                 switch (cmd.name)
                 {
                     case "tag":
-                        enumerable = enumerable.Where(x => x.HasTag((string)cmd.child0));
+                        enumerable = enumerable.Where(x => x.HasTag(cmd.child0));
                         break;
                     case "id":
                         enumerable = enumerable.Where(x => x.id == (string)cmd.child0);

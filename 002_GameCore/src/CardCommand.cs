@@ -291,8 +291,7 @@ namespace GameCore
         public void RunChildEvent(string evtId)
         {
             if (children == null) return;
-            IEnumerable<CardCommand> childrenForThisEvent = GetChildEvents().Where(x => x.evtId == evtId);
-            childrenForThisEvent.Foreach(x => x.RunChildren());
+            GetChildEvents().Where(x => x.evtId == evtId).Foreach(x => x.RunChildren());
 
         }
 
@@ -328,9 +327,7 @@ namespace GameCore
             // A request for the CardCommand itself returns this node unevaluated, and no visual
             // effect is shown for it.
             bool is_return_cmd           = returnType.Is(typeof(CardCommand));
-            object returnValue           = null;
-
-            returnValue = InvokeMethod(returnType);
+            object returnValue           = InvokeMethod(returnType);
 
             
             
@@ -462,7 +459,7 @@ namespace GameCore
                 m_effectCommand = LoadEffectCommand();
                 m_quotedCards    = LoadQuotedCards();
                 
-                string remapPrefix = name.TrySubStringByIndex(0, name?.LastIndexOf('.') ?? -1);
+                string remapPrefix = name.TrySubStringByIndex(0, name?.LastIndexOf(accessPathSeparatorToken) ?? -1);
                 CardCommand remappedCommand = Parse(remapCode);
 
                 // get_N tokens in the remap code take the Nth original child, so
@@ -501,24 +498,23 @@ namespace GameCore
             // The snapshot lets children be removed or replaced while walking the tree.
             foreach (CardCommand child in cmd.GetChildrenDeep().ToArray())
             {
-                var c = child;
-                if (c.name.IsNullOrEmpty()) continue;
+                if (child.name.IsNullOrEmpty()) continue;
 
-                Match m = argTokenRegex.Match(c.accessName);
+                Match m = argTokenRegex.Match(child.accessName);
                 if(!m.Success) continue;
 
                 int argNumber             = CodeUtility.TryParseInt(m.Groups[1].ToString());
                 CardCommand passingArgCmd  = args?.Elem(argNumber);
-                ReadOnlyCollection<CardCommand> curChildren = c.parent?.children;
+                ReadOnlyCollection<CardCommand> curChildren = child.parent?.children;
 
                 if (passingArgCmd == null)
-                    c.parent.RemoveChild(c);
+                    child.parent.RemoveChild(child);
                 else if(curChildren != null)
                 {
-                    int index = curChildren.FindIndex(x => x == c);
+                    int index = curChildren.FindIndex(x => x == child);
                     // Each substitution clones the argument so the same original child can fill
                     // several tokens without sharing one node between parents.
-                    if (index != -1) c.parent.SetChild(index, passingArgCmd.Clone());
+                    if (index != -1) child.parent.SetChild(index, passingArgCmd.Clone());
                 }
             }
         }

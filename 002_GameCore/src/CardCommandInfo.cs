@@ -81,7 +81,7 @@ namespace GameCore
             if (d == null)
                 return null;
 
-            int decreasedAmount = 0;
+            int indexOffset = 0;
 
             // Each {name:arg0:arg1} token is replaced in order. A token whose name is neither a
             // known keyword nor a parsable argument index becomes an empty string, because
@@ -101,7 +101,7 @@ namespace GameCore
                     case "CardIdToDisplayName":
                         // child0 is an argument index and not a card id; the card id is the value
                         // of that argument.
-                        string cardId = GetArg(args, (string)cmd.child0)?.valueString;
+                        string cardId = GetArg(args, cmd.child0)?.valueString;
                         if (!cardId.IsNullOrEmpty())
                         {
                             var card = Res.Cards.Get(cardId);
@@ -115,7 +115,7 @@ namespace GameCore
                         break;
                     case "cha":
                     case "CharacterIdToDisplayName":
-                        var cha = GetArg(args, (string)cmd.child0);
+                        var cha = GetArg(args, cmd.child0);
                         replaceValue = Res.Characters.Get(cha)?.displayName ?? "";
                         replaceValue = Util.AddRichTagYellow(replaceValue);
                         break;
@@ -172,8 +172,7 @@ namespace GameCore
                             // entry's quoteDescription instead of this entry's own.
                             if (cmd.childCount == 2)
                             {
-                                var code = cmd.child1;
-                                info.description = Res.CardCommands.Get(code, true).quoteDescription;
+                                info.description = Res.CardCommands.Get(cmd.child1, true).quoteDescription;
                             }
                             // The id is built from the display name, so quoting the same name
                             // twice gives two cards with equal ids.
@@ -216,8 +215,8 @@ namespace GameCore
                 // Matches are taken from the unmodified text, so each match index is shifted by
                 // the net length change of all earlier replacements. For example, replacing a
                 // 5-char token with 12 chars adds 7 to every later index.
-                int index = g.Index + decreasedAmount;
-                decreasedAmount += replaceValue.Length - g.Length;
+                int index = g.Index + indexOffset;
+                indexOffset += replaceValue.Length - g.Length;
                 d = d.Remove(index, g.Length);
                 d = d.Insert(index, replaceValue);
             }

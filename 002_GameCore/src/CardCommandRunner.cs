@@ -113,9 +113,7 @@ namespace GameCore
     {
       for (int i = 0; i < count; i++)
       {
-        // Copies to a loop-local before capturing, so each delayed lambda holds its own reference.
-        CardCommand thisAction = action;
-        Util.DelayUpcomingEffects(i * 0.2f, () => thisAction?.Run());
+        Util.DelayUpcomingEffects(i * 0.2f, () => action?.Run());
       }
     }
 

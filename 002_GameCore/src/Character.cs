@@ -1387,9 +1387,9 @@ namespace GameCore
             FinishCurrentMoveAlongPath();
             // A unit with no move speed or that is dead returns without moving and without firing
             // onPreMoveAlongPath. No undo entry is pushed in that case.
-            var aip = moveSpeed > 0 &&
+            var canMove = moveSpeed > 0 &&
                       !isDied;
-            if (aip)
+            if (canMove)
             {
                 if (path.IsNullOrEmpty())
                     return;
@@ -1417,12 +1417,11 @@ namespace GameCore
                 DrawMovePath(path);
 
                 // 剪切掉体力不足的结点
-                var _ = stamina;
                 // Cut the path to the points stamina can pay for. The cast truncates, and the
                 // extra 1 keeps the start point. With stamina 3.7 this keeps 4 points, the start
                 // plus 3 steps. The red/white preview above uses the rounded-up stamina instead,
                 // so the two can differ by one point.
-                path = path.Take((int)(float)_ + 1).ToList(); // 添加一个起始点
+                path = path.Take((int)(float)stamina + 1).ToList(); // 添加一个起始点
                 float length = GetPolylineLength(path);
                 var dur = length / moveSpeed;
                 var lastPos = this.position.value;
@@ -1692,7 +1691,7 @@ namespace GameCore
         private ModelHandler m_model;
 
         private Transform uiHighlightSign =>
-            (Transform)uiWorldHudGroup?.FindChildCached("HighlightSign", ref m_highlightSign);
+            uiWorldHudGroup?.FindChildCached("HighlightSign", ref m_highlightSign);
 
         private ComponentCache<Transform> m_highlightSign;
 
@@ -1705,7 +1704,7 @@ namespace GameCore
 
         public void UpdateEmissionColor(Color color) => model.UpdateEmissionColor(color);
 
-        public Transform uiWorldHudGroup => (Transform)this.FindChildCached("UIWorldHud", ref m_uiWorldHudParent);
+        public Transform uiWorldHudGroup => this.FindChildCached("UIWorldHud", ref m_uiWorldHudParent);
         private ComponentCache<Transform> m_uiWorldHudParent;
         [Header("UI")] public UICharacterWorldHud uiWorldHud;
         public UICharacterHud uiPlayerHud;
@@ -1839,8 +1838,7 @@ namespace GameCore
             this.undoActions.Push(new UndoAction());
             AddUndoActionToLast(stamina.value, last => { stamina.value = last; });
             AddUndoActionToLast(position.value, last => { position.value = last; });
-            var lastpos = position.value;
-            AddUndoCheckerToLast(lastpos, last => { if (!Util.CheckWalkable(last)) { Util.ShowUIMessageStrip("无法撤销：撤销的坐标已经被其它单位占用了。"); return false; } return true; });
+            AddUndoCheckerToLast(position.value, last => { if (!Util.CheckWalkable(last)) { Util.ShowUIMessageStrip("无法撤销：撤销的坐标已经被其它单位占用了。"); return false; } return true; });
         }
 
         private void Undo()
@@ -2194,10 +2192,10 @@ namespace GameCore
         /// </summary>
         private static List<Vector3> AIFindPath(Vector3 start, Vector3 end)
         {
-            var ret = end - start;
-            for (int i = 0; i <= ret.magnitude; i++)
+            var offset = end - start;
+            for (int i = 0; i <= offset.magnitude; i++)
             {
-                var lerpFactor = i / (float)ret.magnitude;
+                var lerpFactor = i / offset.magnitude;
                 var pos = Vector3.Lerp(end, start, lerpFactor);
                 var path = Util.sceneEnv.FindPath(start, pos);
                 if (path?.LastElem() == end)
