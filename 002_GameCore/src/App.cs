@@ -79,9 +79,7 @@ namespace GameCore
 
         private AppArchive LoadArchive(string id)
         {
-            AppArchive archive = AppArchive.LoadOrCreate(id);
-
-            return archive;
+            return AppArchive.LoadOrCreate(id);
         }
 
         public void LoadGame()

@@ -38,7 +38,7 @@ namespace GameCore
         {
             protected override IList<JsonProperty> CreateProperties(System.Type type, MemberSerialization memberSerialization)
             {
-                var dPro = GetPropertiesIncludingBaseTypes(type)
+                var upgraderProperties = GetPropertiesIncludingBaseTypes(type)
                     .Where(x => Attribute.IsDefined(x, typeof(DataUpgraderAttribute)))
                     .Cast<MemberInfo>()
                     .Select(x =>
@@ -57,8 +57,7 @@ namespace GameCore
                     .Cast<MemberInfo>()
                     .Select(x => CreateProperty(x, MemberSerialization.Fields));
 
-                var wProp = fields.Concat(dPro).ToList();
-                return wProp;
+                return fields.Concat(upgraderProperties).ToList();
             }
 
             protected override string ResolvePropertyName(string propertyName)
@@ -175,14 +174,14 @@ namespace GameCore
 
         private static IEnumerable<PropertyInfo> GetPropertiesIncludingBaseTypes(Type type)
         {
-            var tFields = type.GetProperties();
-            foreach (var field in tFields) yield return field;
+            var properties = type.GetProperties();
+            foreach (var property in properties) yield return property;
 
             var pType = type.BaseType;
             if (pType != null)
             {
-                foreach (var field in GetPropertiesIncludingBaseTypes(pType))
-                    yield return field;
+                foreach (var property in GetPropertiesIncludingBaseTypes(pType))
+                    yield return property;
             }
         }
 

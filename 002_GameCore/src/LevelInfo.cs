@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using UnityEngine;
 
 namespace GameCore
@@ -8,51 +7,19 @@ namespace GameCore
 	public class LevelInfo
 	{
 		public string initCode;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private string _section;
-		public string section
-		{
-			get => _section;
-			set => _section = value;
-		}
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private string _part;
-		public string part
-		{
-			get => _part;
-			set => _part = value;
-		}
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private StageInfo[] _stages;
-		public StageInfo[] stages
-		{
-			get => _stages;
-			set => _stages = value;
-		}
+		public string section { get; set; }
+		public string part { get; set; }
+		public StageInfo[] stages { get; set; }
 
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private StageInfo _stage;
-		public StageInfo stage
-		{
-			get => _stage;
-			set => _stage = value;
-		}
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private IList<LevelInfo> _parentList;
-		public IList<LevelInfo> parentList
-		{
-			get => _parentList;
-			set => _parentList = value;
-		}
+		public StageInfo stage { get; set; }
+		public IList<LevelInfo> parentList { get; set; }
 		/// <summary>
 		/// Recomputed by a linear search on every read. It returns -1 when no parent list is set or
 		/// this level is not in it.
 		/// </summary>
 		public int index => parentList?.IndexOf(this) ?? -1;
 
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private GameSeed _seed;
-		public GameSeed seed { get => _seed; private set => _seed = value; }
+		public GameSeed seed { get; private set; }
 
 		public string musicId;
 		public string mapId;

@@ -470,22 +470,18 @@ namespace GameCore {
             if (!path.IsNullOrEmpty()) {
                 var packages = streamingPackageNames;
                 for (var i = 0; i < packages.Length; i++) {
-                    var package = packages[i];
-                    var fullPath = packageGroupFolder + "/" + package + "/" + path;
+                    var fullPath = packageGroupFolder + "/" + packages[i] + "/" + path;
                     if (allowFolder) {
                         if (Directory.Exists(fullPath)) {
                             var files = GetFiles(fullPath);
                             for (var j = 0; j < files.Length; j++) {
-                                var fullFilePath = files[j];
-                                yield return Asset.CreateForLocalFile(fullFilePath);
+                                yield return Asset.CreateForLocalFile(files[j]);
                             }
                         }
                     } else {
                         if (exts != null) {
                             for (var j = 0; j < exts.Length; j++) {
-                                var ext = exts[j];
-                                var fullAssetPath = fullPath + ext;
-                                yield return Asset.CreateForLocalFile(fullAssetPath);
+                                yield return Asset.CreateForLocalFile(fullPath + exts[j]);
                             }
                         }
 
@@ -502,8 +498,7 @@ namespace GameCore {
             } else {
                 var assets = Resources.LoadAll(path);
                 for (var i = 0; i < assets.Length; i++) {
-                    var asset = assets[i];
-                    yield return Asset.CreateForUnityAsset(asset);
+                    yield return Asset.CreateForUnityAsset(assets[i]);
                 }
             }
         }

@@ -12,16 +12,8 @@ namespace GameCore
 		public string musicId;
 		public string mapId;
 		public int testerGenre;
-		[System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-		private LevelInfo m_level;
-		[System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-		private GameSeed m_seed;
 		private string[] m_mobIds;
 		private string[] m_rewardCardIds;
-		[System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-		private GameSeed m_shopSeed;
-		[System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-		private GameSeed m_rewardSeed;
 		public int rewardMoney = 20;
 
 		public int sectionFirstLevelIndex
@@ -30,10 +22,10 @@ namespace GameCore
 			{
 				// Index of the first level in the parent list that shares this level's section; -1
 				// when level or its list is null.
-				var num = level?.parentList?.FindIndex((LevelInfo x) => x.section == level.section);
-				if (num.HasValue)
+				var firstIndex = level?.parentList?.FindIndex((LevelInfo x) => x.section == level.section);
+				if (firstIndex.HasValue)
 				{
-					return num.GetValueOrDefault();
+					return firstIndex.GetValueOrDefault();
 				}
 				return -1;
 			}
@@ -43,38 +35,18 @@ namespace GameCore
 		{
 			get
 			{
-				var num = level?.index;
-				if (num.HasValue)
+				var index = level?.index;
+				if (index.HasValue)
 				{
-					return num.GetValueOrDefault();
+					return index.GetValueOrDefault();
 				}
 				return -1;
 			}
 		}
 
-		public LevelInfo level
-		{
-			get
-			{
-				return m_level;
-			}
-			private set
-			{
-				m_level = value;
-			}
-		}
+		public LevelInfo level { get; private set; }
 
-		public GameSeed seed
-		{
-			get
-			{
-				return m_seed;
-			}
-			private set
-			{
-				m_seed = value;
-			}
-		}
+		public GameSeed seed { get; private set; }
 
 		/// <summary>
 		/// Built once on first read and cached, so later changes to seed or to the "mobId" data do
@@ -88,29 +60,9 @@ namespace GameCore
 		/// </summary>
 		public string[] rewardCardIds => m_rewardCardIds ??= GetCardIds().Randomize(seed).ToArray();
 
-		public GameSeed shopSeed
-		{
-			get
-			{
-				return m_shopSeed;
-			}
-			private set
-			{
-				m_shopSeed = value;
-			}
-		}
+		public GameSeed shopSeed { get; private set; }
 
-		public GameSeed rewardSeed
-		{
-			get
-			{
-				return m_rewardSeed;
-			}
-			private set
-			{
-				m_rewardSeed = value;
-			}
-		}
+		public GameSeed rewardSeed { get; private set; }
 
 		public System.Collections.Generic.IEnumerable<string> GetCardIds()
 		{

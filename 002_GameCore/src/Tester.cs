@@ -118,9 +118,9 @@ namespace GameCore
                     break;
 
                 case "Cardset":
-                    // The level index is the number at the start of the second argument, or 0 if
+                    // The level index is the number at the end of the second argument, or 0 if
                     // there is none.
-                    TestLevel(Util.GetPrefixNumber(cmd1, 0));
+                    TestLevel(Util.GetPostfixNumber(cmd1, 0));
                     break;
                 case "Stage":
                     var stage = Res.Stages.Get(cmd0);
@@ -153,14 +153,14 @@ namespace GameCore
             if (stageToTest != null) levelIndex = stageToTest.levelIndex;
 
             Util.game.currentLevelIndex = levelIndex;
-            Action<int> addCards = Util.Delegate<int>(chaIndex =>
+            Action<int> addCards = chaIndex =>
             {
                 var chaArchive = Util.gameArchive.player.characters.Elem(chaIndex);
                 var id = setting.GetCardSetId(chaIndex);
                 var cardset = Res.Cardsets.Get(id);
                 // With levelIndex 3, each character receives the first 3 ids of its cardset.
                 cardset.GetCardIds().Take(levelIndex).Foreach(x => chaArchive?.deckCardIds?.Add(x));
-            });
+            };
             addCards(0);
             addCards(1);
 

@@ -149,10 +149,9 @@ namespace GameCore {
 		}
 		
 		/// <summary>
-		/// Despite the name, this reads the trailing digits: "Lv12" gives 12. With no trailing
-		/// digits, the default value is returned.
+		/// "Lv12" gives 12. With no trailing digits, the default value is returned.
 		/// </summary>
-		public static int GetPrefixNumber( string str, int defaultValue = 0 ) {
+		public static int GetPostfixNumber( string str, int defaultValue = 0 ) {
 			var suffix = Regex.Match( str, @"([0-9]*)$" ).Groups[1] .ToString();
 			var number = defaultValue ;
 			if ( !int.TryParse( suffix, out number ) ) number = defaultValue ;
@@ -164,8 +163,8 @@ namespace GameCore {
 		/// </summary>
 		public static Version TryParseVersion( string versionCode ) {
 			versionCode = versionCode?.TrimStart('v');
-			Version.TryParse( versionCode, out var out_version );
-			return out_version ;
+			Version.TryParse( versionCode, out var version );
+			return version ;
 		}
 		
 		/// <summary>
@@ -263,7 +262,7 @@ namespace GameCore {
 			}
 
 			private static IEnumerable<AnimatorHandler> _GetAnimatorHandlers(Component target) {
-				if ( !!target ) {
+				if ( target ) {
 					yield return CreateAnimatorHandler( 
 						target.GetComponent<SpriteAnimator>(),
 						( c, animId) => c.Play(animId),
@@ -273,7 +272,7 @@ namespace GameCore {
 					);
 				}
 				
-				if ( !!target ) {
+				if ( target ) {
 					yield return CreateAnimatorHandler( 
 						target.GetComponent<TELVIRIXAnimator>(), 
 						( c, animId) => c.Play(animId),
@@ -283,7 +282,7 @@ namespace GameCore {
 					);
 				}
 				
-				if ( !!target ) {
+				if ( target ) {
 					yield return CreateAnimatorHandler(
 						target.GetComponent<Animation>(), 
 						( c, animId) => c.Play(animId),
@@ -293,7 +292,7 @@ namespace GameCore {
 					);
 				}
 				
-				if ( !!target ) {
+				if ( target ) {
 					yield return CreateAnimatorHandler(
 						target.GetComponent<Animator>(), 
 						( c, animId) => c.Play(animId),
@@ -347,7 +346,7 @@ namespace GameCore {
 			rt.filterMode = FilterMode.Bilinear ;
 			rt.FillColor( Color.black );
 			GetWorldCamera().BlitTo( rt );
-			GetUIamera().BlitTo( rt );
+			GetUICamera().BlitTo( rt );
 			return rt ;
 		}
 
@@ -400,7 +399,7 @@ namespace GameCore {
 			var count = Physics.OverlapSphereNonAlloc( pos, radius, colliderBuffer, layerMask );
 			for ( int i = 0; i < count; i++ ) {
 				var cha = colliderBuffer[i].GetComponent<T>();
-				if ( (bool)cha ) return cha ;
+				if ( cha ) return cha ;
 			}
 			return null;
 		}
@@ -589,7 +588,7 @@ namespace GameCore {
                     obj.SetActive(true);
 
                     var cam = GetWorldCamera();
-                    if ( (bool)cam ) {
+                    if ( cam ) {
                         // Only non-UI parents count as world space. These effects are turned to
                         // face the world camera and pulled 0.5 units toward it so they draw in
                         // front of what they overlay.
@@ -632,7 +631,7 @@ namespace GameCore {
 			private static EffectDelayManager m_main;
 			public static EffectDelayManager main {
 				get {
-					if ( (bool)m_main ) return m_main ;
+					if ( m_main ) return m_main ;
 					m_main = game.CreateChildGameObject<EffectDelayManager>( null );
 					return m_main ;
 				}
@@ -806,8 +805,7 @@ namespace GameCore {
 		}
 
 		public static void UpdateDrawer( this Component self, string id, Action initAction, Action cleanupAction ) {
-			var dc = self.GetOrAddComponent<DrawerCollection>() ;
-			dc.Draw( id, initAction, cleanupAction ); 
+			self.GetOrAddComponent<DrawerCollection>().Draw( id, initAction, cleanupAction ); 
 		}
 
 		/// <summary>
@@ -902,7 +900,7 @@ namespace GameCore {
 		/// </summary>
 		public static void ShowUIMessageBox( string content = null, Action onConfirm = null, Action onCancel = null ) {
 			var strs = content?.RegexSplit(">>");
-			var w = ShowUIWindow<Util.UIMessageBox> ( (_w) =>{
+			ShowUIWindow<Util.UIMessageBox> ( (_w) =>{
 				_w.title = strs?.Length == 2 ? strs[0] : null ;
 				_w.content = strs?.Length == 2 ? strs[1] : content ;
 				_w.onConfirm = onConfirm;
@@ -1017,7 +1015,7 @@ namespace GameCore {
 		/// </summary>
 		public static Transform CreateChildCharacterModel( this Component obj, string modelId ){
 			var newModel = obj.CreateChildFromRes( "CharacterModel/"+modelId );
-			if ( (bool)newModel ) {
+			if ( newModel ) {
 				newModel.SetChildrenSorting( GameSortingLayers.Character );
 			}
 			
@@ -1090,7 +1088,7 @@ namespace GameCore {
 		}
 
 		public static bool ContainsScreenPosition( this RectTransform rect, Vector3 pos ) {
-			return rect?.GetScreenRect( GetUIamera() ).Contains(pos) ?? false;
+			return rect?.GetScreenRect( GetUICamera() ).Contains(pos) ?? false;
 		}
 		
 		public static Vector3 GetMouseWorldPosition( Camera cam = null ) {
@@ -1107,7 +1105,7 @@ namespace GameCore {
 			return cam.WorldToScreenPoint(pos);
 		}
 
-		public static Camera GetUIamera() {
+		public static Camera GetUICamera() {
 			return app.currentScene?.component?.uiCamera;
 		}
 
@@ -1116,8 +1114,7 @@ namespace GameCore {
 		}
 
 		public static T MouseRaycast<T>(LayerMask layerMask) where T : Component {
-			var cha = MouseRaycast(layerMask).collider?.GetComponent<T>();
-			return cha ;
+			return MouseRaycast(layerMask).collider?.GetComponent<T>();
 		}
 
 		public static Character MouseRaycastCharacter() {
@@ -1336,9 +1333,7 @@ namespace GameCore {
 		
 		public static T CreateChildUIWindowInactive<T>( this Component self, string id = null ) where T:UIWindow {
 			var resId = id ?? GetResId( typeof(T) );
-			var w = self.CreateChildFromResAddComp<T>( $"UIWindow/{resId}" );
-			
-			return w ;
+			return self.CreateChildFromResAddComp<T>( $"UIWindow/{resId}" );
 		}
 
 		/// <summary>
@@ -1349,8 +1344,8 @@ namespace GameCore {
 			return type .GetCustomAttribute<ResIdAttribute>() ?.id ?? type.Name;
 		}
 
-		private static T GetCustomAttribute<T>( this Type type, bool inhert = true ) where T:Attribute {
-			return type .GetCustomAttributes( inhert ) .FirstOrDefault(x=>x is T) as T ;
+		private static T GetCustomAttribute<T>( this Type type, bool inherit = true ) where T:Attribute {
+			return type .GetCustomAttributes( inherit ) .FirstOrDefault(x=>x is T) as T ;
 		}
 
 		public static string RichFormat(this string str, params object [] args ) {

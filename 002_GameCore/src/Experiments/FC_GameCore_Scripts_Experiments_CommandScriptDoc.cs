@@ -325,8 +325,7 @@ namespace GameCore.Experiments
         static IEnumerable<string> ToDebugStrings(T node, int level)
         {
             var indent = new string(' ', (level) * 2);
-            var str = $"{node.GetIndexPath()} {indent}{node.ToDebugStringNoChildren()}";
-            yield return str;
+            yield return $"{node.GetIndexPath()} {indent}{node.ToDebugStringNoChildren()}";
             level++;
             if (node.m_children == null) yield break;
             foreach (var x in node.m_children)
@@ -349,8 +348,7 @@ namespace GameCore.Experiments
 
         protected string GetIndexPath()
         {
-            var indices = EnumIndices(this as T).Select(x => x.ToString());
-            return indices.JoinStrings("/");
+            return EnumIndices(this as T).Select(x => x.ToString()).JoinStrings("/");
         }
 
         protected static IEnumerable<int> EnumIndices(T node)

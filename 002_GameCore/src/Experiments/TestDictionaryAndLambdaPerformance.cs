@@ -15,14 +15,14 @@ namespace GameCore.Experiments
             public void Test(string text){}
         }
 
-        private static Dictionary<Type, Dictionary<string, Func<object, object, object>>> typeMethods1
+        private static Dictionary<Type, Dictionary<string, Func<object, object, object>>> typeMethods
             = new Dictionary<Type, Dictionary<string, Func<object, object, object>>>();
 
         public static void SetMethod<T0>(Type type, string methodName, Action<T0> method)
         {
             // Throws KeyNotFoundException if the type has no entry yet; Test registers the
             // Character entry.
-            var methods = typeMethods1[type];
+            var methods = typeMethods[type];
             methods[methodName] = (obj, text) => { ((TestObj)obj).Test((string)text); return null; };
         }
 
@@ -31,14 +31,14 @@ namespace GameCore.Experiments
             var methods = new Dictionary<string, Func<object, object, object>>();
             methods["Test"]=(obj, text) => {((TestObj)obj).Test((string)text); return null;};
             // Add throws if Character is already registered, so Test can run only once per domain.
-            typeMethods1.Add(typeof(Character),methods);
+            typeMethods.Add(typeof(Character),methods);
 
             var obj = new TestObj();
 
             var t = Time.realtimeSinceStartup;
             for (int i = 0; i < 100000; i++)
             {
-                typeMethods1[typeof(Character)]["Test"](obj, "test");
+                typeMethods[typeof(Character)]["Test"](obj, "test");
             }
 
             Util.Log(Time.realtimeSinceStartup - t);

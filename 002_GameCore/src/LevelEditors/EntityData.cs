@@ -18,20 +18,7 @@ namespace GameCore.LevelEditors
 
         private string resPath{get{return string.Format("{0}/{1}",groupId,prefabId);}}
 
-        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-        private Transform _transform;
-
-        public Transform transform 
-        { 
-            get
-            {
-                return _transform;
-            }
-            private set
-            {
-                _transform = value;
-            }
-        }
+        public Transform transform { get; private set; }
 
         public int version;
 

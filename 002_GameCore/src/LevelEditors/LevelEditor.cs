@@ -132,8 +132,7 @@ namespace GameCore.LevelEditors
 
         public static LevelEditor Create(Component parent)
         {
-            var res = Util.CreateChildFromResAddComp<LevelEditor>(parent, $"LevelEditor/LevelEditor");
-            return res;
+            return Util.CreateChildFromResAddComp<LevelEditor>(parent, "LevelEditor/LevelEditor");
         }
 
         void InitCamera()
@@ -144,7 +143,7 @@ namespace GameCore.LevelEditors
 
             // Panning reacts only while the middle mouse button is held. The step scales with
             // orthographic size, so the view moves about the same screen distance at any zoom.
-            backScreenPointerChecker.SetListener($"DragCamera", (PointerEventData e) =>
+            backScreenPointerChecker.SetListener("DragCamera", (PointerEventData e) =>
             {
                 if (Input.GetMouseButton(2))
                 {
@@ -178,7 +177,7 @@ namespace GameCore.LevelEditors
 
         void InitPaintTools()
         {
-            backScreenPointerChecker.SetListener($"Paint", Paint);
+            backScreenPointerChecker.SetListener("Paint", Paint);
 
             // B picks the brush and E the eraser, as in common paint programs.
             Util.SetUpdater(this, "PaintToolKeys", () =>
@@ -321,9 +320,7 @@ namespace GameCore.LevelEditors
 
             template.RefreshElements(count, root, (Toggle e, int i) =>
             {
-                var index = i;
-
-                var roomId = System.IO.Path.GetFileNameWithoutExtension(showingRoomFilePaths.Elem(index));
+                var roomId = System.IO.Path.GetFileNameWithoutExtension(showingRoomFilePaths.Elem(i));
                 e.isOn = roomId == selectedRoomId;
                 e.name = roomId ?? "New";
 

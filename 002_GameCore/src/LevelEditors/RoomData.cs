@@ -95,7 +95,7 @@ namespace GameCore.LevelEditors
 
         public void RemoveEntity(string groupId, Vector3 position)
         {
-            _ = entities.RemoveAll(x => x.position == position && x.groupId == groupId);
+            entities.RemoveAll(x => x.position == position && x.groupId == groupId);
             RefreshEntity(position);
         }
 

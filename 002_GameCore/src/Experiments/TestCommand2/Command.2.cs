@@ -202,8 +202,7 @@ namespace GameCore
 				c.m_children = null;
 				foreach(var child in m_children)
 				{
-					var childClone = child.ShallowCloneSelfDeepCloneChildren();
-					c.AddChild(childClone);
+					c.AddChild(child.ShallowCloneSelfDeepCloneChildren());
 				}
 			}
 			return c;
@@ -238,8 +237,7 @@ namespace GameCore
 		public virtual void AddChild(string code)
 		{
 			if(StringExtension.IsNullOrEmpty(code)) return;
-			var child = Parse(code);
-			AddChild(child);
+			AddChild(Parse(code));
 		}
 
  		//格式：self,self:,self:{},self:child0{},self:child0{child1}
@@ -545,10 +543,8 @@ namespace GameCore
         	}
         	else
         	{
-        		var idx = node.parent.children.Select( (x, i) => (x, i) ).FirstOrDefault(x=>x.x == node).i;
-        		yield return idx;
-        		var ls = EnumIndices(node.parent);
-        		foreach(var i in ls)
+        		yield return node.parent.children.Select( (x, i) => (x, i) ).FirstOrDefault(x=>x.x == node).i;
+        		foreach(var i in EnumIndices(node.parent))
         		{
         			yield return i;
         		}
