@@ -31,7 +31,7 @@ namespace GameCore
         public Animator animator { get; set; }
         public SpriteAnimator spriteAnimator { get; set; }
         List<Handler> handlers = new List<Handler>();
-        private float stopHandingEndTime;
+        private float stopHandlingEndTime;
 
         void Awake()
         {
@@ -108,7 +108,7 @@ namespace GameCore
             {
                 // Suspends all handlers until the sprite animation finishes, so state handlers
                 // cannot interrupt it; a missing animation suspends for zero seconds.
-                this.stopHandingEndTime = Time.time + (spriteAnimator.FindAnimation(name)?.GetDuration() ?? 0);
+                this.stopHandlingEndTime = Time.time + (spriteAnimator.FindAnimation(name)?.GetDuration() ?? 0);
                 spriteAnimator.Playback(name);
             }
 
@@ -163,13 +163,13 @@ namespace GameCore
 
         public void StopHandlingForDuration(float duration)
         {
-            this.stopHandingEndTime = Time.time + duration;
+            this.stopHandlingEndTime = Time.time + duration;
         }
 
         public void Update()
         {
             // Handlers are suspended while a paused window is active.
-            if (Time.time < this.stopHandingEndTime)
+            if (Time.time < this.stopHandlingEndTime)
                 return;
 
             if (!animComp || !animComp.gameObject.activeInHierarchy)

@@ -46,8 +46,7 @@ namespace GameCore
             var length = _matrices.Length;
             for (int i = 0; i < length; i++)
             {
-                var m = _matrices[i];
-                Graphics.DrawMeshInstanced(mesh, 0, material, m);
+                Graphics.DrawMeshInstanced(mesh, 0, material, _matrices[i]);
             }
         }
 

@@ -195,11 +195,11 @@ namespace GameCore {
         /// <summary>
         /// 预设的两个地图皮肤
         /// </summary>
-        public void SetMaterialByPreset(bool isDanger, bool isWaning) {
+        public void SetMaterialByPreset(bool isDanger, bool isWarning) {
             string matName = "FOV";
             // The warning flag picks the material family, and isDanger then picks danger or safe
             // within it.
-            if (isWaning) {
+            if (isWarning) {
                 matName = isDanger ? "FOV_Warning_Danger" : "FOV_Warning_Safe";
             }
             else {

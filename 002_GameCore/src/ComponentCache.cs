@@ -20,9 +20,9 @@ namespace GameCore
         {
             return cache == null ? null : cache.component;
         }
-        public static implicit operator ComponentCache<T>(T cache)
+        public static implicit operator ComponentCache<T>(T component)
         {
-            return new ComponentCache<T>(cache);
+            return new ComponentCache<T>(component);
         }
     }
 

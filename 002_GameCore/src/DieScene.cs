@@ -23,7 +23,7 @@ namespace GameCore
 
             AnalyTrack.Die();
 
-            sceneInfo.canvas.FindChild<Text>("Text").text = string.Join("\n", Util.gameArchive.player.characters.Where(Predicate).Select(GetCharacterKilledDescription));
+            sceneInfo.canvas.FindChild<Text>("Text").text = string.Join("\n", Util.gameArchive.player.characters.Where(HasCharacter).Select(GetCharacterKilledDescription));
 
             var button = sceneInfo.canvas.FindChild<Button>("Continue");
             if (button != null)
@@ -35,7 +35,7 @@ namespace GameCore
         /// <summary>
         /// Skips archive entries that have no character assigned.
         /// </summary>
-        static bool Predicate(CharacterArchive x) => !x.characterId.IsNullOrEmpty();
+        static bool HasCharacter(CharacterArchive x) => !x.characterId.IsNullOrEmpty();
 
         static string GetCharacterKilledDescription(CharacterArchive x)
         {

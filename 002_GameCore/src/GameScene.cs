@@ -26,7 +26,7 @@ namespace GameCore
         /// <summary>
         /// 背景屏幕点击检查：可以用来检测用户是否正在点击屏幕背景（没有点击 UI）
         /// </summary>
-        public RectTransform backScreenPointerChecker { get => (RectTransform)canvas?.FindChildCached("BackScreenPointerChecker", ref m_backScreenPointerChecker); }
+        public RectTransform backScreenPointerChecker { get => canvas?.FindChildCached("BackScreenPointerChecker", ref m_backScreenPointerChecker); }
 
         Canvas m_canvas; // 当前场景画布
         public Camera uiCamera; // 当前场景画布使用的摄像机

@@ -31,10 +31,10 @@ namespace GameCore
             for (var i = 0; i < count; i++)
             {
                 var particle = particles[i];
-                var udpate = points[i];
+                var point = points[i];
                 // The offset is already in the points, added by SetLinePoints.
-                particle.position = udpate.position;
-                particle.startColor = udpate.color;
+                particle.position = point.position;
+                particle.startColor = point.color;
                 // The lifetime is reset every frame to just over one frame, so a particle lives
                 // only while it keeps getting a point.
                 particle.remainingLifetime = Time.deltaTime + 0.1f;

@@ -29,8 +29,7 @@ namespace GameCore
             // A null part is dropped together with its slash.
             var _localId = localId == null ? null : $"/{localId}";
             var _methodName = methodName == null ? null : $"/{methodName}";
-            var fullId = str.Localize($"{className}{_methodName}{_localId}");
-            return fullId;
+            return str.Localize($"{className}{_methodName}{_localId}");
         }
 
         public static string Localize(this string str, string fullId)

@@ -21,7 +21,7 @@ namespace GameCore
 			/// Only Walkable tiles with no dynamic obstacles count. Out-of-range points come back
 			/// as Error, so they are never walkable.
 			/// </summary>
-			public bool isWalkable => (byte)type == 0 && dynObstacleCount <= 0;
+			public bool isWalkable => type == TileType.Walkable && dynObstacleCount <= 0;
 
 			public static implicit operator TileType(Tile tile)
 			{
@@ -67,8 +67,7 @@ namespace GameCore
 				return;
 			if (pos.X >= obstacles.GetLength(0) || pos.Y >= obstacles.GetLength(1) || pos.Z >= obstacles.GetLength(2))
 				return;
-			ref var value = ref obstacles[pos.X, pos.Y, pos.Z];
-			value = tile;
+			obstacles[pos.X, pos.Y, pos.Z] = tile;
 		}
 		/// <summary>
 		/// 获取指定点的值，若没有则返回 Error
@@ -149,21 +148,20 @@ namespace GameCore
 				{
 					return new Pathfinding.SearchNode(end, node.pathCost + 1, node.cost + 1, node);
 				}
-				foreach (var i in surrounding)
+				foreach (var neighbour in surrounding)
 				{
-					var point = new Pathfinding.Point3D(node.position, i.Point);
+					var point = new Pathfinding.Point3D(node.position, neighbour.Point);
 					// Both endpoints may be entered even when occupied.
 					var canWalk = point == start || point == end ? true : IsWalkable(point);
 					if (!canWalk || set.Contains(point) || node.position.GetDistanceSquared(point) > 1)
 						continue;
 					// Points are marked when queued, so each one is queued at most once.
 					set.Add(point);
-					var pathCost = node.pathCost + i.Cost;
+					var pathCost = node.pathCost + neighbour.Cost;
 					// The squared distance to the target is added to the priority. For example, 3
 					// and 4 away gives +25.
 					var cost = pathCost + point.GetDistanceSquared(end);
-					var searchNode = new Pathfinding.SearchNode(point, cost, pathCost, node);
-					heap.Add(searchNode);
+					heap.Add(new Pathfinding.SearchNode(point, cost, pathCost, node));
 				}
 			}
 			// Returning null here makes FindPath return an empty list.

@@ -162,10 +162,7 @@ namespace GameCore
             InitUI();
         }
 
-        /// <summary>
-        /// The cast throws if the current turn's character is not a Character.
-        /// </summary>
-        Character curTurnCha => (Character)stageScene.curTurnCha;
+        Character curTurnCha => stageScene.curTurnCha;
 
         ComponentCache<Transform> m_uiHudGroup;
         ComponentCache<Transform> m_uiCurTurnChaEnergyGroup;

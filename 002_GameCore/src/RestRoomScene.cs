@@ -12,10 +12,10 @@ namespace GameCore
         public class UIWindowLegacy : Entity
         {
             ComponentCache<RectTransform> m_buttonGroup;
-            public RectTransform buttonGroup { get => (RectTransform)this.FindChildCached("ButtonGroup", ref m_buttonGroup); }
+            public RectTransform buttonGroup { get => this.FindChildCached("ButtonGroup", ref m_buttonGroup); }
 
             ComponentCache<RectTransform> m_subWindowButtonGroup;
-            internal RectTransform subWindowButtonGroup { get => (RectTransform)this.FindChildCached("SubWindowButtonGroup", ref m_subWindowButtonGroup); }
+            internal RectTransform subWindowButtonGroup { get => this.FindChildCached("SubWindowButtonGroup", ref m_subWindowButtonGroup); }
 
             /// <summary>
             /// Uses activeSelf, so a window under an inactive parent still counts as opened.
@@ -276,7 +276,7 @@ namespace GameCore
                         .ToList();
                         cardSel.cards = shopCards;
                     };
-                    UnityEngine.RectTransform moneyHud = null;
+                    RectTransform moneyHud = null;
                     cardSel.hudElementCount = 1;
                     cardSel.onRefreshHudElement = (e, i) =>
                     {
@@ -293,9 +293,9 @@ namespace GameCore
                             int price = refreshBuyPrice;
                             // A price the player cannot afford is shown in red, e.g. price 3 with
                             // 2 money.
-                            string key = playerMoney >= price ? price.ToString() : Util.AddRichTagRed(price.ToString());
-                            string key2 = price == 0 ? "刷新" : Util.RichFormat("刷新[#emoji:1]{0}", key);
-                            Util.Bind(e, key2, () =>
+                            string priceText = playerMoney >= price ? price.ToString() : Util.AddRichTagRed(price.ToString());
+                            string label = price == 0 ? "刷新" : Util.RichFormat("刷新[#emoji:1]{0}", priceText);
+                            Util.Bind(e, label, () =>
                             {
                                 if (playerMoney < price)
                                 {

@@ -62,7 +62,7 @@ namespace GameCore
                     if (tileIndex == -1 || tileIndex >= 4096)
                         continue;
 
-                    var coord = layer.GetCoordFromGid(i);
+                    var coord = layer.GetCoordFromIndex(i);
                     var pos = new Vector3(coord.x, 0, coord.y);
 
                     // A tile's type overrides its index as the prefab name, so index 12 with no

@@ -76,7 +76,7 @@ namespace GameCore
         {
             base.InitEnv();
 
-            if (uiCamera) uiCamera.cullingMask = -1;
+            if (uiCamera) uiCamera.cullingMask = GameLayers.All;
 
             env = Util.CreateChildEntityInactive<SceneEnvironment>(this, "Env");
             env.mapId = setting.mapId;
@@ -309,12 +309,12 @@ namespace GameCore
             return pos;
         }
 
-        ComponentCache<RectTransform> m_characterWorldUIGroup;
+        ComponentCache<RectTransform> m_uiCharacterWorldHudGroup;
         ComponentCache<RectTransform> m_uiCharacterWorldHudPrefab;
         ComponentCache<RectTransform> m_uiPlayerCharacterHudGroup;
         ComponentCache<RectTransform> m_uiPlayerCharacterHudPrefab;
 
-        RectTransform uiCharacterWorldHudGroup => canvas.FindChildCached<RectTransform>("CharacterWorldHudGroup", ref m_characterWorldUIGroup);
+        RectTransform uiCharacterWorldHudGroup => canvas.FindChildCached<RectTransform>("CharacterWorldHudGroup", ref m_uiCharacterWorldHudGroup);
         RectTransform uiCharacterWorldHudPrefab => uiCharacterWorldHudGroup.FindChildCached<RectTransform>("Character", ref m_uiCharacterWorldHudPrefab);
         RectTransform uiPlayerCharacterHudGroup => uiHud.FindChildCached<RectTransform>("PlayerCharacterHudGroup", ref m_uiPlayerCharacterHudGroup);
         RectTransform uiPlayerCharacterHudPrefab => uiPlayerCharacterHudGroup.FindChildCached<RectTransform>("Character", ref m_uiPlayerCharacterHudPrefab);
@@ -349,8 +349,7 @@ namespace GameCore
         T CreateChildUIElementInactive<T>(Transform group, Component prefab) where T : Component
         {
             prefab.SetActive(false);
-            var hud = prefab.CloneGameObjectAsChild(group, true).GetOrAddComponent<T>();
-            return hud;
+            return prefab.CloneGameObjectAsChild(group, true).GetOrAddComponent<T>();
         }
 
         RectTransform m_hudGroup;

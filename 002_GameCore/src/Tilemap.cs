@@ -143,8 +143,7 @@ namespace GameCore
             gid = DecodeGid(gid);
 
             tileset = tilesets.LastOrDefault(t => t != null && t.firstGid <= gid) ?? tilesets.FirstOrDefault(t => t != null);
-            var idInTileset = gid - tileset.firstGid;
-            return idInTileset;
+            return gid - tileset.firstGid;
         }
 
         public Vector2 GetObjectPosition(TilemapObject obj)
@@ -168,15 +167,15 @@ namespace GameCore
         /// The base direction is right. A diagonal flip swaps the axes, then the horizontal and
         /// vertical flips each negate their own axis. A horizontal flip alone gives left.
         /// </summary>
-        static UnityEngine.Vector2 GidToDirection(uint rawGid)
+        static Vector2 GidToDirection(uint rawGid)
         {
             bool horizontalFlip, verticalFlip, diagonalFlip;
             var gid = DecodeGid(rawGid, out horizontalFlip, out verticalFlip, out diagonalFlip);
 
-            UnityEngine.Vector2 v = UnityEngine.Vector2.right;
+            Vector2 v = Vector2.right;
             if (diagonalFlip)
             {
-                v = new UnityEngine.Vector2(v.y, v.x);
+                v = new Vector2(v.y, v.x);
             }
             if (horizontalFlip) v.x = -v.x;
             if (verticalFlip) v.y = -v.y;
@@ -289,7 +288,7 @@ namespace GameCore
         /// The index is read in row-major order using the layer width. With width 10, index 23
         /// gives (3, 2).
         /// </summary>
-        public Vector2 GetCoordFromGid(int dataIndex)
+        public Vector2 GetCoordFromIndex(int dataIndex)
         {
             var rawGid = dataArray[dataIndex];
             bool horizontalFlip, verticalFlip, diagonalFlip;

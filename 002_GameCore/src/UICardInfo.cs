@@ -50,8 +50,7 @@ namespace GameCore
             {
                 // Everything except Front and Back is looked up under Front, so those paths are
                 // relative to the front face.
-                Image _ = front.FindChildCached("BG", ref m_bg);
-                return _;
+                return front.FindChildCached("BG", ref m_bg);
             }
         }
         public new Text title
@@ -82,8 +81,7 @@ namespace GameCore
             {
                 // The fill images sit inside their Range and SpreadRadius parents, each cached on
                 // its own apart from the parent rect.
-                Image _ = front.FindChildCached("Range/Fill", ref m_rangeFill);
-                return _;
+                return front.FindChildCached("Range/Fill", ref m_rangeFill);
             }
         }
         public new RectTransform spreadRadius
@@ -97,16 +95,14 @@ namespace GameCore
         {
             get
             {
-                Image _ = front.FindChildCached("SpreadRadius/Fill", ref m_spreadRadiusFill);
-                return _;
+                return front.FindChildCached("SpreadRadius/Fill", ref m_spreadRadiusFill);
             }
         }
         public new Image art
         {
             get
             {
-                Image _ = front.FindChildCached("Art", ref m_art);
-                return _;
+                return front.FindChildCached("Art", ref m_art);
             }
         }
         public new Text energyReq
@@ -120,8 +116,7 @@ namespace GameCore
         {
             get
             {
-                Image _ = front.FindChildCached("Glow", ref m_glow);
-                return _;
+                return front.FindChildCached("Glow", ref m_glow);
             }
         }
         public new RectTransform descriptionExtendRect

@@ -97,7 +97,7 @@ namespace GameCore
         private ComponentCache<RectTransform> m_buffPrefab;
         public RectTransform buffPrefab => this.buffGroup?.FindChildCached("Buff", ref m_buffPrefab);
 
-        public bool disllowShowEquipmentBuffs = false;
+        public bool disallowShowEquipmentBuffs = false;
         public bool showEquipmentBuffsOnly = false;
 
         public void UpdateBuffs(bool forceUpdate)
@@ -143,7 +143,7 @@ namespace GameCore
                     Util.SetSprite(e.FindChild<Image>("Art"), card.uiArtSprite);
                     e.FindChild<Text>("Count").Do(x =>
                     {
-                        x.text = (string)count;
+                        x.text = count;
                         // The count animation plays only when this count changed since it was last
                         // drawn, not on every redraw.
                         if (!count.GetUIUpToDate(buffPrefab))
@@ -163,7 +163,7 @@ namespace GameCore
             bool r = true;
 
             // With both flags set, every buff is hidden.
-            if (disllowShowEquipmentBuffs && buff.card.isEquipment) r = false;
+            if (disallowShowEquipmentBuffs && buff.card.isEquipment) r = false;
             if (showEquipmentBuffsOnly && !buff.card.isEquipment) r = false;
 
             return r;

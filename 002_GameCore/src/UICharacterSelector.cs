@@ -23,7 +23,7 @@ namespace GameCore
             // Character pickers play no open or close sound, and selecting confirms right away.
             allowOpenSound = false;
             allowCloseSound = false;
-            allowConfirmOnSelectd = true;
+            allowConfirmOnSelected = true;
         }
 
         protected override void OnRefreshElement(RectTransform e, int i)
@@ -40,7 +40,7 @@ namespace GameCore
             });
             // Grey-out of unselected entries happens only when a selection does not confirm at
             // once, which Awake turns off.
-            if(!allowConfirmOnSelectd)
+            if(!allowConfirmOnSelected)
             {
                 icon.SetUIChildrenGrayscale(!selected);
                 e.SetChildrenCanvasRendererColor(selected ? Color.white : Color.gray);

@@ -14,7 +14,7 @@ namespace GameCore {
             this.ListenEvent(cha.phase.onChanged, RefreshBars);
             RefreshBars();
             showEquipmentBuffsOnly = false;
-            disllowShowEquipmentBuffs = true;
+            disallowShowEquipmentBuffs = true;
         }
         private void RefreshBars() {
             // In the Move phase only stamina shows; hp and energy show outside it, and energy only

@@ -84,11 +84,11 @@ namespace GameCore
 
                     // After the reverse the newest version is first; this finds the last page
                     // with an entry carrying a versionCode, and everything past it is cut off.
-                    var starPage = pages.FindLastIndex((l) => l.Any(x => !x.versionCode.IsNullOrEmpty()));
+                    var startPage = pages.FindLastIndex((l) => l.Any(x => !x.versionCode.IsNullOrEmpty()));
 
-                    if (starPage != -1)
+                    if (startPage != -1)
                     {
-                        pages = pages.Take(starPage + 1).ToList();
+                        pages = pages.Take(startPage + 1).ToList();
                     }
 
                     // Opening starts on the last kept page, which is the one with the copy prompt
@@ -228,9 +228,9 @@ namespace GameCore
 
             {//调整布局
                 // Vertical room kept for the title bar above the content bounds.
-                const int titleHei = 80;
+                const int titleHeight = 80;
 
-                var vira = view.transform.FindChild("Viewport").GetComponent<RectTransform>();
+                var viewport = view.transform.FindChild("Viewport").GetComponent<RectTransform>();
                 var bg = view.transform.FindChild("BG").GetComponent<RectTransform>();
                 var title = transform.FindChild("Title").GetComponent<RectTransform>();
 
@@ -239,14 +239,14 @@ namespace GameCore
                 var rect = RectTransformUtility.CalculateRelativeRectTransformBounds(rectTransform);
 
                 view.content.anchoredPosition = new Vector2(70, view.content.anchoredPosition.y);
-                vira.sizeDelta = new Vector2(-140, -60);
-                bg.sizeDelta = new Vector2(rect.size.x + 40, rect.size.y + titleHei + 40);
+                viewport.sizeDelta = new Vector2(-140, -60);
+                bg.sizeDelta = new Vector2(rect.size.x + 40, rect.size.y + titleHeight + 40);
                 title.sizeDelta = new Vector2(rect.size.x + 40, 0);
                 title.anchoredPosition = new Vector2(0, 20 + rect.size.y);
 
                 // Moves the window up by half its total height, e.g. a content height of 400 gives
                 // (400 + 80 + 40) / 2 = 260.
-                transform.localPosition = new Vector2(0, (rect.size.y + titleHei + 40) / 2);
+                transform.localPosition = new Vector2(0, (rect.size.y + titleHeight + 40) / 2);
             }
         }
     }

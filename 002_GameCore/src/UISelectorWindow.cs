@@ -23,7 +23,7 @@ namespace GameCore
 		public bool allowCancel => onCancel != null;
 
 		public bool allowCloseOnSubmit = true;
-		public bool allowConfirmOnSelectd = false;
+		public bool allowConfirmOnSelected = false;
 		public System.Action onConfirm;
 		public System.Action onCancel;
 
@@ -53,8 +53,8 @@ namespace GameCore
 		private ComponentCache<RectTransform> m_elementGroup;
 		public RectTransform elementGroup => this.FindChildCached("ElementGroup/Viewport/Content", ref m_elementGroup);
 
-		private ComponentCache<RectTransform> m_cardPrefab;
-		public RectTransform elementPrefab => elementGroup.FindChildCached("Prefab", ref m_cardPrefab);
+		private ComponentCache<RectTransform> m_elementPrefab;
+		public RectTransform elementPrefab => elementGroup.FindChildCached("Prefab", ref m_elementPrefab);
 
 		private ComponentCache<RectTransform> m_hudGroup;
 		public RectTransform hudGroup => this.FindChildCached("HudGroup", ref m_hudGroup);
@@ -72,13 +72,13 @@ namespace GameCore
 		public System.Action<RectTransform, int> onRefreshElement { get; set; }
 		public System.Action<RectTransform, int> onRefreshHudElement { get; set; }
 
-		public System.Action<RectTransform, int> onSelectd { get; set; }
+		public System.Action<RectTransform, int> onSelected { get; set; }
 
 
 		public int customButtonCount = 0;
 		public System.Action<Button, int> onRefreshCustomButton { get; set; }
 
-		protected virtual void Conform()
+		protected virtual void Confirm()
 		{
 			// Close runs before onConfirm, so the callback sees isOpened already false.
 			if (allowCloseOnSubmit) Close();
@@ -106,9 +106,9 @@ namespace GameCore
 				if (selectedIndices.Count > mustSelectCount) selectedIndices.RemoveFirstElem();
 				// Confirming here closes before Refresh runs below, so Refresh still runs on a
 				// window whose close has started.
-				if (allowConfirmOnSelectd)
+				if (allowConfirmOnSelected)
 				{
-					Conform();
+					Confirm();
 				}
 				Refresh();
 			};
@@ -190,7 +190,7 @@ namespace GameCore
 							// Slots 0, 1 and 2 hold confirm, cancel and close; close is visible
 							// only when the other two are not.
 							e.gameObject.SetActive(allowSelect && allowConfirm);
-							e.GetOrAddComponent<UIRecycledElement>().onRefreshValue = e.BindAndRefresh(ResSpriteIcons.Confirm, "确认", () => this.Conform());
+							e.GetOrAddComponent<UIRecycledElement>().onRefreshValue = e.BindAndRefresh(ResSpriteIcons.Confirm, "确认", () => this.Confirm());
 						});
 					},
 					() =>
@@ -219,8 +219,8 @@ namespace GameCore
 					}
 
 				}
-				.ForEach(kv =>
-				{ kv(); });
+				.ForEach(bind =>
+				{ bind(); });
 			};
 
 

@@ -8,7 +8,7 @@ namespace GameCore {
 		public static bool IsNumeric(this string str) {
 			// Accepts anything double parsing accepts under the current culture, including
 			// exponents.
-			return Double.TryParse(str, out var number);
+			return Double.TryParse(str, out _);
 		}
 
 		/// <summary>
