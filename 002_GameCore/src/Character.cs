@@ -1388,7 +1388,7 @@ namespace GameCore
             // A unit with no move speed or that is dead returns without moving and without firing
             // onPreMoveAlongPath. No undo entry is pushed in that case.
             var canMove = moveSpeed > 0 &&
-                      !isDied;
+                          !isDied;
             if (canMove)
             {
                 if (path.IsNullOrEmpty())

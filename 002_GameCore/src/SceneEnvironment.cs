@@ -41,7 +41,7 @@ namespace GameCore
             gridRenderer?.Do(x => x.enabled = false);
 
             var modelSetId = "1";
-            var modelSetTablet = Res.GetPrefab($"Modelset/{modelSetId}");
+            var modelSetTemplate = Res.GetPrefab($"Modelset/{modelSetId}");
             // Loaders are cached per tile index and the array grows on demand, so each prefab name
             // is resolved once per index.
             Func<Vector3, Transform>[] tileIndexToObjLoaders = new Func<Vector3, Transform>[0];
@@ -77,7 +77,7 @@ namespace GameCore
                     var trans = loader?.Invoke(pos);
                     if (trans)
                         trans.rotation = Quaternion.LookRotation(tileDir);
-                    var mod = modelSetTablet?.FindChild<Transform>(prefabName);
+                    var mod = modelSetTemplate?.FindChild<Transform>(prefabName);
                     // The model keeps its vertical offset from the model set, so a template at y
                     // 0.2 lifts the clone by 0.2.
                     if (mod)
