@@ -149,7 +149,7 @@ namespace GameCore {
 		}
 		
 		/// <summary>
-		/// "Lv12" gives 12. With no trailing digits, the default value is returned.
+		/// Reads the trailing digits: "Lv12" gives 12. With no trailing digits, the default value is returned.
 		/// </summary>
 		public static int GetPostfixNumber( string str, int defaultValue = 0 ) {
 			var suffix = Regex.Match( str, @"([0-9]*)$" ).Groups[1] .ToString();
