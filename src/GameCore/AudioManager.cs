@@ -19,7 +19,7 @@ namespace GameCore
 			{
 				if (!m_main)
 				{
-					m_main = GameObjectExtension.CreateChildGameObject<AudioManager>((Component)null, null);
+					m_main = GameObjectExtension.CreateChildGameObject<AudioManager>(null, null);
 				}
 
 				return m_main;
