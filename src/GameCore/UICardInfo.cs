@@ -26,25 +26,21 @@ namespace GameCore
         ComponentCache<Text> m_energyReq;
         ComponentCache<Image> m_glow;
         ComponentCache<RectTransform> m_descriptionExtendRect;
-        /// <summary>
-        /// The new keyword hides inherited members of the same name, so these only apply when
-        /// accessed through a UICardInfo reference.
-        /// </summary>
-        public new RectTransform front
+        public RectTransform front
         {
             get
             {
                 return this.FindChildCached("Front", ref m_front);
             }
         }
-        public new RectTransform back
+        public RectTransform back
         {
             get
             {
                 return this.FindChildCached("Back", ref m_back);
             }
         }
-        public new Image bg
+        public Image bg
         {
             get
             {
@@ -53,14 +49,14 @@ namespace GameCore
                 return front.FindChildCached("BG", ref m_bg);
             }
         }
-        public new Text title
+        public Text title
         {
             get
             {
                 return front.FindChildCached("Title", ref m_title);
             }
         }
-        public new Text description
+        public Text description
         {
             get
             {
@@ -68,14 +64,14 @@ namespace GameCore
                 return front.FindChildCached("Description/Text", ref m_description);
             }
         }
-        public new RectTransform range
+        public RectTransform range
         {
             get
             {
                 return front.FindChildCached("Range", ref m_range);
             }
         }
-        public new Image rangeFill
+        public Image rangeFill
         {
             get
             {
@@ -84,42 +80,42 @@ namespace GameCore
                 return front.FindChildCached("Range/Fill", ref m_rangeFill);
             }
         }
-        public new RectTransform spreadRadius
+        public RectTransform spreadRadius
         {
             get
             {
                 return front.FindChildCached("SpreadRadius", ref m_spreadRadius);
             }
         }
-        public new Image spreadRadiusFill
+        public Image spreadRadiusFill
         {
             get
             {
                 return front.FindChildCached("SpreadRadius/Fill", ref m_spreadRadiusFill);
             }
         }
-        public new Image art
+        public Image art
         {
             get
             {
                 return front.FindChildCached("Art", ref m_art);
             }
         }
-        public new Text energyReq
+        public Text energyReq
         {
             get
             {
                 return front.FindChildCached("EnergyReq", ref m_energyReq);
             }
         }
-        public new Image glow
+        public Image glow
         {
             get
             {
                 return front.FindChildCached("Glow", ref m_glow);
             }
         }
-        public new RectTransform descriptionExtendRect
+        public RectTransform descriptionExtendRect
         {
             get
             {

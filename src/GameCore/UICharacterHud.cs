@@ -9,7 +9,7 @@ namespace GameCore
         public Character cha;
 
         private ComponentCache<Canvas> m_canvas;
-        public new Canvas canvas => this.GetCompCached(ref m_canvas);
+        public Canvas canvas => this.GetCompCached(ref m_canvas);
 
         private ComponentCache<Slider> m_hpBar;
         public Slider hpBar => this.FindChildCached("HpBar", ref m_hpBar);
