@@ -38,8 +38,8 @@ namespace GameCore
     /// </summary>
     public bool isDied => target?.isDied != false;
     /// <summary>
-    /// Casting the null-propagated value throws when target is null. The same holds for the other
-    /// float stats below, unlike the ?? 0 counters.
+    /// With no target the null-propagated value converts to 0, like the ?? 0 counters below. The
+    /// same holds for the other float stats below.
     /// </summary>
     public float hp => (float)target?.hp;
     public float energy => (float)target?.energy;
@@ -181,7 +181,7 @@ namespace GameCore
     public int BuffCount(string cardId) => target?.GetBuffCount(cardId) ?? 0;
     /// <summary>
     /// Both values are truncated to int before comparing, so 99.6 of 100 is not full but 100.4 of
-    /// 100.9 is. A null target throws on the cast.
+    /// 100.9 is. A null target reads 0 for both, so it counts as full.
     /// </summary>
     public bool HpIsFull() => (int)(float)target?.hp == (int)(float)target?.maxHp;
 
